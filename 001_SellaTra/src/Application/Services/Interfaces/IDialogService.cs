@@ -1,0 +1,15 @@
+using Avalonia.Media;
+
+namespace SellaTra.Application.Services.Interfaces
+{
+    /// <summary>
+    /// Shows modal confirmation prompts.
+    /// </summary>
+    public interface IDialogService
+    {
+        /// <summary>
+        /// True only when the user picks the ok button. Null brushes leave the default styling.
+        /// </summary>
+        Task<bool> ConfirmAsync(string title, string message, string ok = "OK", string cancel = "Cancel", IBrush? background = null, IBrush? buttonBackground = null, IBrush? textColor = null);
+    }
+}

@@ -1,0 +1,13 @@
+namespace SellaTra.Presentation.Models.Maintenance
+{
+    /// <summary>
+    /// One value per page in the maintenance area.
+    /// </summary>
+    public enum MaintenancePageType
+    {
+        Predictive,
+        Checklists,
+        CuttingToolExchange,
+        MaintenanceHistory
+    }
+}

@@ -1,0 +1,14 @@
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
+using SellaTra.Domain.DTOs.Common;
+using SellaTra.Domain.Models.HACCP;
+using SellaTra.Infrastructure.Services.Dialog;
+using SellaTra.Infrastructure.Services.PopupWindow;
+using Material.Icons;
+
+namespace SellaTra.Presentation.ViewModels.Diagnosis;
+
+/// <summary>
+/// Declares no members, so only what ObservableObject provides is available to bindings.
+/// </summary>
+public class LogicDataViewModel : ObservableObject { }
