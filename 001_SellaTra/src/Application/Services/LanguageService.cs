@@ -1,4 +1,5 @@
 using SellaTra.Application.Services.Interfaces;
+using SellaTra.Application.Utilities;
 using SellaTra.Presentation.Models.Localization;
 using SellaTra.Presentation.Models.Tags;
 using Microsoft.Extensions.Logging;

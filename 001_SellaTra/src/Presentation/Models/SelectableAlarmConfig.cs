@@ -62,7 +62,7 @@ public partial class SelectableAlarmConfig : ObservableObject
         Description = description;
         // Only isWarning decides the type: true gives Warning, false gives Error; isGreater has no
         // effect on it.
-        AlarmType = isWarning ? AlarmType.Warning : AlarmType.Error;
+        AlarmType = isWarning ? AlarmType.ThresholdWarning : AlarmType.ThresholdAlarm;
         // Error is neither StateError nor StateAlert, so IsError is false and DisplayText shows
         // Description alone.
         NameOfAlarm = string.Empty;

@@ -42,22 +42,6 @@ namespace SellaTra.Application.Services.Interfaces
         #endregion
 
         /// <summary>
-        /// Gets sensor data filtered by type (UI_DISPLAY, WARNING)
-        /// Retrieved from current release ring data
-        /// </summary>
-        /// <param name="sensorIds">Optional filter to get specific tag IDs</param>
-        /// <param name="machineCode">Machine code to filter by (e.g., "TBM01")</param>
-        /// <param name="sensorType">Type of sensor tags to fetch</param>
-        /// <param name="plcSource">PLC source identifier from configuration</param>
-        /// <returns>Collection of sensor data for the specified type</returns>
-        Task<IEnumerable<ReleaseData>> GetReleaseSensorDataAsync(
-            IEnumerable<int> sensorIds,
-            string machineCode,
-            SensorType sensorType,
-            string plcSource,
-            CancellationToken cancellationToken = default);
-
-        /// <summary>
         /// Gets the last update timestamp for the machine
         /// </summary>
         /// <param name="machineCode">Machine code to check</param>

@@ -15,12 +15,12 @@ namespace SellaTra.Application.Services.Interfaces
         /// <summary>
         /// Registers a handler to receive navigation messages
         /// </summary>
-        void Register(object recipient, Action<NavigationMessage> handler);
+        void Register<TMessage>(object recipient, Action<TMessage> handler) where TMessage : NavigationMessage;
 
         /// <summary>
         /// Unregisters a handler from receiving navigation messages
         /// </summary>
-        void Unregister(object recipient);
+        void Unregister<TMessage>(object recipient) where TMessage : NavigationMessage;
 
         /// <summary>
         /// Publishes a refresh data message to all registered handlers

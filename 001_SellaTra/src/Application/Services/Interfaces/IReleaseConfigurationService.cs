@@ -1,5 +1,4 @@
 using SellaTra.Presentation.Models.Diagnosis;
-using SellaTra.Presentation.ViewModels.Diagnosis;
 
 namespace SellaTra.Application.Services.Interfaces
 {

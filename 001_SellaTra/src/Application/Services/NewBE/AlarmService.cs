@@ -263,8 +263,8 @@ namespace SellaTra.Application.Services.NewBE
                             // A configuration with both limits set produces two entries sharing
                             // the same configId.
                             result.Add(new SelectableAlarmConfig(configId, config,
-                                isError: false, isGreater: false,
-                                isLess: true,
+                                isWarning: false, isGreater: false,
+                                isSelected: true,
                                 $"{tagDesc}: {config.AlarmDescriptionMin ?? "Min Alarm"}"));
                         }
 
@@ -272,8 +272,8 @@ namespace SellaTra.Application.Services.NewBE
                         if (config.MaxValueAlarm.HasValue)
                         {
                             result.Add(new SelectableAlarmConfig(configId, config,
-                                isError: false, isGreater: true,
-                                isLess: true,
+                                isWarning: false, isGreater: true,
+                                isSelected: true,
                                 $"{tagDesc}: {config.AlarmDescriptionMax ?? "Max Alarm"}"));
                         }
                     }
@@ -287,7 +287,7 @@ namespace SellaTra.Application.Services.NewBE
                         var instanceDesc = tags?.FirstOrDefault(t => t.TagID == errorId)?.TagDesc
                             ?? $"Error ID {errorId}";
                         result.Add(new SelectableAlarmConfig(errorId, errorConfig,
-                            isError: true, instanceDesc, errorConfig.Description,
+                            isSelected: true, instanceDesc, errorConfig.Description,
                             alarmType: AlarmType.StateError));
                     }
                 }
@@ -304,7 +304,7 @@ namespace SellaTra.Application.Services.NewBE
                     // both display fields.
                     var desc = _languageService.GetAlertTextOrNull(tag.TagID) ?? tag.Description;
                     result.Add(new SelectableAlarmConfig(tag.TagID, tag,
-                        isError: true, desc ?? $"Alert {tag.TagID}", desc ?? $"Alert {tag.TagID}",
+                        isSelected: true, desc ?? $"Alert {tag.TagID}", desc ?? $"Alert {tag.TagID}",
                         alarmType: AlarmType.StateAlert));
                 }
 

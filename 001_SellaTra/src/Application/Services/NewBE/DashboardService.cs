@@ -42,7 +42,7 @@ namespace SellaTra.Application.Services.NewBE
         }
 
         /// <inheritdoc/>
-        public async Task<DashboardConfigDto> GetDashboardConfigAsync(string machineCode)
+        public async Task<DashboardConfigDto?> GetDashboardConfigAsync(string machineCode)
         {
             var endpoint = $"api/dashboard/{machineCode}/config";
             var result = await GetAsync<DashboardConfigDto>(endpoint);
@@ -495,7 +495,7 @@ namespace SellaTra.Application.Services.NewBE
         // ==================== CUSTOM TABS CRUD ====================
 
         /// <inheritdoc/>
-        public async Task<List<CustomTabConfigDto>> GetCustomTabsAsync(string machineCode)
+        public async Task<List<CustomTabConfigDto>?> GetCustomTabsAsync(string machineCode)
         {
             try
             {
@@ -511,7 +511,7 @@ namespace SellaTra.Application.Services.NewBE
         }
 
         /// <inheritdoc/>
-        public async Task<CustomTabConfigDto> SaveCustomTabAsync(string machineCode, CustomTabConfigDto tab)
+        public async Task<CustomTabConfigDto?> SaveCustomTabAsync(string machineCode, CustomTabConfigDto tab)
         {
             var endpoint = $"api/dashboard/{machineCode}/custom-tabs/{tab.Id}";
             var result = await PutAsync<CustomTabConfigDto, CustomTabConfigDto>(endpoint, tab);
@@ -556,7 +556,7 @@ namespace SellaTra.Application.Services.NewBE
         }
 
         /// <inheritdoc/>
-        public async Task<List<SharedTemplateSummaryDto>> GetSharedTemplatesAsync(string machineCode)
+        public async Task<List<SharedTemplateSummaryDto>?> GetSharedTemplatesAsync(string machineCode)
         {
             try
             {
@@ -604,7 +604,7 @@ namespace SellaTra.Application.Services.NewBE
         }
 
         /// <inheritdoc/>
-        public async Task<List<ProjectUserDto>> GetProjectUsersAsync(string machineCode)
+        public async Task<List<ProjectUserDto>?> GetProjectUsersAsync(string machineCode)
         {
             try
             {

@@ -1,6 +1,5 @@
 using System;
 using SellaTra.Presentation.ViewModels;
-using SellaTra.Presentation.Windows.Designer;
 
 namespace SellaTra.Presentation.Models.Cockpit;
 

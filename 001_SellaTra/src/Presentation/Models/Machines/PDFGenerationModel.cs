@@ -4,12 +4,12 @@ using static System.Net.Mime.MediaTypeNames;
 namespace SellaTra.Presentation.Models.Machines;
 
 /// <summary>
-/// Only RingBuildingTime is nullable, so that one average may be absent.
+/// Only AverageRingBuildingTimeMinutes is nullable, so that one average may be absent.
 /// </summary>
 public record AverageValues(
-    double ProgressPerDay,
-    double Rings,
-    double? RingBuildingTime,
+    double RingBuilding,
+    double RingsPerDay,
+    double? AverageRingBuildingTimeMinutes,
     double AdvanceSpeed,
     double Penetration,
     double ThrustForce,

@@ -6,6 +6,10 @@ namespace SellaTra.Presentation.Models.Maintenance
     public enum NavigationLeaveBehavior
     {
         Prompt,
-        Discard
+        Discard,
+        /// <summary>
+        /// Drops unsaved input without asking and clears the persisted session state (logout).
+        /// </summary>
+        PersistedStateReset
     }
 }

@@ -4,4 +4,4 @@ namespace SellaTra.Presentation.Models.Api;
 /// Positional record, so equality compares Id, ProjectCode and Name by value rather than by
 /// reference.
 /// </summary>
-public record ProjectApiDto(int Id, string ProjectCode, string Name);
+public record BackendProjectDto(int Id, string ProjectCode, string Name);
