@@ -1,3 +1,5 @@
+using SellaTra.Presentation.Models.Configuration;
+
 namespace SellaTra.Presentation.Models.State;
 
 /// <summary>
@@ -16,4 +18,9 @@ public class UserPreferences
     public int? SelectedMachineApiId { get; set; }
 
     public UserSettings Settings { get; set; } = new();
+
+    /// <summary>
+    /// Preferences per project, keyed by project code (IConfigurationService.GetProjectPreferencesAsync).
+    /// </summary>
+    public Dictionary<string, ProjectPreferences> ProjectPreferences { get; set; } = new();
 }
