@@ -43,6 +43,9 @@ public static class BackendHost
         app.MapMaintenanceEndpoints();
         app.MapOtlpEndpoints();
         app.MapUserMachineEndpoints();
+        app.MapCockpitEndpoints();
+        app.MapAdminEndpoints();
+        app.MapDiagnosisEndpoints();
         return app;
     }
 

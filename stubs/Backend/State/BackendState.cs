@@ -15,6 +15,7 @@ public sealed class BackendState
         Projects = seed.Projects;
         Machines = seed.Machines;
         Users = seed.Users;
+        FeatureCatalog = seed.FeatureCatalog;
         Tags = seed.Tags.ToDictionary(t => t.Id);
         Shifts = seed.Shifts;
         Dashboard = seed.Dashboard;
@@ -23,6 +24,8 @@ public sealed class BackendState
         MaintenanceTranslations = seed.MaintenanceTranslations;
         MaintenanceTaskDefinitions = seed.MaintenanceTaskDefinitions.ToDictionary(d => d.Id);
         MaintenanceSchedules = seed.MaintenanceSchedules;
+        ReleaseConditions = seed.ReleaseConditions;
+        Cockpit = CockpitState.Load(Machines, Tags);
         Simulation = new Simulation(Machines, Tags, now);
     }
 
@@ -35,9 +38,13 @@ public sealed class BackendState
 
     public Simulation Simulation { get; }
 
+    /// <summary>Cockpit tabs, info pages, home gauges, tag tree and custom pages (State/Cockpit.cs).</summary>
+    public CockpitState Cockpit { get; }
+
     public List<Project> Projects { get; }
     public List<Machine> Machines { get; }
     public List<User> Users { get; }
+    public List<FeatureDefinition> FeatureCatalog { get; }
     public Dictionary<int, Tag> Tags { get; }
     public List<Shift> Shifts { get; }
     public DashboardConfig Dashboard { get; }
@@ -50,6 +57,7 @@ public sealed class BackendState
     public List<MaintenanceTranslation> MaintenanceTranslations { get; }
     public Dictionary<int, MaintenanceTaskDefinition> MaintenanceTaskDefinitions { get; }
     public List<MaintenanceSchedule> MaintenanceSchedules { get; }
+    public List<ReleaseCondition> ReleaseConditions { get; }
     public List<MaintenanceTask> MaintenanceTasks { get; } = [];
     public List<MaintenanceObservation> MaintenanceObservations { get; } = [];
     public Dictionary<int, MaintenanceAttachment> MaintenanceAttachments { get; } = [];

@@ -11,6 +11,8 @@ public class Project
     public string Name { get; set; } = "";
     /// <summary>Codes of the project's active features (the client's ApplicationFeature names); all unless the seed says otherwise.</summary>
     public List<string> Features { get; set; } = ["Dashboard", "Cockpit", "Diagnosis", "Maintenance", "RemoteService"];
+    public string? Description { get; set; }
+    public bool IsActive { get; set; } = true;
 }
 
 /// <summary>The fields of the client's MachineConfigDto (its tagConfiguration is sent as an empty object).</summary>
@@ -42,6 +44,21 @@ public class User
     public string DisplayName { get; set; } = "";
     public string? CompanyName { get; set; }
     public List<int> ProjectIds { get; set; } = [];
+    public bool IsActive { get; set; } = true;
+    /// <summary>"Admin" may use the admin API (api/admin/...); everyone else is refused there.</summary>
+    public string Role { get; set; } = "User";
+    /// <summary>The user's role in each assigned project (ProjectIds); "User" where none is set.</summary>
+    public Dictionary<int, string> ProjectRoles { get; set; } = [];
+    /// <summary>Per project: the feature codes denied to this user although the project has them active.</summary>
+    public Dictionary<int, List<string>> DeniedFeatures { get; set; } = [];
+}
+
+/// <summary>One entry of the feature catalog; Code is an ApplicationFeature name of the client.</summary>
+public class FeatureDefinition
+{
+    public string Code { get; set; } = "";
+    public string Name { get; set; } = "";
+    public string? Description { get; set; }
 }
 
 /// <summary>
@@ -223,12 +240,43 @@ public class MaintenanceAttachment
     public byte[]? Content { get; set; }
 }
 
+/// <summary>
+/// One release condition of the machines: the IO it releases (a tag of kind "io") and the chain of conditions
+/// above it, each with the tag whose state it reads (levels 1-3, optional second tag TagIdF) and the master
+/// condition on top. Logic "negative" means the tag must be off for the condition to hold.
+/// </summary>
+public class ReleaseCondition
+{
+    public int IoTagId { get; set; }
+    public string DigitalIo { get; set; } = "";
+    public string IoLogic { get; set; } = "";
+    public string WithDelay { get; set; } = "";
+    public bool SafetyCircuit { get; set; }
+    public string PlcAddress { get; set; } = "";
+    public bool IsBypassed { get; set; }
+    public int MasterConditionId { get; set; }
+    public string MasterCondition { get; set; } = "";
+    /// <summary>Levels 1, 2, 3 in that order (fewer when the chain is shorter).</summary>
+    public List<ReleaseLevel> Levels { get; set; } = [];
+}
+
+public class ReleaseLevel
+{
+    public int ConditionId { get; set; }
+    public string Condition { get; set; } = "";
+    public int TagId { get; set; }
+    public string TagLogic { get; set; } = "";
+    public string Formula { get; set; } = "";
+    public int? TagIdF { get; set; }
+}
+
 /// <summary>The content of Data/seed.json.</summary>
 public class Seed
 {
     public List<Project> Projects { get; set; } = [];
     public List<Machine> Machines { get; set; } = [];
     public List<User> Users { get; set; } = [];
+    public List<FeatureDefinition> FeatureCatalog { get; set; } = [];
     public List<Tag> Tags { get; set; } = [];
     public List<Shift> Shifts { get; set; } = [];
     public DashboardConfig Dashboard { get; set; } = new();
@@ -237,4 +285,5 @@ public class Seed
     public List<MaintenanceTranslation> MaintenanceTranslations { get; set; } = [];
     public List<MaintenanceTaskDefinition> MaintenanceTaskDefinitions { get; set; } = [];
     public List<MaintenanceSchedule> MaintenanceSchedules { get; set; } = [];
+    public List<ReleaseCondition> ReleaseConditions { get; set; } = [];
 }

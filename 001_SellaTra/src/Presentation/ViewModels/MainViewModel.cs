@@ -10,7 +10,6 @@ using SellaTra.Application.Services.Interfaces;
 using SellaTra.Presentation.Models;
 using SellaTra.Presentation.Models.Maintenance;
 using SellaTra.Presentation.ViewModels.Admin;
-using SellaTra.Presentation.ViewModels.Common;
 using SellaTra.Presentation.ViewModels.Dashboard;
 using SellaTra.Presentation.ViewModels.Maintenance;
 using SellaTra.Presentation.ViewModels.Cockpit;
@@ -503,6 +502,8 @@ public partial class MainViewModel : ViewModelBase, IDisposable
         
         InitializeTexts();
 
+        // A language change during the awaits above has filled the menu already.
+        Items.Clear();
         foreach (var item in _templates)
         {
             Items.Add(item);
@@ -703,7 +704,7 @@ public partial class MainViewModel : ViewModelBase, IDisposable
     /// <summary>
     /// Disposes of the MainViewModel and cleans up event subscriptions.
     /// </summary>
-    public void Dispose()
+    public override void Dispose()
     {
         // Unsubscribe from events to prevent memory leaks
         _languageService.LanguageChanged -= OnLanguageChanged;

@@ -1,4 +1,5 @@
 using Avalonia.Media;
+using Avalonia.Media.Immutable;
 using CommunityToolkit.Mvvm.ComponentModel;
 
 namespace SellaTra.Presentation.Models.Cockpit;
@@ -68,4 +69,35 @@ public partial class GaugeState : ObservableObject
 
     [ObservableProperty]
     private double _maxAlarmValue;
+
+    /// <summary>Alarm colour of the value arc.</summary>
+    public static readonly IBrush AlarmBrush = new ImmutableSolidColorBrush(Color.Parse("#E74C3C"));
+
+    /// <summary>Warning colour of the value arc.</summary>
+    public static readonly IBrush WarningBrush = new ImmutableSolidColorBrush(Color.Parse("#F39C12"));
+
+    /// <summary>The gauge's track: its background colour.</summary>
+    public IBrush PrimaryBrush => BackgroundColor;
+
+    /// <summary>
+    /// The value arc: AlarmBrush past an alarm limit, WarningBrush past a warning limit, else
+    /// ValueColor. A limit counts only when it lies inside the gauge's range (Minimum, Maximum), so
+    /// limits left at 0 are off; a maximum limit is passed at or above it, a minimum limit at or
+    /// below it.
+    /// </summary>
+    public IBrush ValueBrush =>
+        Passes(MaxAlarmValue, MinAlarmValue) ? AlarmBrush
+        : Passes(MaxWarningValue, MinWarningValue) ? WarningBrush
+        : ValueColor;
+
+    private bool Passes(double maxLimit, double minLimit) =>
+        (InRange(maxLimit) && Value >= maxLimit) || (InRange(minLimit) && Value <= minLimit);
+
+    private bool InRange(double limit) => limit > Minimum && limit < Maximum;
+
+    partial void OnBackgroundColorChanged(IBrush value) => OnPropertyChanged(nameof(PrimaryBrush));
+
+    partial void OnValueChanged(double value) => OnPropertyChanged(nameof(ValueBrush));
+
+    partial void OnValueColorChanged(IBrush value) => OnPropertyChanged(nameof(ValueBrush));
 }

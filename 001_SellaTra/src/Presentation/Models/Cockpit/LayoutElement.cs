@@ -16,6 +16,7 @@ public enum ElementType
 /// <summary>
 /// Id identifies the element in the layout tree; Type tells layout from control.
 /// </summary>
+[System.Text.Json.Serialization.JsonConverter(typeof(LayoutElementJsonConverter))]
 public interface ILayoutElement
 {
     string Id { get; set; }

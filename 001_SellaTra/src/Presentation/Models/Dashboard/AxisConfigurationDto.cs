@@ -18,4 +18,10 @@ public class AxisConfigurationDto
     /// True for the two axes every graph starts with.
     /// </summary>
     public bool IsDefault { get; set; }
+
+    public string CustomName { get; set; } = string.Empty;
+
+    public double? MinLimit { get; set; }
+
+    public double? MaxLimit { get; set; }
 }

@@ -1,10 +1,14 @@
 namespace SellaTra.Presentation.Models.Timeline
 {
     /// <summary>
-    /// Options for IAnalysisService.AnalyzeTimelineAsync. No caller sets an option yet, so it has
-    /// none; null options mean the service defaults.
+    /// Options for IAnalysisService.AnalyzeTimelineAsync; null options mean these defaults.
     /// </summary>
     public class AnalysisOptions
     {
+        /// <summary>
+        /// How overlapping downtime parts are resolved; the analysis keeps it for
+        /// TimelineAnalysis.GetResolvedDowntimeParts.
+        /// </summary>
+        public OverlapStrategy OverlapStrategy { get; set; } = OverlapStrategy.Priority;
     }
 }

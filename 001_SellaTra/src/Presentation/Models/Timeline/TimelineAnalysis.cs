@@ -9,9 +9,84 @@ namespace SellaTra.Presentation.Models.Timeline
     /// </summary>
     public class TimelineAnalysis
     {
+        /// <summary>
+        /// Start of the analysed period (local time).
+        /// </summary>
+        public DateTime StartTime { get; set; }
+
+        /// <summary>
+        /// End of the analysed period (local time, exclusive).
+        /// </summary>
+        public DateTime EndTime { get; set; }
+
+        /// <summary>
+        /// How GetResolvedDowntimeParts resolves overlaps (from AnalysisOptions).
+        /// </summary>
+        public OverlapStrategy OverlapStrategy { get; set; } = OverlapStrategy.Priority;
+
         public List<TimelineSegment> Segments { get; set; } = new();
 
         public List<DowntimePart> DowntimeParts { get; set; } = new();
+
+        /// <summary>
+        /// Length of the analysed period; zero when EndTime is not after StartTime.
+        /// </summary>
+        public TimeSpan Duration => EndTime > StartTime ? EndTime - StartTime : TimeSpan.Zero;
+
+        /// <summary>
+        /// Time held by the segments of one type, counted inside the analysed period only.
+        /// </summary>
+        public TimeSpan GetDuration(SegmentType type)
+        {
+            return Segments
+                .Where(s => s.Type == type)
+                .Aggregate(TimeSpan.Zero, (sum, s) => sum + ClipToPeriod(s.Start, s.End));
+        }
+
+        /// <summary>
+        /// The segments of one type grouped by mode, longest first: for each mode the time inside
+        /// the period and the number of segments. A segment without a mode is grouped under the
+        /// type's name.
+        /// </summary>
+        public IReadOnlyList<TimelineTotal> GetModeTotals(SegmentType type)
+        {
+            return Segments
+                .Where(s => s.Type == type && ClipToPeriod(s.Start, s.End) > TimeSpan.Zero)
+                .GroupBy(s => string.IsNullOrEmpty(s.Mode) ? type.ToString() : s.Mode)
+                .Select(g => new TimelineTotal(g.Key, g.Aggregate(TimeSpan.Zero, (sum, s) => sum + ClipToPeriod(s.Start, s.End)), g.Count()))
+                .OrderByDescending(t => t.Duration)
+                .ToList();
+        }
+
+        /// <summary>
+        /// Downtime inside the period, overlaps counted once (GetResolvedDowntimeParts).
+        /// </summary>
+        public TimeSpan GetDowntimeDuration()
+        {
+            return GetResolvedDowntimeParts().Aggregate(TimeSpan.Zero, (sum, p) => sum + ClipToPeriod(p.Start, p.End));
+        }
+
+        /// <summary>
+        /// The resolved downtime parts of one severity grouped by reason, longest first: for each
+        /// reason the time inside the period and the number of stretches it holds.
+        /// </summary>
+        public IReadOnlyList<TimelineTotal> GetDowntimeTotals(Severity severity)
+        {
+            return GetResolvedDowntimeParts()
+                .Where(p => p.Severity == severity && ClipToPeriod(p.Start, p.End) > TimeSpan.Zero)
+                .GroupBy(p => p.Reason)
+                .Select(g => new TimelineTotal(g.Key, g.Aggregate(TimeSpan.Zero, (sum, p) => sum + ClipToPeriod(p.Start, p.End)), g.Count()))
+                .OrderByDescending(t => t.Duration)
+                .ToList();
+        }
+
+        /// <summary>
+        /// A time as a percentage of the period (0 for an empty period): 6 h of 24 h gives 25.
+        /// </summary>
+        public double GetPercentage(TimeSpan time)
+        {
+            return Duration > TimeSpan.Zero ? time / Duration * 100 : 0;
+        }
 
         /// <summary>
         /// The segments of one type, by start time.
@@ -77,10 +152,10 @@ namespace SellaTra.Presentation.Models.Timeline
         }
 
         /// <summary>
-        /// The downtime parts without overlaps, by start time (OverlapStrategy.Priority). Where
-        /// parts overlap, the one with the highest Severity holds that stretch; on equal severity a
-        /// Detected part wins over a Calculated one, then the earlier start. A part interrupted by
-        /// a more severe one comes back as two pieces. Example: Warning 10:00-11:00 and Error
+        /// The downtime parts without overlaps, by start time (OverlapStrategy.Priority, the only
+        /// strategy). Where parts overlap, the one with the highest Severity holds that stretch; on
+        /// equal severity a Detected part wins over a Calculated one, then the earlier start. A part
+        /// interrupted by a more severe one comes back as two pieces. Example: Warning 10:00-11:00 and Error
         /// 10:20-10:40 give Warning 10:00-10:20, Error 10:20-10:40, Warning 10:40-11:00.
         /// </summary>
         public IReadOnlyList<DowntimePart> GetResolvedDowntimeParts()
@@ -126,6 +201,13 @@ namespace SellaTra.Presentation.Models.Timeline
             }
 
             return resolved;
+        }
+
+        private TimeSpan ClipToPeriod(DateTime start, DateTime end)
+        {
+            var from = start > StartTime ? start : StartTime;
+            var to = end < EndTime ? end : EndTime;
+            return to > from ? to - from : TimeSpan.Zero;
         }
 
         private static double? InterpolateChainage(TimelineSegment segment, DateTime time)

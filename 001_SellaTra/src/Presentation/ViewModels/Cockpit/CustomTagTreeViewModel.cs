@@ -5,7 +5,6 @@ using System.Linq;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using SellaTra.Presentation.Models.Cockpit;
-using Microsoft.IdentityModel.Tokens;
 
 namespace SellaTra.Presentation.ViewModels.Cockpit;
 
@@ -33,7 +32,7 @@ public partial class CustomTagTreeViewModel : ViewModelBase
         // An empty input returns before anything is cleared, so the previously loaded tree and its
         // filtered view stay as they were.
         var treeConfigurations = groups as TreeConfiguration[] ?? groups.ToArray();
-        if (treeConfigurations.IsNullOrEmpty())
+        if (treeConfigurations.Length == 0)
         {
             return;
         }

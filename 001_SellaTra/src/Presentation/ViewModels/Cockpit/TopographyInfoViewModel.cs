@@ -1,5 +1,4 @@
 using SellaTra.Presentation.Models.Cockpit;
-using SellaTra.Presentation.Models.Cockpit.Layouts;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Microsoft.Extensions.Logging;
 using System.Collections.ObjectModel;
@@ -11,7 +10,7 @@ namespace SellaTra.Presentation.ViewModels.Cockpit;
 /// <summary>
 /// Represents the ViewModel for TBM information, managing the display of top-angle layout and sensor data.
 /// </summary>
-public partial class TopographyInfoViewModel : ObservableObject {
+public partial class TopographyInfoViewModel : ObservableObject, IInfoPageViewModel {
     /// <summary>
     /// Gets or sets the text for the TBM info page label.
     /// </summary>
@@ -47,4 +46,30 @@ public partial class TopographyInfoViewModel : ObservableObject {
     /// </summary>
     [ObservableProperty]
     private ObservableCollection<SensorData> _sensorData = [];
+
+    /// <summary>
+    /// Takes the page's title and layout; the controls with Id "X1", "Y1", "X2" and "Y2" name the
+    /// deviation sensors.
+    /// </summary>
+    public void Load(string title, LayoutDefinition layout)
+    {
+        InfoPageLabel = title;
+        CurrentLayout = layout;
+    }
+
+    public IReadOnlyList<int> SensorIds => CurrentLayout is null ? [] : LayoutJson.SensorIds(CurrentLayout);
+
+    public void Update(IReadOnlyList<SensorData> readings)
+    {
+        InfoPageMath.Merge(SensorData, readings);
+        X1 = Deviation("X1") ?? X1;
+        Y1 = Deviation("Y1") ?? Y1;
+        X2 = Deviation("X2") ?? X2;
+        Y2 = Deviation("Y2") ?? Y2;
+    }
+
+    private double? Deviation(string id) =>
+        CurrentLayout is not null && LayoutJson.Controls(CurrentLayout).FirstOrDefault(c => c.Id == id) is { } control
+            ? SensorData.FirstOrDefault(d => d.SensorId == control.Field.SensorId)?.ValueNumeric
+            : null;
 }

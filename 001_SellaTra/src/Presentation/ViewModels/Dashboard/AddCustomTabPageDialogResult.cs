@@ -1,8 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using SellaTra.Presentation.Services;
-using SellaTra.Presentation.Services.Backend;
-using SellaTra.Presentation.Services.Backend.Models;
 using SellaTra.Presentation.ViewModels;
 
 namespace SellaTra.Presentation.ViewModels.Dashboard

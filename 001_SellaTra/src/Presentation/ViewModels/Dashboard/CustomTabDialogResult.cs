@@ -5,7 +5,7 @@ namespace SellaTra.Presentation.ViewModels.Dashboard
     /// </summary>
     public enum CustomTabDialogResult
     {
-        Confirm,
+        Confirmed,
         Cancel,
     }
 }

@@ -172,7 +172,7 @@ namespace SellaTra.Presentation.ViewModels.Dashboard
 
             // Result is set before CloseDialog raises CloseRequested, so a handler that reads
             // Result on close already sees the choice.
-            Result = CustomTabDialogResult.Confirm;
+            Result = CustomTabDialogResult.Confirmed;
             CloseDialog();
         }
 

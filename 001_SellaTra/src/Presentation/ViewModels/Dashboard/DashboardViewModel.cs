@@ -226,6 +226,16 @@ public partial class DashboardViewModel : DataAwareViewModelBase, IDisposable
 
     public FilterChangeType LastChangedFilter => _lastChangedFilter;
 
+    /// <summary>
+    /// Shown under the logo, e.g. "v1.4.2".
+    /// </summary>
+    public string VersionText { get; } = $"v{typeof(DashboardViewModel).Assembly.GetName().Version?.ToString(3)}";
+
+    /// <summary>
+    /// The project the filter panel is titled with.
+    /// </summary>
+    public BackendProjectDto SelectedProject => _projectMachineContext.SelectedProject;
+
     public NumberFormatInfo NumberFormat => _numberFormatService.GetNumberFormatInfo();
 
     private bool IsReloadingOrDisposed => _disposed || _applicationReloadState.IsReloading;
@@ -994,9 +1004,10 @@ public partial class DashboardViewModel : DataAwareViewModelBase, IDisposable
     }
 
     /// <summary>
-    /// The custom shift keeps the times the user entered. Each of the two time assignments triggers
-    /// its own validation pass through the time hooks. The flag only blocks re-entry into this
-    /// method.
+    /// The custom shift keeps the times the user entered. Both times are set before one validation
+    /// pass, so the range fetch that pass starts sees the whole shift (a pass after the start time
+    /// alone would fetch the old end time and write it back). The flag only blocks re-entry into
+    /// this method.
     /// </summary>
     private void UpdateTimesFromShift()
     {
@@ -1004,6 +1015,7 @@ public partial class DashboardViewModel : DataAwareViewModelBase, IDisposable
         if (string.Equals(SelectedShift.Id, "custom", StringComparison.OrdinalIgnoreCase)) return;
 
         _isUpdatingTimes = true;
+        _isUpdatingDateTime = true;
         try
         {
             FromTime = SelectedShift.StartTime;
@@ -1011,8 +1023,11 @@ public partial class DashboardViewModel : DataAwareViewModelBase, IDisposable
         }
         finally
         {
+            _isUpdatingDateTime = false;
             _isUpdatingTimes = false;
         }
+
+        UpdateAndValidateDateTimeFilters();
     }
 
     // Wordt uitgevoerd als gebruiker op refresh drukt
@@ -2062,6 +2077,7 @@ public partial class DashboardViewModel : DataAwareViewModelBase, IDisposable
     {
         if (IsReloadingOrDisposed) return;
         _logger.LogInformation("Project changed to {NewProject}", e.NewProject.Name);
+        OnPropertyChanged(nameof(SelectedProject));
         await ReloadAllDataAsync();
     }
 

@@ -7,17 +7,12 @@ using SellaTra.Presentation.Models.Api;
 using LiveChartsCore;
 using LiveChartsCore.SkiaSharpView;
 using SkiaSharp;
-using SellaTra.App.Services.Csv;
-using SellaTra.App.Infrastructure;
 using LiveChartsCore.Defaults;
 using LiveChartsCore.SkiaSharpView.Painting;
 using LiveChartsCore.Measure;
 using CommunityToolkit.Mvvm.Input;
 using SellaTra.Presentation.Models.Configuration;
 using SellaTra.Presentation.Models;
-using SellaTra.Presentation.Constants.Metadata;
-using SellaTra.Models.Chart;
-using SellaTra.Models;
 
 namespace SellaTra.Presentation.ViewModels.Dashboard;
 

@@ -23,13 +23,17 @@ using Avalonia.Controls;
 using Avalonia.Media;
 using Avalonia.Threading;
 using Avalonia.Controls.ApplicationLifetimes;
-using LiveChartsCore.SkiaSharpView.Drawing.AxisPositioning;
+using LiveChartsCore.Measure;
 using LiveChartsCore.SkiaSharpView.Drawing.Geometries;
 using SkiaSharp;
 using LiveChartsCore.Drawing;
 using LiveChartsCore.Kernel.Events;
 using LiveChartsCore.SkiaSharpView.Avalonia;
 using LiveChartsCore.SkiaSharpView.Painting.Effects;
+using Microsoft.Extensions.Logging.Abstractions;
+using SellaTra.Application.Utilities;
+using SellaTra.Presentation.Models.Tags;
+using SellaTra.Presentation.Views.Dashboard;
 
 namespace SellaTra.Presentation.ViewModels.Dashboard;
 
@@ -50,6 +54,21 @@ public partial class ProductionViewModel : ViewModelBase
     private bool _chartConfigurationLoaded;
     private DateTime _currentStartDate;
     private DateTime _currentEndDate;
+    private string? _chartConfigurationMachineCode;
+    private Dictionary<int, PlcDataTag> _chartTags = new();
+
+    /// <summary>
+    /// Line colours of the series, in legend order; the n-th tag of a chart gets the n-th colour.
+    /// </summary>
+    private static readonly SKColor[] SeriesColors =
+    {
+        SKColor.Parse("#1F77B4"),
+        SKColor.Parse("#D62728"),
+        SKColor.Parse("#2CA02C"),
+        SKColor.Parse("#FF7F0E"),
+        SKColor.Parse("#9467BD"),
+        SKColor.Parse("#8C564B")
+    };
 
     [ObservableProperty] private DateTime _currentZoomStart;
     [ObservableProperty] private DateTime _currentZoomEnd;
@@ -66,8 +85,8 @@ public partial class ProductionViewModel : ViewModelBase
     [ObservableProperty] private bool _isSetting1Open;
     [ObservableProperty] private bool _isSetting2Open;
     private CancellationTokenSource? _loadCancellationTokenSource;
-    [ObservableProperty] private GraphAggregationMode _selectedGraphAggregationModeChart1 = GraphAggregationMode.Sample;
-    [ObservableProperty] private GraphAggregationMode _selectedGraphAggregationModeChart2 = GraphAggregationMode.Sample;
+    [ObservableProperty] private GraphAggregationMode _selectedGraphAggregationModeChart1 = GraphAggregationMode.Auto;
+    [ObservableProperty] private GraphAggregationMode _selectedGraphAggregationModeChart2 = GraphAggregationMode.Auto;
     [ObservableProperty] private int _graphAggregationTimeChart1 = 20;
     [ObservableProperty] private int _graphAggregationTimeChart2 = 20;
     [ObservableProperty] private int _targetDataPointsChart1 = 1200;
@@ -82,8 +101,8 @@ public partial class ProductionViewModel : ViewModelBase
     [ObservableProperty] private bool _showMaintenanceSegmentChart2;
     [ObservableProperty] private bool _showNoDataAnalyzedSegmentChart2;
 
-    [ObservableProperty] private XAxisDisplayMode _xAxis1DisplayMode = XAxisDisplayMode.DateTime;
-    [ObservableProperty] private XAxisDisplayMode _xAxis2DisplayMode = XAxisDisplayMode.DateTime;
+    [ObservableProperty] private XAxisDisplayMode _xAxis1DisplayMode = XAxisDisplayMode.Time;
+    [ObservableProperty] private XAxisDisplayMode _xAxis2DisplayMode = XAxisDisplayMode.Time;
 
     [ObservableProperty] private string _advanceSegmentColorHex = "#EBEBEB";
     [ObservableProperty] private string _ringBuildingSegmentColorHex = "#CFCFCF";
@@ -169,6 +188,36 @@ public partial class ProductionViewModel : ViewModelBase
     public Axis[] YAxes1 { get; set; } = null!;
     public Axis[] YAxes2 { get; set; } = null!;
     public Axis[] YAxes3 { get; set; } = null!;
+
+    /// <summary>
+    /// The parameter order is the one ProductionGraphsWindowViewModel passes on; the logger is
+    /// optional because that window view model does not pass one.
+    /// </summary>
+    public ProductionViewModel(
+        IConfigurationService configurationService,
+        IDashboardService dashboardService,
+        ITagService tagService,
+        IFileDialogService fileDialogService,
+        ICsvExportService csvExportService,
+        IProjectMachineContext projectMachineContext,
+        INumberFormatService numberFormatService,
+        ILogger<ProductionViewModel>? logger = null)
+    {
+        _configurationService = configurationService;
+        _dashboardService = dashboardService;
+        _tagService = tagService;
+        _fileDialogService = fileDialogService;
+        _csvExportService = csvExportService;
+        _projectMachineContext = projectMachineContext;
+        _numberFormatService = numberFormatService;
+        _logger = logger ?? NullLogger<ProductionViewModel>.Instance;
+
+        XAxesChart1 = new[] { CreateXAxis() };
+        XAxesChart2 = new[] { CreateXAxis() };
+        YAxes1 = new[] { CreateYAxis(string.Empty, 0) };
+        YAxes2 = new[] { CreateYAxis(string.Empty, 0) };
+        UpdateXAxisLabeler();
+    }
 
     /// <summary>
     /// Creates tooltip formatter
@@ -402,8 +451,8 @@ public partial class ProductionViewModel : ViewModelBase
             _logger.LogInformation("Timeline analysis received, updating analysis-dependent features");
 
             // Update x-axis labeler to show analysis-based ring numbers if needed
-            if (XAxis1DisplayMode != XAxisDisplayMode.DateTime || 
-                XAxis2DisplayMode != XAxisDisplayMode.DateTime)
+            if (XAxis1DisplayMode != XAxisDisplayMode.Time || 
+                XAxis2DisplayMode != XAxisDisplayMode.Time)
             {
                 UpdateXAxisLabeler();
             }
@@ -554,5 +603,382 @@ public partial class ProductionViewModel : ViewModelBase
         // Contains stops the same marker from being added again on every mouse move.
         if (!SectionsChart1.Contains(_hoverSection1)) SectionsChart1.Add(_hoverSection1);
         if (!SectionsChart2.Contains(_hoverSection2)) SectionsChart2.Add(_hoverSection2);
+    }
+
+    /// <summary>
+    /// Parses a colour such as "#EBEBEB"; text that is not a colour gives the fallback.
+    /// </summary>
+    private static Color ParseColor(string? hex, Color fallback)
+    {
+        return Color.TryParse(hex, out var color) ? color : fallback;
+    }
+
+    /// <summary>
+    /// Moves the dates shown by both charts to a new range; the zoom starts at the whole range.
+    /// </summary>
+    public void SetDateRange(DateTime startDate, DateTime endDate)
+    {
+        _currentStartDate = startDate;
+        _currentEndDate = endDate;
+        UpdateZoomLevel(startDate, endDate);
+    }
+
+    /// <summary>
+    /// Gives an open graphs window this view model's data, settings and zoom again (after a load).
+    /// </summary>
+    public void SyncGraphsWindowData()
+    {
+        if (_graphsWindowVm == null)
+            return;
+
+        _graphsWindowVm.CopyStateFrom(this, copyData: true);
+    }
+
+    /// <summary>
+    /// Fetches the charts' tag configuration and the tags' names and units once per selected
+    /// machine. A configuration the backend cannot give counts as empty and is asked for again on
+    /// the next load.
+    /// </summary>
+    private async Task EnsureChartConfigurationLoadedAsync()
+    {
+        var machineCode = _projectMachineContext.SelectedMachineCode;
+        if (_chartConfigurationLoaded && _chartConfigurationMachineCode == machineCode)
+            return;
+
+        var configuration = await _dashboardService.GetProductionDashboardChartsConfigurationAsync();
+        _chartsConfiguration = configuration ?? new ProductionDashboardChartsConfiguration();
+        _chartConfigurationLoaded = configuration != null;
+        _chartConfigurationMachineCode = machineCode;
+
+        var tagIds = GetConfiguredTagIds(_chartsConfiguration.Chart1)
+            .Concat(GetConfiguredTagIds(_chartsConfiguration.Chart2))
+            .Distinct()
+            .ToList();
+        var tags = tagIds.Count == 0
+            ? Enumerable.Empty<PlcDataTag>()
+            : await _tagService.GetPlcDataTagsByIdsAsync(tagIds);
+        _chartTags = tags.GroupBy(tag => tag.TagID).ToDictionary(group => group.Key, group => group.First());
+    }
+
+    /// <summary>
+    /// The tag ids of one chart in legend order, each once.
+    /// </summary>
+    private static List<int> GetConfiguredTagIds(ProductionChartConfiguration? chartConfiguration)
+    {
+        return chartConfiguration?.TagIds?.Distinct().ToList() ?? new List<int>();
+    }
+
+    private void InitializeChart1Series()
+    {
+        YAxes1 = InitializeChartSeries(
+            GetConfiguredTagIds(_chartsConfiguration.Chart1),
+            AdvanceSpeedThrustForceSeries,
+            AdvanceSpeedThrustForceLegend);
+        OnPropertyChanged(nameof(YAxes1));
+    }
+
+    private void InitializeChart2Series()
+    {
+        YAxes2 = InitializeChartSeries(
+            GetConfiguredTagIds(_chartsConfiguration.Chart2),
+            PenetrationRotationTorqueSeries,
+            PenetrationRotationTorqueLegend);
+        OnPropertyChanged(nameof(YAxes2));
+    }
+
+    /// <summary>
+    /// Adds one empty line series and legend entry per tag and returns the chart's Y axes: each
+    /// tag gets its own axis in its colour, named by its unit, the first on the left and the others
+    /// on the right. A chart without tags keeps one plain axis.
+    /// </summary>
+    private Axis[] InitializeChartSeries(
+        IReadOnlyList<int> tagIds,
+        ObservableCollection<ISeries> series,
+        ObservableCollection<SeriesViewModel> legend)
+    {
+        var axes = new List<Axis>();
+        for (var i = 0; i < tagIds.Count; i++)
+        {
+            var color = SeriesColors[i % SeriesColors.Length];
+            _chartTags.TryGetValue(tagIds[i], out var tag);
+            var name = string.IsNullOrWhiteSpace(tag?.TagDesc) ? tag?.TagName ?? $"Tag {tagIds[i]}" : tag.TagDesc;
+            var unit = tag?.TagUnit ?? string.Empty;
+
+            var lineSeries = new LineSeries<CustomDataPoint>
+            {
+                Name = string.IsNullOrEmpty(unit) ? name : $"{name} ({unit})",
+                Values = new List<CustomDataPoint>(),
+                Stroke = new SolidColorPaint(color, 1.5f),
+                Fill = null,
+                GeometrySize = 0,
+                GeometryFill = null,
+                GeometryStroke = null,
+                LineSmoothness = 0,
+                ScalesYAt = i,
+                EnableNullSplitting = true,
+                AnimationsSpeed = TimeSpan.Zero,
+                XToolTipLabelFormatter = CreateTooltipFormatter()
+            };
+
+            series.Add(lineSeries);
+            legend.Add(new SeriesViewModel(lineSeries, new SolidColorBrush(Color.FromArgb(color.Alpha, color.Red, color.Green, color.Blue))));
+            axes.Add(CreateYAxis(unit, i, color));
+        }
+
+        if (axes.Count == 0)
+            axes.Add(CreateYAxis(string.Empty, 0));
+
+        return axes.ToArray();
+    }
+
+    private static Axis CreateXAxis()
+    {
+        return new Axis
+        {
+            TextSize = 12,
+            NameTextSize = 12,
+            LabelsPaint = new SolidColorPaint(SKColors.Black),
+            NamePaint = new SolidColorPaint(SKColors.Black),
+            SeparatorsPaint = new SolidColorPaint(SKColors.LightGray, 1),
+            MinStep = TimeSpan.FromSeconds(1).Ticks,
+            AnimationsSpeed = TimeSpan.Zero
+        };
+    }
+
+    private static Axis CreateYAxis(string name, int index, SKColor? color = null)
+    {
+        var paintColor = color ?? SKColors.Black;
+        return new Axis
+        {
+            Name = name,
+            TextSize = 12,
+            NameTextSize = 12,
+            LabelsPaint = new SolidColorPaint(paintColor),
+            NamePaint = new SolidColorPaint(paintColor),
+            // Only the first axis draws grid lines, so the lines of several scales do not mix.
+            SeparatorsPaint = index == 0 ? new SolidColorPaint(SKColors.LightGray, 1) : null,
+            Position = index == 0 ? AxisPosition.Start : AxisPosition.End,
+            AnimationsSpeed = TimeSpan.Zero
+        };
+    }
+
+    /// <summary>
+    /// Loads the history of each tag over the range, in the order of tagIds. Auto asks the backend
+    /// for about targetDataPoints points over the range; Time averages into buckets of
+    /// aggregationTimeSeconds. Each point carries the ring, chainage and mode of the current
+    /// analysis at its time, when an analysis is there.
+    /// </summary>
+    private async Task<List<List<CustomDataPoint>>> LoadSingleChartDataAsync(
+        IReadOnlyList<int> tagIds,
+        DateTime startDate,
+        DateTime endDate,
+        GraphAggregationMode aggregationMode,
+        int aggregationTimeSeconds,
+        int targetDataPoints)
+    {
+        var requests = tagIds.Select(tagId => aggregationMode == GraphAggregationMode.Time
+            ? _dashboardService.GetTagHistoryForRangeAsync(
+                tagId, startDate, endDate, TimeSpan.FromSeconds(aggregationTimeSeconds), AggregationMethod.Average)
+            : _dashboardService.GetTagHistoryWithCustomTargetAsync(
+                tagId, startDate, endDate, null, targetDataPoints));
+
+        var results = await Task.WhenAll(requests);
+        var analysis = _currentAnalysis;
+
+        return results
+            .Select(points => points
+                .Select(point => ToCustomDataPoint(point, analysis))
+                .OrderBy(point => point.DateTime)
+                .ToList())
+            .ToList();
+    }
+
+    private static CustomDataPoint ToCustomDataPoint(ChartDataPoint point, TimelineAnalysis? analysis)
+    {
+        var time = point.Timestamp.LocalDateTime;
+        if (analysis == null)
+            return new CustomDataPoint(time, point.Value, 0, 0, string.Empty);
+
+        var (ring, chainage) = analysis.GetRingAndChainageAtTime(time);
+        var mode = analysis.Segments.FirstOrDefault(s => s.Start <= time && time < s.End)?.Mode ?? string.Empty;
+        return new CustomDataPoint(time, point.Value, ring ?? 0, chainage ?? 0, mode);
+    }
+
+    /// <summary>
+    /// Puts each tag's points into the series of the same position.
+    /// </summary>
+    private static void ApplyChartValues(ObservableCollection<ISeries> series, List<List<CustomDataPoint>> data)
+    {
+        for (var i = 0; i < series.Count && i < data.Count; i++)
+        {
+            switch (series[i])
+            {
+                case StepLineSeries<CustomDataPoint> step:
+                    step.Values = data[i];
+                    break;
+                case LineSeries<CustomDataPoint> line:
+                    line.Values = data[i];
+                    break;
+            }
+        }
+    }
+
+    /// <summary>
+    /// Sets the labeler of both X axes for their display mode. Ring and chainage labels need an
+    /// analysis, so until one is there the axes show time.
+    /// </summary>
+    private void UpdateXAxisLabeler()
+    {
+        SetXAxisLable(_currentAnalysis == null ? XAxisDisplayMode.Time : XAxis1DisplayMode, XAxesChart1[0]);
+        SetXAxisLable(_currentAnalysis == null ? XAxisDisplayMode.Time : XAxis2DisplayMode, XAxesChart2[0]);
+    }
+
+    /// <summary>
+    /// Shades each chart with the analysis segments whose toggle is on for that chart, in the
+    /// segment colours. Without an analysis both charts are left unshaded.
+    /// </summary>
+    private void CreateTimelineSections(TimelineAnalysis? analysis)
+    {
+        SectionsChart1.Clear();
+        SectionsChart2.Clear();
+        if (analysis == null)
+            return;
+
+        foreach (var segment in analysis.Segments.Where(s => s.End > s.Start).OrderBy(s => s.Start))
+        {
+            var (showChart1, showChart2, color) = segment.Type switch
+            {
+                SegmentType.Advance => (ShowAdvanceSegmentChart1, ShowAdvanceSegmentChart2, AdvanceSegmentColor),
+                SegmentType.RingBuilding => (ShowRingBuildingSegmentChart1, ShowRingBuildingSegmentChart2, RingBuildingSegmentColor),
+                SegmentType.Maintenance => (ShowMaintenanceSegmentChart1, ShowMaintenanceSegmentChart2, MaintenanceSegmentColor),
+                _ => (ShowNoDataAnalyzedSegmentChart1, ShowNoDataAnalyzedSegmentChart2, NoDataSegmentColor)
+            };
+
+            if (showChart1) SectionsChart1.Add(CreateSection(segment, color));
+            if (showChart2) SectionsChart2.Add(CreateSection(segment, color));
+        }
+    }
+
+    private static RectangularSection CreateSection(TimelineSegment segment, Color color)
+    {
+        return new RectangularSection
+        {
+            Xi = segment.Start.Ticks,
+            Xj = segment.End.Ticks,
+            ZIndex = -1,
+            Fill = new SolidColorPaint(new SKColor(color.R, color.G, color.B, color.A))
+        };
+    }
+
+    private bool CanReloadDataForZoomLevel() =>
+        !IsChart1Loading && !IsChart2Loading && CurrentZoomEnd > CurrentZoomStart;
+
+    /// <summary>
+    /// Loads both charts again for the zoomed range only, with the current aggregation settings, so
+    /// a narrow zoom gets its full detail.
+    /// </summary>
+    [RelayCommand(CanExecute = nameof(CanReloadDataForZoomLevel))]
+    private async Task ReloadDataForZoomLevelAsync()
+    {
+        var zoomStart = CurrentZoomStart;
+        var zoomEnd = CurrentZoomEnd;
+
+        await Task.WhenAll(LoadChart1DataAsync(zoomStart, zoomEnd), LoadChart2DataAsync(zoomStart, zoomEnd));
+        CreateTimelineSections(_currentAnalysis);
+        SyncGraphsWindowData();
+    }
+
+    private bool CanOpenGraphsInNewWindow() =>
+        !IsProductionGraphsWindow && _isTimelineAnalysisReady && CanOpenGraphsWindow;
+
+    /// <summary>
+    /// Shows both charts in a window of their own, or brings that window to the front when it is
+    /// already open.
+    /// </summary>
+    [RelayCommand(CanExecute = nameof(CanOpenGraphsInNewWindow))]
+    private void OpenGraphsInNewWindow()
+    {
+        if (_graphsWindow is { IsVisible: true })
+        {
+            _graphsWindow.Activate();
+            return;
+        }
+
+        _graphsWindowVm = CreateProductionGraphsWindowViewModel();
+        _graphsWindow = new ProductionGraphsWindow { DataContext = _graphsWindowVm };
+        _graphsWindow.Closed += OnGraphsWindowClosed;
+        _graphsWindow.Show();
+
+        OnPropertyChanged(nameof(IsGraphsWindowOpen));
+        OnPropertyChanged(nameof(CanOpenGraphsWindow));
+    }
+
+    private void OnGraphsWindowClosed(object? sender, EventArgs e)
+    {
+        if (_graphsWindow != null)
+            _graphsWindow.Closed -= OnGraphsWindowClosed;
+
+        _graphsWindow = null;
+        _graphsWindowVm = null;
+
+        OnPropertyChanged(nameof(IsGraphsWindowOpen));
+        OnPropertyChanged(nameof(CanOpenGraphsWindow));
+        OpenGraphsInNewWindowCommand.NotifyCanExecuteChanged();
+    }
+
+    /// <summary>
+    /// Fills the hover texts of both charts for the time under the pointer and opens their popups;
+    /// null closes them.
+    /// </summary>
+    public void UpdateHoverText(DateTime? hoverTime)
+    {
+        if (hoverTime == null)
+        {
+            IsHoverPopup1Open = false;
+            IsHoverPopup2Open = false;
+            return;
+        }
+
+        HoverText1 = BuildHoverText(AdvanceSpeedThrustForceSeries, hoverTime.Value);
+        HoverText2 = BuildHoverText(PenetrationRotationTorqueSeries, hoverTime.Value);
+        IsHoverPopup1Open = AdvanceSpeedThrustForceSeries.Count > 0;
+        IsHoverPopup2Open = PenetrationRotationTorqueSeries.Count > 0;
+    }
+
+    /// <summary>
+    /// The hover text of one chart: the time, the ring and chainage of the analysis at that time,
+    /// then each visible series with its value there ("_" where it has none). A step series shows
+    /// its last step at or before the time, a line series its nearest point. Example:
+    /// "12.03 14:05:00 / Ring: 120 / Chainage: 250.40 m / Advance speed (mm/min): 42.10".
+    /// </summary>
+    private string BuildHoverText(IEnumerable<ISeries> series, DateTime time)
+    {
+        var numberFormat = _numberFormatService.GetNumberFormatInfo();
+        var text = new StringBuilder();
+        text.Append($"{time:dd.MM HH:mm:ss}");
+
+        if (_currentAnalysis != null)
+        {
+            var (ring, chainage) = _currentAnalysis.GetRingAndChainageAtTime(time);
+            if (ring.HasValue)
+                text.Append($"{Environment.NewLine}Ring: {ring.Value}");
+            if (chainage.HasValue)
+                text.Append($"{Environment.NewLine}Chainage: {chainage.Value.ToString("F2", numberFormat)} m");
+        }
+
+        foreach (var item in series.Where(s => s.IsVisible))
+        {
+            var point = item switch
+            {
+                StepLineSeries<CustomDataPoint> step => FindLastStep(step.Values ?? Enumerable.Empty<CustomDataPoint>(), time),
+                LineSeries<CustomDataPoint> line => FindNearest(line.Values ?? Enumerable.Empty<CustomDataPoint>(), time),
+                _ => null
+            };
+
+            var value = point?.Value is { } number ? number.ToString("F2", numberFormat) : "_";
+            text.Append($"{Environment.NewLine}{item.Name}: {value}");
+        }
+
+        return text.ToString();
     }
 }

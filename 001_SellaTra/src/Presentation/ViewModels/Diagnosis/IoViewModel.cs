@@ -225,7 +225,7 @@ public partial class IoViewModel : ObservableObject, IDisposable
             .FromEventPattern<EventHandler<Models.ProjectTags.ProjectTags>, Models.ProjectTags.ProjectTags>(
                 h => _projectTagsService.ProjectTagsRefreshed += h,
                 h => _projectTagsService.ProjectTagsRefreshed -= h)
-            .Subscribe(_ =>
+            .Subscribe(refresh =>
                 Avalonia.Threading.Dispatcher.UIThread.Post(() =>
                     _ = ApplyProjectTagsAsync()));
     }
@@ -410,6 +410,7 @@ public partial class IoViewModel : ObservableObject, IDisposable
         // Reloads the description with the current id; failures are logged and replaced by the
         // fallback text inside the call.
         _ = LoadDescriptionAsync();
+        OnPropertyChanged(nameof(StateDescription));
     }
 
     #endregion

@@ -16,7 +16,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
-using SellaTra.Application.DTOs.Maintenance;
 
 namespace SellaTra.Presentation.ViewModels.Diagnosis
 {
@@ -240,7 +239,7 @@ namespace SellaTra.Presentation.ViewModels.Diagnosis
                 .FromEventPattern<EventHandler<SellaTra.Presentation.Models.ProjectTags.ProjectTags>, SellaTra.Presentation.Models.ProjectTags.ProjectTags>(
                     h => _projectTagsService.ProjectTagsRefreshed += h,
                     h => _projectTagsService.ProjectTagsRefreshed -= h)
-                .Subscribe(_ => Dispatcher.UIThread.Post(() => _ = ApplyProjectTagsAsync()));
+                .Subscribe(refresh => Dispatcher.UIThread.Post(() => _ = ApplyProjectTagsAsync()));
         }
 
         private async Task ApplyProjectTagsAsync()

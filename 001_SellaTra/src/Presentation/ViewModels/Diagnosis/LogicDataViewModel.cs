@@ -1,9 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using SellaTra.Domain.DTOs.Common;
-using SellaTra.Domain.Models.HACCP;
-using SellaTra.Infrastructure.Services.Dialog;
-using SellaTra.Infrastructure.Services.PopupWindow;
 using Material.Icons;
 
 namespace SellaTra.Presentation.ViewModels.Diagnosis;

@@ -1,7 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using SellaTra.Domain.DTOs.DiagnosisHaccp;
-using SellaTra.Infrastructure.Services.PopupWindow;
 
 namespace SellaTra.Presentation.ViewModels.Diagnosis
 {

@@ -1,6 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using SellaTra.Presentation.Services;
 using SellaTra.Presentation.ViewModels;
 
 namespace SellaTra.Presentation.ViewModels.Dialogs

@@ -27,17 +27,12 @@ public partial class CockpitCustomPageView : UserControl {
     public CockpitCustomPageView() {
         InitializeComponent();
 
-        // The view resolves its own view model and disposes it on detach, so this view owns its
-        // lifetime.
-        CockpitCustomPageViewModel vm = App.Services.GetRequiredService<CockpitCustomPageViewModel>();
-
-        DataContext = vm;
-
+        // The cockpit shows the page's view model (DataContext) from ICockpitCustomPageVmProvider,
+        // which keeps it per page id and disposes it; the view neither creates nor disposes it.
         CustomSectionEditItemsControl.ContainerPrepared += EditItemsControl_ContainerPrepared;
         CustomSectionItemsControl.ContainerPrepared += ItemsControl_ContainerPrepared;
 
         DetachedFromVisualTree += (_, _) => {
-            vm.Dispose();
             CustomSectionEditItemsControl.ContainerPrepared -= EditItemsControl_ContainerPrepared;
             CustomSectionItemsControl.ContainerPrepared -= ItemsControl_ContainerPrepared;
 

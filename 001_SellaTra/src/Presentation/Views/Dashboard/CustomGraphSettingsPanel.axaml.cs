@@ -1,5 +1,7 @@
 using SellaTra.Application.Utilities;
 using SellaTra.Presentation.Models.Dashboard;
+using SellaTra.Presentation.ViewModels.Dashboard;
+using System.Globalization;
 using System;
 using System.Collections;
 
@@ -21,6 +23,14 @@ namespace SellaTra.Presentation.Views.Dashboard;
 
 public partial class CustomGraphSettingsPanel : UserControl
 {
+    /// <summary>
+    /// The tree is built in code; the DataContext is a CustomTabViewModel.
+    /// </summary>
+    public CustomGraphSettingsPanel()
+    {
+        BuildLayout();
+    }
+
     private void BuildLayout()
     {
         // The name "Root" is registered in the name scope created at the end of this method, so
@@ -98,7 +108,7 @@ public partial class CustomGraphSettingsPanel : UserControl
                     new TextBox
                     {
                         [Grid.ColumnProperty] = 1,
-                        [!TextBox.TextProperty] = new Binding("Graph.Settings.Name"),
+                        [!TextBox.TextProperty] = new Binding("SelectedGraph.Configuration.Title"),
                         Classes = { "H6" },
                         Foreground = new ImmutableSolidColorBrush(0xFF424242),
                         VerticalContentAlignment = VerticalAlignment.Center,
@@ -156,22 +166,22 @@ public partial class CustomGraphSettingsPanel : UserControl
                                     // object. Changes are not applied until the header save button
                                     // runs SaveSettingsCommand.
                                     Content = "Advance",
-                                    [!ToggleButton.IsCheckedProperty] = new Binding("Graph.Settings.ShowAdvance"),
+                                    [!ToggleButton.IsCheckedProperty] = new Binding("SelectedGraph.Configuration.ShowAdvanceSegment"),
                                 },
                                 new CheckBox
                                 {
                                     Content = "Ring Building",
-                                    [!ToggleButton.IsCheckedProperty] = new Binding("Graph.Settings.ShowRingBuilding"),
+                                    [!ToggleButton.IsCheckedProperty] = new Binding("SelectedGraph.Configuration.ShowRingBuildingSegment"),
                                 },
                                 new CheckBox
                                 {
                                     Content = "Maintenance",
-                                    [!ToggleButton.IsCheckedProperty] = new Binding("Graph.Settings.ShowMaintenance"),
+                                    [!ToggleButton.IsCheckedProperty] = new Binding("SelectedGraph.Configuration.ShowMaintenanceSegment"),
                                 },
                                 new CheckBox
                                 {
                                     Content = "No Data Analyzed",
-                                    [!ToggleButton.IsCheckedProperty] = new Binding("Graph.Settings.ShowNoDataAnalyzed"),
+                                    [!ToggleButton.IsCheckedProperty] = new Binding("SelectedGraph.Configuration.ShowNoDataAnalyzedSegment"),
                                 },
                             },
                         },
@@ -179,7 +189,7 @@ public partial class CustomGraphSettingsPanel : UserControl
                 },
                 new CheckBox
                 {
-                    [!ToggleButton.IsCheckedProperty] = new Binding("Graph.Settings.ShowDetailInfoInTooltips"),
+                    [!ToggleButton.IsCheckedProperty] = new Binding("SelectedGraph.Configuration.ShowDetailInfo"),
                     Content = "Show detail info in tooltips",
                     FontSize = 12,
                 },
@@ -209,15 +219,15 @@ public partial class CustomGraphSettingsPanel : UserControl
                 {
                     [!StyledElement.ThemeProperty] = new DynamicResourceExtension("CompactComboBoxTheme"),
                     ItemsSource = (IEnumerable?)new EnumValuesExtension { EnumType = typeof(XAxisDisplayMode) }.ProvideValue(null!),
-                    [!SelectingItemsControl.SelectedItemProperty] = new Binding("Graph.Settings.XAxisDisplayMode"),
+                    [!SelectingItemsControl.SelectedItemProperty] = new Binding("SelectedGraph.Configuration.XAxisDisplayMode"),
                     [Grid.ColumnProperty] = 0,
                     [Grid.RowProperty] = 1,
                     Classes = { "input" },
                     HorizontalAlignment = HorizontalAlignment.Stretch,
                 },
-                CreateHint("Time: Display timestamps", "Graph.Settings.XAxisDisplayMode", XAxisDisplayMode.Time),
-                CreateHint("Ring: Display ring numbers", "Graph.Settings.XAxisDisplayMode", XAxisDisplayMode.Ring),
-                CreateHint("Chainage: Display tunnel chainage in meters", "Graph.Settings.XAxisDisplayMode", XAxisDisplayMode.Chainage),
+                CreateHint("Time: Display timestamps", "SelectedGraph.Configuration.XAxisDisplayMode", XAxisDisplayMode.Time),
+                CreateHint("Ring: Display ring numbers", "SelectedGraph.Configuration.XAxisDisplayMode", XAxisDisplayMode.Ring),
+                CreateHint("Chainage: Display tunnel chainage in meters", "SelectedGraph.Configuration.XAxisDisplayMode", XAxisDisplayMode.Chainage),
             },
         };
 
@@ -242,7 +252,7 @@ public partial class CustomGraphSettingsPanel : UserControl
                 },
                 new TextBox
                 {
-                    [!TextBox.TextProperty] = new Binding("Graph.Settings.XAxisCustomName"),
+                    [!TextBox.TextProperty] = new Binding("SelectedGraph.Configuration.XAxisCustomName"),
                     [Grid.ColumnProperty] = 0,
                     [Grid.RowProperty] = 1,
                     Classes = { "input" },
@@ -270,14 +280,14 @@ public partial class CustomGraphSettingsPanel : UserControl
                 {
                     [!StyledElement.ThemeProperty] = new DynamicResourceExtension("CompactComboBoxTheme"),
                     ItemsSource = (IEnumerable?)new EnumValuesExtension { EnumType = typeof(GraphAggregationMode) }.ProvideValue(null!),
-                    [!SelectingItemsControl.SelectedItemProperty] = new Binding("Graph.Settings.AggregationMode"),
+                    [!SelectingItemsControl.SelectedItemProperty] = new Binding("SelectedGraph.Configuration.AggregationMode"),
                     [Grid.ColumnProperty] = 0,
                     [Grid.RowProperty] = 1,
                     Classes = { "input" },
                     HorizontalAlignment = HorizontalAlignment.Stretch,
                 },
-                CreateHint("Auto: Automatically determines optimal aggregation", "Graph.Settings.AggregationMode", GraphAggregationMode.Auto),
-                CreateHint("Time: Aggregate data every N seconds", "Graph.Settings.AggregationMode", GraphAggregationMode.Time),
+                CreateHint("Auto: Automatically determines optimal aggregation", "SelectedGraph.Configuration.AggregationMode", GraphAggregationMode.Auto),
+                CreateHint("Time: Aggregate data every N seconds", "SelectedGraph.Configuration.AggregationMode", GraphAggregationMode.Time),
             },
         };
 
@@ -286,7 +296,7 @@ public partial class CustomGraphSettingsPanel : UserControl
         // works in decimal.
         var intervalUpDown = new NumericUpDown
         {
-            [!NumericUpDown.ValueProperty] = new Binding("Graph.Settings.AggregationIntervalSeconds"),
+            [!NumericUpDown.ValueProperty] = new Binding("SelectedGraph.Configuration.AggregationIntervalSeconds"),
             Height = 20,
             Padding = new Thickness(4, 0, 4, 0),
             MinHeight = 20,
@@ -353,7 +363,7 @@ public partial class CustomGraphSettingsPanel : UserControl
         var aggregationInterval = new Grid
         {
             ColumnDefinitions = new ColumnDefinitions("*,*"),
-            [!Visual.IsVisibleProperty] = new Binding("Graph.Settings.AggregationMode")
+            [!Visual.IsVisibleProperty] = new Binding("SelectedGraph.Configuration.AggregationMode")
             {
                 Converter = ObjectConverters.Equal,
                 ConverterParameter = GraphAggregationMode.Time,
@@ -463,7 +473,7 @@ public partial class CustomGraphSettingsPanel : UserControl
                 },
                 new ItemsControl
                 {
-                    [!ItemsControl.ItemsSourceProperty] = new Binding("Graph.YAxes"),
+                    [!ItemsControl.ItemsSourceProperty] = new Binding("SelectedGraph.YAxes"),
                     ItemTemplate = new FuncDataTemplate<object>((_, _) => BuildYAxisTemplate()),
                 },
             },
@@ -487,7 +497,7 @@ public partial class CustomGraphSettingsPanel : UserControl
                 new ItemsControl
                 {
                     [Grid.RowProperty] = 1,
-                    [!ItemsControl.ItemsSourceProperty] = new Binding("Graph.ReferenceLines"),
+                    [!ItemsControl.ItemsSourceProperty] = new Binding("SelectedGraph.ReferenceLines"),
                     ItemTemplate = new FuncDataTemplate<object>((_, _) => BuildReferenceLineTemplate()),
                 },
                 new Button
@@ -787,6 +797,295 @@ public partial class CustomGraphSettingsPanel : UserControl
             {
                 Converter = ObjectConverters.Equal,
                 ConverterParameter = mode,
+            },
+        };
+    }
+
+    /// <summary>
+    /// Colours offered for reference lines: their default red, then the series palette.
+    /// </summary>
+    private static readonly string[] ReferenceLineColors = new[] { "#FF0000" }.Concat(CustomTabViewModel.Palette).ToArray();
+
+    /// <summary>
+    /// Value times the parameter (a number or numeric text; 1 without one).
+    /// </summary>
+    private static IValueConverter CreateScaleConverter()
+    {
+        return new FuncValueConverter<double, object?, double>((value, parameter) =>
+            value * (parameter == null ? 1d : System.Convert.ToDouble(parameter, CultureInfo.InvariantCulture)));
+    }
+
+    /// <summary>
+    /// True shows "AND" (every word must match), false "OR".
+    /// </summary>
+    private static IValueConverter CreateBoolToAndOrConverter()
+    {
+        return new FuncValueConverter<bool, string>(matchAll => matchAll ? "AND" : "OR");
+    }
+
+    private static IValueConverter CreateNullableDoubleConverter() => new NullableDoubleConverter();
+
+    /// <summary>
+    /// A double? shown as text; empty text means no value. Text that is no number is refused
+    /// (a binding error), so the value keeps its last state.
+    /// </summary>
+    private sealed class NullableDoubleConverter : IValueConverter
+    {
+        public object? Convert(object? value, Type targetType, object? parameter, CultureInfo culture)
+        {
+            return value is double number ? number.ToString(culture) : string.Empty;
+        }
+
+        public object? ConvertBack(object? value, Type targetType, object? parameter, CultureInfo culture)
+        {
+            var text = value as string;
+            if (string.IsNullOrWhiteSpace(text))
+            {
+                return null;
+            }
+
+            return double.TryParse(text, NumberStyles.Float, culture, out var number)
+                ? number
+                : new BindingNotification(new FormatException($"'{text}' is not a number."), BindingErrorType.DataValidationError);
+        }
+    }
+
+    private static TextBlock CreateLabel(string text, int column, int row) => new()
+    {
+        Text = text,
+        [Grid.ColumnProperty] = column,
+        [Grid.RowProperty] = row,
+        Classes = { "textS" },
+        Foreground = new ImmutableSolidColorBrush(0xFF616161),
+        VerticalAlignment = VerticalAlignment.Center,
+    };
+
+    private static ComboBox CreateColorComboBox(IEnumerable colors, string path) => new()
+    {
+        ItemsSource = colors,
+        [!SelectingItemsControl.SelectedItemProperty] = new Binding(path),
+        Classes = { "input" },
+        MinWidth = 52,
+        ItemTemplate = new FuncDataTemplate<string>((hex, _) => new Border
+        {
+            Width = 14,
+            Height = 14,
+            CornerRadius = new CornerRadius(2),
+            Background = Color.TryParse(hex, out var color) ? new ImmutableSolidColorBrush(color) : null,
+        }),
+    };
+
+    /// <summary>
+    /// One Y axis (AxisConfiguration): name and optional min/max limits; an empty name keeps the
+    /// units of its tags.
+    /// </summary>
+    private Control BuildYAxisTemplate()
+    {
+        var nullableDoubleConverter = (IValueConverter)Resources["NullableDoubleConverter"]!;
+        return new Border
+        {
+            Background = new ImmutableSolidColorBrush(0xFFFFFFFF),
+            CornerRadius = new CornerRadius(4),
+            Padding = new Thickness(8),
+            Margin = new Thickness(0, 0, 0, 8),
+            BorderBrush = new ImmutableSolidColorBrush(0xFFE0E0E0),
+            BorderThickness = new Thickness(1),
+            Child = new Grid
+            {
+                ColumnDefinitions = new ColumnDefinitions("Auto,*"),
+                RowDefinitions = new RowDefinitions("Auto,Auto,Auto,Auto"),
+                ColumnSpacing = 6,
+                RowSpacing = 4,
+                Children =
+                {
+                    new TextBlock
+                    {
+                        [!TextBlock.TextProperty] = new Binding("DisplayName"),
+                        [Grid.ColumnSpanProperty] = 2,
+                        Classes = { "H6" },
+                    },
+                    CreateLabel("Name", 0, 1),
+                    new TextBox
+                    {
+                        [!TextBox.TextProperty] = new Binding("CustomName"),
+                        [Grid.ColumnProperty] = 1,
+                        [Grid.RowProperty] = 1,
+                        Watermark = "Units of the tags",
+                        Classes = { "input" },
+                    },
+                    CreateLabel("Min", 0, 2),
+                    new TextBox
+                    {
+                        [!TextBox.TextProperty] = new Binding("MinLimit") { Converter = nullableDoubleConverter },
+                        [Grid.ColumnProperty] = 1,
+                        [Grid.RowProperty] = 2,
+                        Watermark = "Auto",
+                        Classes = { "input" },
+                    },
+                    CreateLabel("Max", 0, 3),
+                    new TextBox
+                    {
+                        [!TextBox.TextProperty] = new Binding("MaxLimit") { Converter = nullableDoubleConverter },
+                        [Grid.ColumnProperty] = 1,
+                        [Grid.RowProperty] = 3,
+                        Watermark = "Auto",
+                        Classes = { "input" },
+                    },
+                },
+            },
+        };
+    }
+
+    /// <summary>
+    /// One reference line (ReferenceLineSettings): shown or not, label, value, axis, colour, remove.
+    /// </summary>
+    private Control BuildReferenceLineTemplate()
+    {
+        return new Border
+        {
+            Background = new ImmutableSolidColorBrush(0xFFFFFFFF),
+            CornerRadius = new CornerRadius(4),
+            Padding = new Thickness(8),
+            Margin = new Thickness(0, 0, 0, 6),
+            BorderBrush = new ImmutableSolidColorBrush(0xFFE0E0E0),
+            BorderThickness = new Thickness(1),
+            Child = new Grid
+            {
+                ColumnDefinitions = new ColumnDefinitions("Auto,*,Auto"),
+                RowDefinitions = new RowDefinitions("Auto,Auto,Auto"),
+                ColumnSpacing = 6,
+                RowSpacing = 4,
+                Children =
+                {
+                    new CheckBox
+                    {
+                        [!ToggleButton.IsCheckedProperty] = new Binding("IsEnabled"),
+                        [ToolTip.TipProperty] = "Show this line",
+                    },
+                    new TextBox
+                    {
+                        [!TextBox.TextProperty] = new Binding("Label"),
+                        [Grid.ColumnProperty] = 1,
+                        Watermark = "Label",
+                        Classes = { "input" },
+                    },
+                    new Button
+                    {
+                        Content = "✕",
+                        [Grid.ColumnProperty] = 2,
+                        Padding = new Thickness(6, 0, 6, 0),
+                        Classes = { "textS" },
+                        [!Button.CommandProperty] = new Binding("DataContext.SelectedGraph.RemoveReferenceLineCommand")
+                        {
+                            RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(CustomGraphSettingsPanel) },
+                        },
+                        [!Button.CommandParameterProperty] = new Binding("."),
+                        [ToolTip.TipProperty] = "Remove reference line",
+                    },
+                    CreateLabel("Value", 0, 1),
+                    new TextBox
+                    {
+                        [!TextBox.TextProperty] = new Binding("Value"),
+                        [Grid.ColumnProperty] = 1,
+                        [Grid.ColumnSpanProperty] = 2,
+                        [Grid.RowProperty] = 1,
+                        Classes = { "input" },
+                    },
+                    CreateLabel("Axis", 0, 2),
+                    new StackPanel
+                    {
+                        [Grid.ColumnProperty] = 1,
+                        [Grid.ColumnSpanProperty] = 2,
+                        [Grid.RowProperty] = 2,
+                        Orientation = Orientation.Horizontal,
+                        Spacing = 6,
+                        Children =
+                        {
+                            new ComboBox
+                            {
+                                ItemsSource = ReferenceLineSettings.AvailableAxesStatic,
+                                [!SelectingItemsControl.SelectedItemProperty] = new Binding("Axis"),
+                                Classes = { "input" },
+                                MinWidth = 70,
+                            },
+                            CreateColorComboBox(ReferenceLineColors, "StrokeColor"),
+                        },
+                    },
+                },
+            },
+        };
+    }
+
+    private static Panel BuildDataPointsItemsPanel() => new StackPanel();
+
+    /// <summary>
+    /// One data point (SelectablePlcDataTag): ticked or not, name, description, id and unit, its
+    /// axis and its colour.
+    /// </summary>
+    private static Control BuildDataPointTemplate()
+    {
+        return new Border
+        {
+            Background = new ImmutableSolidColorBrush(0xFFF7F7F7),
+            CornerRadius = new CornerRadius(4),
+            Padding = new Thickness(6, 4, 6, 4),
+            Child = new Grid
+            {
+                ColumnDefinitions = new ColumnDefinitions("Auto,*,Auto,Auto"),
+                ColumnSpacing = 6,
+                Children =
+                {
+                    new CheckBox
+                    {
+                        [!ToggleButton.IsCheckedProperty] = new Binding("IsSelected"),
+                        VerticalAlignment = VerticalAlignment.Center,
+                    },
+                    new StackPanel
+                    {
+                        [Grid.ColumnProperty] = 1,
+                        Children =
+                        {
+                            new TextBlock
+                            {
+                                [!TextBlock.TextProperty] = new Binding("TagDesc"),
+                                Classes = { "textS" },
+                                FontWeight = FontWeight.SemiBold,
+                                TextTrimming = TextTrimming.CharacterEllipsis,
+                            },
+                            new TextBlock
+                            {
+                                Classes = { "textS" },
+                                Foreground = new ImmutableSolidColorBrush(0xFF757575),
+                                TextTrimming = TextTrimming.CharacterEllipsis,
+                                Inlines = new InlineCollection
+                                {
+                                    new Run { [!Run.TextProperty] = new Binding("TagID") },
+                                    new Run { Text = " · " },
+                                    new Run { [!Run.TextProperty] = new Binding("TagName") },
+                                    new Run { Text = " · " },
+                                    new Run { [!Run.TextProperty] = new Binding("TagUnit") },
+                                },
+                            },
+                        },
+                    },
+                    new ComboBox
+                    {
+                        [Grid.ColumnProperty] = 2,
+                        ItemsSource = ReferenceLineSettings.AvailableAxesStatic,
+                        [!SelectingItemsControl.SelectedItemProperty] = new Binding("SelectedAxisId"),
+                        [!Visual.IsVisibleProperty] = new Binding("IsSelected"),
+                        Classes = { "input" },
+                        MinWidth = 64,
+                        VerticalAlignment = VerticalAlignment.Center,
+                    },
+                    new Border
+                    {
+                        [Grid.ColumnProperty] = 3,
+                        [!Visual.IsVisibleProperty] = new Binding("IsSelected"),
+                        VerticalAlignment = VerticalAlignment.Center,
+                        Child = CreateColorComboBox(CustomTabViewModel.Palette, "SelectedColor"),
+                    },
+                },
             },
         };
     }

@@ -7,6 +7,7 @@ using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Data.Converters;
+using Avalonia.Input;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Media;
@@ -34,6 +35,14 @@ namespace SellaTra.Presentation.Views.Dashboard
         private IValueConverter _scaleConverter;
 
         internal ScrollViewer TabsScrollViewer;
+
+        /// <summary>
+        /// The view is built in code (no markup); its DataContext is the DashboardViewModel.
+        /// </summary>
+        public DashboardView()
+        {
+            InitializeComponent();
+        }
 
         /// <summary>
         /// Builds the whole visual tree in code; converters are stored before any binding helper
@@ -149,9 +158,9 @@ namespace SellaTra.Presentation.Views.Dashboard
             // The 60x60 image is scaled from its source bitmap; high-quality interpolation keeps
             // it sharp when rotated.
             RenderOptions.SetBitmapInterpolationMode(logo, BitmapInterpolationMode.HighQuality);
-            // The angle is bound with the logo as anchor, since a RotateTransform is not part of
-            // the visual tree and cannot find a DataContext by itself.
-            rotation.Bind(RotateTransform.AngleProperty, new Binding("LogoRotationAngle"), logo);
+            // The angle is bound through the logo's DataContext, since a RotateTransform is not part
+            // of the visual tree and cannot find a DataContext by itself.
+            rotation.Bind(RotateTransform.AngleProperty, new Binding("DataContext.LogoRotationAngle") { Source = logo });
 
             var caption = new TextBlock
             {
@@ -186,7 +195,7 @@ namespace SellaTra.Presentation.Views.Dashboard
             };
             // Input is disabled while filters update, and the overlay bound to the same flag
             // covers the grid; both must follow one property to stay in step.
-            filterGrid.Bind(InputElement.IsEnabledProperty, new Binding("!IsUpdatingFilters"));
+            filterGrid.Bind(InputElement.IsEnabledProperty, new Binding("!IsFilterLoading"));
             filterGrid.Styles.Add(BuildFilterInputStyle());
 
             var title = Place(new TextBlock { FontSize = 18, FontWeight = FontWeight.Bold }, 0, 0);
@@ -194,7 +203,7 @@ namespace SellaTra.Presentation.Views.Dashboard
             filterGrid.Children.Add(title);
 
             // The fixed 26-wide middle column holds the refresh button between the FROM and TO
-            // labels; both arrow buttons send their parameter to the same NavigatePeriodCommand.
+            // labels; both arrow buttons send their parameter to the same NavigateDateCommand.
             var navigation = Place(new Grid { ColumnDefinitions = new ColumnDefinitions("Auto,*,26,*,Auto") }, 0, 1);
             Grid.SetColumnSpan(navigation, 2);
             navigation.Children.Add(NavigationButton("◀", "previous", 0));
@@ -219,23 +228,23 @@ namespace SellaTra.Presentation.Views.Dashboard
                 Padding = new Thickness(4, 0, 4, 0),
                 DisplayMemberBinding = new Binding("DisplayName")
             }, 2, 0);
-            presets.Bind(ItemsControl.ItemsSourceProperty, new Binding("PeriodPresets"));
-            presets.Bind(ComboBox.SelectedItemProperty, new Binding("SelectedPeriodPreset"));
+            presets.Bind(ItemsControl.ItemsSourceProperty, new Binding("Shifts"));
+            presets.Bind(ComboBox.SelectedItemProperty, new Binding("SelectedShift"));
             filterGrid.Children.Add(presets);
 
             filterGrid.Children.Add(TimeInput(1, "FromTime"));
             filterGrid.Children.Add(TimeInput(2, "ToTime"));
-            filterGrid.Children.Add(TotalPanel(2, "TotalTime", true, "TotalTimeUnit", true));
+            filterGrid.Children.Add(TotalPanel(2, "TotalHoursValue", true, "TotalHoursUnit", true));
 
             filterGrid.Children.Add(BoldLabel("RINGS", 3, 0, false));
-            filterGrid.Children.Add(RangeInput(3, 1, "RingFrom", false));
-            filterGrid.Children.Add(RangeInput(3, 2, "RingTo", false));
-            filterGrid.Children.Add(TotalPanel(3, "TotalRings", false, "RingsUnit", true));
+            filterGrid.Children.Add(RangeInput(3, 1, "FromRings", false));
+            filterGrid.Children.Add(RangeInput(3, 2, "ToRings", false));
+            filterGrid.Children.Add(TotalPanel(3, "TotalRingsValue", false, "TotalRingsUnit", true));
 
             filterGrid.Children.Add(BoldLabel("CHAINAGE", 4, 0, false));
-            filterGrid.Children.Add(RangeInput(4, 1, "ChainageFrom", true));
-            filterGrid.Children.Add(RangeInput(4, 2, "ChainageTo", true));
-            filterGrid.Children.Add(TotalPanel(4, "TotalChainage", true, "ChainageUnit", false));
+            filterGrid.Children.Add(RangeInput(4, 1, "FromChainage", true));
+            filterGrid.Children.Add(RangeInput(4, 2, "ToChainage", true));
+            filterGrid.Children.Add(TotalPanel(4, "TotalMetersValue", true, "TotalMetersUnit", false));
 
             var updatingText = new TextBlock
             {
@@ -266,7 +275,7 @@ namespace SellaTra.Presentation.Views.Dashboard
                     }
                 }
             };
-            updatingOverlay.Bind(Visual.IsVisibleProperty, new Binding("IsUpdatingFilters"));
+            updatingOverlay.Bind(Visual.IsVisibleProperty, new Binding("IsFilterLoading"));
 
             var filterBorder = new Border
             {
@@ -364,7 +373,7 @@ namespace SellaTra.Presentation.Views.Dashboard
             };
             button.Classes.Add("textL");
             Grid.SetColumn(button, column);
-            button.Bind(Button.CommandProperty, new Binding("NavigatePeriodCommand"));
+            button.Bind(Button.CommandProperty, new Binding("NavigateDateCommand"));
             return button;
         }
 
@@ -387,7 +396,7 @@ namespace SellaTra.Presentation.Views.Dashboard
             };
             Grid.SetColumn(button, 2);
             ToolTip.SetTip(button, "Refresh Data");
-            button.Bind(Button.CommandProperty, new Binding("RefreshCommand"));
+            button.Bind(Button.CommandProperty, new Binding("RefreshDataCommand"));
             return button;
         }
 
@@ -424,7 +433,7 @@ namespace SellaTra.Presentation.Views.Dashboard
             // decimal place, for example 1234.5; ring inputs keep the default format.
             if (chainage)
             {
-                input.Bind(NumericUpDown.NumberFormatProperty, new Binding("ChainageNumberFormat"));
+                input.Bind(NumericUpDown.NumberFormatProperty, new Binding("NumberFormat"));
                 input.FormatString = "F1";
             }
             return input;
@@ -473,9 +482,9 @@ namespace SellaTra.Presentation.Views.Dashboard
             addButton.Classes.Add("Medium");
             addButton.Classes.Add("Green");
             addButton.Classes.Add("Icon");
-            addButton.Bind(Button.CommandProperty, new Binding("AddTabCommand"));
-            addButton.Bind(Visual.IsVisibleProperty, new Binding("CanAddTab"));
-            addButton.Bind(ToolTip.TipProperty, new Binding("AddTabToolTip"));
+            addButton.Bind(Button.CommandProperty, new Binding("ShowAddCustomTabDialogCommand"));
+            addButton.Bind(Visual.IsVisibleProperty, new Binding("CanUseCustomTabs"));
+            addButton.Bind(ToolTip.TipProperty, new Binding("AddCustomPageTooltipText"));
 
             var toolbar = new StackPanel
             {
@@ -543,7 +552,7 @@ namespace SellaTra.Presentation.Views.Dashboard
             // averages are hidden, so the header and content keep the same width either way; the
             // two visibility bindings are exact opposites.
             spacer.Bind(Layoutable.WidthProperty, WindowSizeBinding("Width", "0.25"));
-            spacer.Bind(Visual.IsVisibleProperty, new Binding("!ShowAverages"));
+            spacer.Bind(Visual.IsVisibleProperty, new Binding("!IsSidebarVisible"));
             return spacer;
         }
 
@@ -577,7 +586,7 @@ namespace SellaTra.Presentation.Views.Dashboard
                 ItemsPanel = CreateAverageValuesItemsPanel(),
                 ItemTemplate = CreateAverageValueItemTemplate()
             };
-            averages.Bind(ItemsControl.ItemsSourceProperty, new Binding("AverageValues"));
+            averages.Bind(ItemsControl.ItemsSourceProperty, new Binding("NonSeparatorItems"));
             // Passes 3 to SeparatorBehavior as its separator interval for the average values list.
             SeparatorBehavior.SetSeparatorInterval(averages, 3);
 
@@ -600,12 +609,12 @@ namespace SellaTra.Presentation.Views.Dashboard
             };
             // The averages grid and sideContent bind to opposite values of ShowSideContent, so
             // exactly one of them is visible in row 0.
-            averagesGrid.Bind(Visual.IsVisibleProperty, new Binding("!ShowSideContent"));
+            averagesGrid.Bind(Visual.IsVisibleProperty, new Binding("!ShowCustomGraphSidebarContent"));
 
             var sideContent = new ContentControl { Margin = new Thickness(0, 0, 0, 10) };
             Grid.SetRow(sideContent, 0);
-            sideContent.Bind(ContentControl.ContentProperty, new Binding("SideContent"));
-            sideContent.Bind(Visual.IsVisibleProperty, new Binding("ShowSideContent"));
+            sideContent.Bind(ContentControl.ContentProperty, new Binding("SidebarContent"));
+            sideContent.Bind(Visual.IsVisibleProperty, new Binding("ShowCustomGraphSidebarContent"));
 
             var loadingOverlay = BuildLoadingOverlay("Loading...", TransparentWhite);
             loadingOverlay.CornerRadius = new CornerRadius(10);
@@ -617,8 +626,8 @@ namespace SellaTra.Presentation.Views.Dashboard
                 Converter = BoolConverters.And,
                 Bindings =
                 {
-                    new Binding("IsLoadingAverages"),
-                    new Binding("!ShowSideContent")
+                    new Binding("IsDataLoading"),
+                    new Binding("!ShowCustomGraphSidebarContent")
                 }
             });
 
@@ -634,24 +643,24 @@ namespace SellaTra.Presentation.Views.Dashboard
             // Spans all three main rows, so the side panel runs past the header row down through
             // the bottom spacer.
             Grid.SetRowSpan(sidePanel, 3);
-            sidePanel.Bind(Border.BackgroundProperty, new Binding("SidePanelBackground"));
+            sidePanel.Bind(Border.BackgroundProperty, new Binding("SidebarBackgroundColor"));
             // With the spacer above, column 1 always holds exactly one visible element of the
             // window's quarter width.
             sidePanel.Bind(Layoutable.WidthProperty, WindowSizeBinding("Width", "0.25"));
-            sidePanel.Bind(Visual.IsVisibleProperty, new Binding("ShowAverages"));
+            sidePanel.Bind(Visual.IsVisibleProperty, new Binding("IsSidebarVisible"));
             return sidePanel;
         }
 
         private Control BuildContent()
         {
             var page = new ContentControl();
-            page.Bind(ContentControl.ContentProperty, new Binding("CurrentPage"));
+            page.Bind(ContentControl.ContentProperty, new Binding("CurrentPageContent"));
             // The page is hidden, not just covered, while loading, so the half-transparent overlay
             // does not show stale content underneath.
-            page.Bind(Visual.IsVisibleProperty, new Binding("!IsPageLoading"));
+            page.Bind(Visual.IsVisibleProperty, new Binding("!IsPageContentLoading"));
 
             var loadingOverlay = BuildLoadingOverlay("Loading Page...", new ImmutableSolidColorBrush(0xCCECF0F1));
-            loadingOverlay.Bind(Visual.IsVisibleProperty, new Binding("IsPageLoading"));
+            loadingOverlay.Bind(Visual.IsVisibleProperty, new Binding("IsPageContentLoading"));
 
             var content = Place(new Border
             {
@@ -659,7 +668,7 @@ namespace SellaTra.Presentation.Views.Dashboard
                 Child = new Grid { Children = { page, loadingOverlay } }
             }, 1, 0);
             // As with the header, the span is bound so the page can fill the side column.
-            content.Bind(Grid.ColumnSpanProperty, new Binding("ContentColumnSpan"));
+            content.Bind(Grid.ColumnSpanProperty, new Binding("MainContentColumnSpan"));
             return content;
         }
 
@@ -706,6 +715,136 @@ namespace SellaTra.Presentation.Views.Dashboard
             Grid.SetRow(spacer, row);
             spacer.Bind(Layoutable.HeightProperty, WindowSizeBinding("Height", "0.07"));
             return spacer;
+        }
+
+        private static ITemplate<Panel?> CreateTabsItemsPanel()
+        {
+            return new FuncTemplate<Panel?>(() => new WrapPanel
+            {
+                Orientation = Orientation.Horizontal,
+                ItemSpacing = 5,
+                LineSpacing = 5
+            });
+        }
+
+        /// <summary>
+        /// A built-in tab: a button showing the header that selects its page; the selected tab
+        /// carries the "selected" class.
+        /// </summary>
+        private static IDataTemplate CreateTabItemTemplate()
+        {
+            return new FuncDataTemplate<object>((_, _) => CreateTabButton());
+        }
+
+        private static ITemplate<Panel?> CreateCustomTabsItemsPanel()
+        {
+            return new FuncTemplate<Panel?>(() => new WrapPanel
+            {
+                Orientation = Orientation.Horizontal,
+                ItemSpacing = 5,
+                LineSpacing = 5
+            });
+        }
+
+        /// <summary>
+        /// A user-made tab: the same button, with a context menu to rename, duplicate, share or
+        /// delete the page; each entry passes the tab item to its command.
+        /// </summary>
+        private static IDataTemplate CreateCustomTabItemTemplate()
+        {
+            return new FuncDataTemplate<object>((_, _) =>
+            {
+                var button = CreateTabButton();
+                button.ContextMenu = new ContextMenu
+                {
+                    Items =
+                    {
+                        CreateTabMenuItem("RenameMenuText", "RenameCommand", MaterialIconKind.Pencil),
+                        CreateTabMenuItem("DuplicateMenuText", "DuplicateCommand", MaterialIconKind.ContentCopy),
+                        CreateTabMenuItem("ShareMenuText", "ShareCommand", MaterialIconKind.ShareVariant),
+                        CreateTabMenuItem("DeleteMenuText", "DeleteCommand", MaterialIconKind.Delete)
+                    }
+                };
+                return button;
+            });
+        }
+
+        private static Button CreateTabButton()
+        {
+            var button = new Button
+            {
+                MinHeight = 26,
+                Padding = new Thickness(12, 2, 12, 2),
+                VerticalContentAlignment = VerticalAlignment.Center
+            };
+            button.Classes.Add("standard");
+            button.Classes.Add("medium");
+            button.Classes.Add("gray");
+            button.Bind(ContentControl.ContentProperty, new Binding("Header"));
+            button.Bind(Button.CommandProperty, new Binding("SelectTabCommand"));
+            button.Bind(Button.CommandParameterProperty, new Binding("."));
+            button.BindClass("selected", new Binding("IsSelected"), null!);
+            return button;
+        }
+
+        private static MenuItem CreateTabMenuItem(string headerPath, string commandPath, MaterialIconKind icon)
+        {
+            var item = new MenuItem
+            {
+                Icon = new MaterialIcon { Kind = icon, Width = 16, Height = 16 }
+            };
+            item.Bind(HeaderedSelectingItemsControl.HeaderProperty, new Binding(headerPath));
+            item.Bind(MenuItem.CommandProperty, new Binding(commandPath));
+            item.Bind(MenuItem.CommandParameterProperty, new Binding("."));
+            return item;
+        }
+
+        private static ITemplate<Panel?> CreateAverageValuesItemsPanel()
+        {
+            return new FuncTemplate<Panel?>(() => new StackPanel
+            {
+                Orientation = Orientation.Vertical,
+                Spacing = 8
+            });
+        }
+
+        /// <summary>
+        /// One average value: its icon, the name with unit, and the value text below it.
+        /// </summary>
+        private IDataTemplate CreateAverageValueItemTemplate()
+        {
+            return new FuncDataTemplate<object>((_, _) =>
+            {
+                var icon = new Image
+                {
+                    Width = 40,
+                    Height = 40,
+                    Margin = new Thickness(0, 0, 12, 0),
+                    VerticalAlignment = VerticalAlignment.Center
+                };
+                icon.Bind(Image.SourceProperty, new Binding("ImageSource")
+                {
+                    Converter = (IValueConverter)Resources["StringToBitmapConverter"]!
+                });
+
+                var name = new TextBlock { Foreground = Black, TextWrapping = TextWrapping.Wrap };
+                name.Classes.Add("textM");
+                name.Bind(TextBlock.TextProperty, new Binding("TagNameDisplay"));
+
+                var value = new TextBlock { Foreground = Black };
+                value.Classes.Add("H2");
+                value.Bind(TextBlock.TextProperty, new Binding("BotText"));
+
+                var texts = new StackPanel { VerticalAlignment = VerticalAlignment.Center, Children = { name, value } };
+                Grid.SetColumn(texts, 1);
+
+                return new Grid
+                {
+                    ColumnDefinitions = new ColumnDefinitions("Auto,*"),
+                    Margin = new Thickness(20, 0, 20, 0),
+                    Children = { icon, texts }
+                };
+            });
         }
     }
 }

@@ -1,0 +1,18 @@
+using Avalonia;
+using Avalonia.Headless;
+using Avalonia.Themes.Fluent;
+
+[assembly: AvaloniaTestApplication(typeof(SellaTra.Tests.HeadlessTestApp))]
+
+namespace SellaTra.Tests;
+
+/// <summary>
+/// The application that [AvaloniaFact] tests run in: the Fluent theme on the headless platform.
+/// </summary>
+public class HeadlessTestApp : Avalonia.Application
+{
+    public override void Initialize() => Styles.Add(new FluentTheme());
+
+    public static AppBuilder BuildAvaloniaApp() =>
+        AppBuilder.Configure<HeadlessTestApp>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
+}

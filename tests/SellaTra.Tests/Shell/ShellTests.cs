@@ -1,0 +1,160 @@
+using Avalonia.Threading;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using SellaTra.Application.Services;
+using SellaTra.Application.Services.Interfaces;
+using SellaTra.Presentation.Models.Localization;
+using SellaTra.Presentation.ViewModels;
+using SellaTra.Presentation.ViewModels.Admin;
+using SellaTra.Presentation.ViewModels.Shared;
+
+namespace SellaTra.Tests.Shell;
+
+/// <summary>
+/// The shell as App joins it (App.ConfigureServices, one session scope), against the backend stand-in; no window,
+/// so work posted to the dispatcher runs while waiting.
+/// </summary>
+[Collection(UserStateFileCollection.Name)]
+public class ShellTests : IClassFixture<BackendFixture>, IDisposable
+{
+    private readonly BackendFixture _backend;
+    private readonly UserStateFile _userState = new();
+    private readonly string _tokenFile = Path.Combine(Path.GetTempPath(), $"shell-signin-{Guid.NewGuid():N}.txt");
+
+    public ShellTests(BackendFixture backend)
+    {
+        _backend = backend;
+        _userState.Delete();
+    }
+
+    private ServiceProvider BuildApp()
+    {
+        var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
+        {
+            ["ApiBaseUrl"] = _backend.BaseAddress.ToString(),
+            ["SignIn:Account"] = "operator@example.com",
+            ["SignIn:TokenFile"] = _tokenFile
+        }).Build();
+        var services = new ServiceCollection();
+        App.ConfigureServices(services, configuration, "Test");
+        return services.BuildServiceProvider();
+    }
+
+    private static async Task<MainViewModel> StartShellAsync(IServiceProvider session)
+    {
+        var main = session.GetRequiredService<MainViewModel>();
+        await WaitUntilAsync(() => main.Items.Count == 6);
+        return main;
+    }
+
+    [Fact]
+    public async Task ContainerResolvesTheShellAndEveryMenuTarget()
+    {
+        using var app = BuildApp();
+        using var session = app.CreateScope();
+        var main = await StartShellAsync(session.ServiceProvider);
+
+        var targets = main.Items.Concat(main.Items.SelectMany(i => i.Children)).Select(i => i.ModelType)
+            .Append(typeof(AdminDashboardViewModel));
+        foreach (var target in targets)
+            Assert.IsAssignableFrom<ViewModelBase>(session.ServiceProvider.GetRequiredService(target));
+        Assert.IsType<StartPageViewModel>(main.CurrentViewModel);
+    }
+
+    [Fact]
+    public async Task SigningInFromTheStatusBarEnablesTheMenu()
+    {
+        using var app = BuildApp();
+        using var session = app.CreateScope();
+        var main = await StartShellAsync(session.ServiceProvider);
+        var pages = main.Items.Where(i => i.ModelType != typeof(StartPageViewModel)).ToList();
+        Assert.All(pages, item => Assert.False(item.IsEnabled));
+
+        await main.StatusBarViewModel.UserCommand.ExecuteAsync(null);
+
+        await WaitUntilAsync(() => pages.All(item => item.IsEnabled));
+        Assert.True(app.GetRequiredService<AuthenticationStateManager>().CanLoadData);
+        Assert.Equal("Site Operator", main.StartPageViewmodel.CurrentUser?.DisplayName);
+    }
+
+    [Fact]
+    public async Task ChoosingALanguageInTheSettingsReTextsTheMenu()
+    {
+        using var app = BuildApp();
+        using var session = app.CreateScope();
+        var main = await StartShellAsync(session.ServiceProvider);
+        Assert.Contains(main.Items, item => item.Label == "Maintenance");
+
+        main.SettingsViewModel.SelectedLanguage = SupportedLanguage.De;
+
+        Assert.Contains(main.Items, item => item.Label == "Wartung");
+        Assert.Equal("Checkliste", main.Items.Single(i => i.HasChildren).Children[0].Label);
+    }
+
+    [Fact]
+    public async Task SavedSettingsAreReadAndAppliedAtTheNextStart()
+    {
+        using (var app = BuildApp())
+        using (var session = app.CreateScope())
+        {
+            var settings = session.ServiceProvider.GetRequiredService<SettingsPageViewModel>();
+            await settings.LoadTask;
+            settings.SelectedTheme = "Dark";
+            settings.SelectedLanguage = SupportedLanguage.It;
+            settings.SelectedDecimalSeparator = settings.DecimalSeparators.Last();
+            settings.ApiPath = "not an address";
+            await settings.SaveSettingsCommand.ExecuteAsync(null);
+        }
+
+        using (var app = BuildApp())
+        using (var session = app.CreateScope())
+        {
+            var main = session.ServiceProvider.GetRequiredService<MainViewModel>();
+            var settings = main.SettingsViewModel;
+            await settings.LoadTask;
+            await WaitUntilAsync(() => main.Items.Any(item => item.Label == "Manutenzione"));
+            await Task.Delay(200);
+            Assert.Equal(6, main.Items.Count);
+            Assert.Equal("Dark", settings.SelectedTheme);
+            Assert.Equal(SupportedLanguage.It, app.GetRequiredService<ILanguageService>().CurrentLanguage);
+            Assert.Equal(settings.DecimalSeparators.Last(), settings.SelectedDecimalSeparator);
+            Assert.Null(settings.ApiPath);
+        }
+    }
+
+    [Fact]
+    public async Task TheMachineChosenOnTheStartPageBecomesTheSelectedMachine()
+    {
+        using var app = BuildApp();
+        using var session = app.CreateScope();
+        var main = await StartShellAsync(session.ServiceProvider);
+        await main.StatusBarViewModel.UserCommand.ExecuteAsync(null);
+        var start = main.StartPageViewmodel;
+        await WaitUntilAsync(() => start.Machines.Count == 2 && start.SelectedMachine?.Code == "TBM-01");
+
+        start.SelectedMachine = start.Machines.Single(m => m.Code == "TBM-02");
+        await start.MachineSelectionChangedCommand.ExecuteAsync(null);
+
+        var context = app.GetRequiredService<IProjectMachineContext>();
+        Assert.Equal("TBM-02", context.SelectedMachineCode);
+        Assert.Equal(context.SelectedMachineApiId, (await app.GetRequiredService<IConfigurationService>().GetUserStateAsync()).UserPreferences.SelectedMachineApiId);
+    }
+
+    /// <summary>Waits until the condition holds, running the work posted to Avalonia's dispatcher meanwhile.</summary>
+    private static async Task WaitUntilAsync(Func<bool> condition, int seconds = 20)
+    {
+        var deadline = DateTime.UtcNow.AddSeconds(seconds);
+        while (!condition())
+        {
+            Assert.True(DateTime.UtcNow < deadline, "timed out");
+            if (Dispatcher.UIThread.CheckAccess()) Dispatcher.UIThread.RunJobs();
+            await Task.Delay(50);
+        }
+    }
+
+    public void Dispose()
+    {
+        File.Delete(_tokenFile);
+        _userState.Delete();
+    }
+}
