@@ -1,7 +1,7 @@
 // Stand-in for the client's HTTP backend: the signed-in user (from the bearer token, see Caller), the user's
-// projects and their machines, project features and machine disabled features, a machine's tag lists, and the
-// live status of a machine (mode, ring, chainage, stroke, advance, PLC connection, last data, cutter-head
-// rotation angle), computed from the simulation at the current time.
+// projects and their machines, project features (less those denied to the caller) and machine disabled features,
+// a machine's tag lists, and the live status of a machine (mode, ring, chainage, stroke, advance, PLC connection,
+// last data, cutter-head rotation angle), computed from the simulation at the current time.
 using StubBackend.State;
 
 namespace StubBackend.Endpoints;
@@ -39,12 +39,13 @@ public static class UserMachineEndpoints
             }
         });
 
-        app.MapGet("api/projects/{projectId:int}/features", (int projectId, BackendState state) =>
+        app.MapGet("api/projects/{projectId:int}/features", (int projectId, HttpContext context, BackendState state) =>
         {
             lock (state.Sync)
             {
+                var denied = Caller.User(context, state).DeniedFeatures.GetValueOrDefault(projectId) ?? [];
                 return state.Projects.FirstOrDefault(p => p.Id == projectId) is { } project
-                    ? Results.Ok(project.Features.ToList())
+                    ? Results.Ok(project.Features.Except(denied, StringComparer.OrdinalIgnoreCase).ToList())
                     : Results.NotFound();
             }
         });

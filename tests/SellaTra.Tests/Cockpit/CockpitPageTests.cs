@@ -16,7 +16,9 @@ namespace SellaTra.Tests.Cockpit;
 /// <summary>
 /// The Cockpit page against the backend stand-in, joined as the app registers it (the page and the
 /// custom page provider in a session scope), for TBM-01 of P100, refreshing every 0.2 s.
+/// Runs alone (no other test touches Avalonia meanwhile).
 /// </summary>
+[Collection(SellaTra.Tests.Dashboard.UiThread.Collection)]
 public class CockpitPageTests : IClassFixture<BackendFixture>
 {
     private const string MachineCode = "TBM-01";

@@ -166,12 +166,9 @@ public class MaintenanceChecklistTests : IClassFixture<BackendFixture>
     public async Task ConfirmedPullForwardShowsTheTaskInTodayAndReloadsThePreview()
     {
         var page = await OpenAsync();
-        // The weekly task is already on Monday's list; then the monthly one is pulled forward.
-        MaintenanceMonthlyPreviewItemViewModel item;
-        if (page.WeeklyPreview.AllTasks.FirstOrDefault(t => t.CanPullForward) is { } weekly)
-            await page.WeeklyPreview.PullForwardCommand.ExecuteAsync(item = weekly);
-        else
-            await page.MonthlyPreview.PullForwardCommand.ExecuteAsync(item = page.MonthlyPreview.AllTasks.First(t => t.CanPullForward));
+        // Of the two weekly schedules (Monday, Thursday) one at least is not on today's list.
+        var item = page.WeeklyPreview.AllTasks.First(t => t.CanPullForward);
+        await page.WeeklyPreview.PullForwardCommand.ExecuteAsync(item);
 
         Assert.Contains(page.Today.AllTasks, t => t.Definition.Id == item.TaskDefinitionId);
         var reloaded = page.WeeklyPreview.AllTasks.Concat(page.MonthlyPreview.AllTasks).Single(t => t.ScheduleId == item.ScheduleId);

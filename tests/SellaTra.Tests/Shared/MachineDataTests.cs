@@ -36,6 +36,10 @@ public class MachineDataTests : IClassFixture<BackendFixture>
         var maintenance = await service.GetAvailabilityAsync(ApplicationFeature.Maintenance);
         Assert.False(maintenance.IsEnabled);
         Assert.Contains(project.Name, maintenance.DisabledReason);
+
+        // A request without a token acts as the seed's first user; a denial shows at the next query.
+        _backend.State.Users[0].DeniedFeatures[project.Id] = ["Diagnosis"];
+        Assert.False((await service.GetAvailabilityAsync(ApplicationFeature.Diagnosis)).IsEnabled);
     }
 
     [Fact]

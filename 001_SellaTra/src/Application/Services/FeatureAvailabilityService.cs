@@ -8,14 +8,12 @@ namespace SellaTra.Application.Services;
 /// A feature is available when the machine does not list it among its disabled features
 /// (api/machines/{machineCode}/disabled-features) and the project has it among its active
 /// features (api/projects/{projectId}/features); feature codes are the ApplicationFeature names.
-/// Without a selected machine nothing is restricted. The lists are read once per selection.
+/// Without a selected machine nothing is restricted. The lists are read at each query, so a change
+/// on the backend shows the next time the shell asks.
 /// </summary>
 public class FeatureAvailabilityService : BaseApiService, IFeatureAvailabilityService
 {
     private readonly IProjectMachineContext _projectMachineContext;
-    private string? _loadedFor;
-    private TBM? _machine;
-    private HashSet<string> _projectFeatures = new(StringComparer.OrdinalIgnoreCase);
 
     public FeatureAvailabilityService(
         IHttpClientFactory httpClientFactory,
@@ -36,34 +34,28 @@ public class FeatureAvailabilityService : BaseApiService, IFeatureAvailabilitySe
             return FeatureAvailability.Enabled;
         }
 
-        var key = $"{project.Id}/{machine.MachineCode}";
-        if (_loadedFor != key)
+        var code = Uri.EscapeDataString(machine.MachineCode);
+        List<string> disabled, active;
+        try
         {
-            var code = Uri.EscapeDataString(machine.MachineCode);
-            List<string> disabled, active;
-            try
-            {
-                disabled = await GetAsync<List<string>>($"api/machines/{code}/disabled-features") ?? new List<string>();
-                active = await GetAsync<List<string>>($"api/projects/{project.Id}/features") ?? new List<string>();
-            }
-            catch (HttpRequestException)
-            {
-                // The shell calls this from event handlers; while the backend cannot be reached the
-                // menu is gated by the connection state instead, and the lists are read next time.
-                return FeatureAvailability.Enabled;
-            }
-
-            _machine = ProjectMachineContext.ToTbm(machine);
-            _machine.DisabledFeatures = disabled
-                .Select(name => Enum.TryParse<ApplicationFeature>(name, true, out var f) ? f : (ApplicationFeature?)null)
-                .OfType<ApplicationFeature>()
-                .ToList();
-            _projectFeatures = new HashSet<string>(active, StringComparer.OrdinalIgnoreCase);
-            _loadedFor = key;
+            disabled = await GetAsync<List<string>>($"api/machines/{code}/disabled-features") ?? new List<string>();
+            active = await GetAsync<List<string>>($"api/projects/{project.Id}/features") ?? new List<string>();
+        }
+        catch (HttpRequestException)
+        {
+            // The shell calls this from event handlers; while the backend cannot be reached the
+            // menu is gated by the connection state instead, and the lists are read next time.
+            return FeatureAvailability.Enabled;
         }
 
-        var availability = GetAvailability(feature, _machine!);
-        if (availability.IsEnabled && !_projectFeatures.Contains(feature.ToString()))
+        var tbm = ProjectMachineContext.ToTbm(machine);
+        tbm.DisabledFeatures = disabled
+            .Select(name => Enum.TryParse<ApplicationFeature>(name, true, out var f) ? f : (ApplicationFeature?)null)
+            .OfType<ApplicationFeature>()
+            .ToList();
+
+        var availability = GetAvailability(feature, tbm);
+        if (availability.IsEnabled && !active.Contains(feature.ToString(), StringComparer.OrdinalIgnoreCase))
         {
             return new FeatureAvailability(false, $"{feature} is not active for project {project.Name}");
         }

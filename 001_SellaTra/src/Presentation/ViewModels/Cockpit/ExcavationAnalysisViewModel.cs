@@ -205,7 +205,8 @@ public partial class ExcavationAnalysisViewModel : ViewModelBase
         var last = points.LastOrDefault();
         var (ringLength, ringLengthReason) = RingLength();
         CurrentRing = last?.Ring;
-        CurrentStroke = last?.Stroke;
+        // The stroke made in the ring so far: while the ring is built the cylinders stand reset again.
+        CurrentStroke = points.Max(p => p.Stroke);
         CurrentActualVolume = points.LastOrDefault(p => p.ActualVolume is not null)?.ActualVolume;
         ExpectedStroke = ringLength * 1000;
         CurrentTheoreticalVolume = Area * CurrentStroke / 1000;

@@ -2087,7 +2087,7 @@ public partial class DashboardViewModel : DataAwareViewModelBase, IDisposable
         _logger.LogInformation("Machine changed to {NewMachine}", e.NewMachine?.Code ?? "None");
         if (e.NewMachine != null)
         {
-            var newMachine = Machines.FirstOrDefault(m => m.Id == e.NewMachine.Code);
+            var newMachine = Machines.FirstOrDefault(m => m.Code == e.NewMachine.Code);
             if (newMachine != null && SelectedMachine?.Id != newMachine.Id)
             {
                 SelectedMachine = newMachine;
