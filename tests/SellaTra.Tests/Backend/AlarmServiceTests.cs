@@ -1,3 +1,4 @@
+using Avalonia.Headless.XUnit;
 using Microsoft.Extensions.Logging.Abstractions;
 using SellaTra.Application.Services.Interfaces;
 using SellaTra.Application.Services.NewBE;
@@ -10,7 +11,7 @@ public class AlarmServiceTests : IClassFixture<BackendFixture>
 
     public AlarmServiceTests(BackendFixture backend) => _backend = backend;
 
-    [Fact]
+    [AvaloniaFact]
     public async Task AlertsOverARangeSplitIntoWarningsAndAlarmsWithTheirOccurrences()
     {
         var context = Fake<IProjectMachineContext>.With(new() { ["get_SelectedMachineCode"] = "TBM-01" });

@@ -1,3 +1,4 @@
+using Avalonia.Headless.XUnit;
 using Microsoft.Extensions.Logging.Abstractions;
 using SellaTra.Application.Services;
 using SellaTra.Application.Services.Interfaces;
@@ -20,7 +21,7 @@ public class DashboardServiceTests : IClassFixture<BackendFixture>
         _service = new DashboardService(backend.HttpClientFactory, NullLogger<DashboardService>.Instance, context, new AppTimeProvider(), null!);
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task CustomTabIsSavedListedAndDeleted()
     {
         var tab = new CustomTabConfigDto { Id = "tab-1", Title = "Thrust", Graphs = [new GraphConfiguration { Title = "Thrust force" }] };
@@ -34,7 +35,7 @@ public class DashboardServiceTests : IClassFixture<BackendFixture>
         Assert.Empty(await _service.GetCustomTabsAsync("TBM-01"));
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task TagHistoryOverARangeHasOneAverageBucketPerInterval()
     {
         // 08:00-12:00 UTC of a simulated day: the machine works then, so every hour has data.

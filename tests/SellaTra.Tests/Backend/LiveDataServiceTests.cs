@@ -1,3 +1,4 @@
+using Avalonia.Headless.XUnit;
 using Microsoft.Extensions.Logging.Abstractions;
 using SellaTra.Application.Services;
 using SellaTra.Presentation.Models.Cockpit;
@@ -10,7 +11,7 @@ public class LiveDataServiceTests : IClassFixture<BackendFixture>
 
     public LiveDataServiceTests(BackendFixture backend) => _backend = backend;
 
-    [Fact]
+    [AvaloniaFact]
     public async Task LatestSensorDataCarriesEachValueInItsTypedSlot()
     {
         var service = new LiveDataService(_backend.HttpClientFactory, NullLogger<LiveDataService>.Instance, null!);

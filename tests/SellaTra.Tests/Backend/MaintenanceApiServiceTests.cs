@@ -1,3 +1,4 @@
+using Avalonia.Headless.XUnit;
 using SellaTra.Application.Services.NewBE;
 using SellaTra.Data.DTOs;
 
@@ -9,7 +10,7 @@ public class MaintenanceApiServiceTests : IClassFixture<BackendFixture>
 
     public MaintenanceApiServiceTests(BackendFixture backend) => _service = new MaintenanceApiService(backend.HttpClientFactory);
 
-    [Fact]
+    [AvaloniaFact]
     public async Task StatusChangeOfATodayTaskPersists()
     {
         var today = await _service.GetTodayTasksAsync("TBM-01");
@@ -22,7 +23,7 @@ public class MaintenanceApiServiceTests : IClassFixture<BackendFixture>
         Assert.Equal(MaintenanceTaskStatus.Ok, (await _service.GetTodayTasksAsync("TBM-01")).Single(t => t.Id == task.Id).Status);
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task PhotoOfAStatusChangeIsUploadedAndListed()
     {
         var task = (await _service.GetTodayTasksAsync("TBM-02")).First();

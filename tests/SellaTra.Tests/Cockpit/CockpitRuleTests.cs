@@ -1,3 +1,4 @@
+using Avalonia.Headless.XUnit;
 using Avalonia.Media;
 using SellaTra.Presentation.Models.Cockpit;
 
@@ -19,7 +20,7 @@ public class CockpitRuleTests
         Assert.Same(brush, gauge.ValueBrush);
     }
 
-    [Fact]
+    [AvaloniaFact]
     public void LimitsLeftAtZeroAreOffAndTheValueBrushNotifies()
     {
         var gauge = new GaugeState { Minimum = 0, Maximum = 100 };
@@ -38,7 +39,7 @@ public class CockpitRuleTests
         return (section, section.Items.ToList());
     }
 
-    [Fact]
+    [AvaloniaFact]
     public void MovingARowCountsTheInsertPositionBeforeItLeavesItsPlace()
     {
         var (section, items) = Section(1, 2, 3, 4);
@@ -54,7 +55,7 @@ public class CockpitRuleTests
         Assert.Equal([4, 2, 3, 1], section.Items.Select(i => i.TagId));
     }
 
-    [Fact]
+    [AvaloniaFact]
     public void ARowMovedToAnotherSectionTakesItAsParentAndFirstAndLastFollow()
     {
         var (from, items) = Section(1, 2);
@@ -66,7 +67,7 @@ public class CockpitRuleTests
         Assert.True(items[0].IsFirst && items[0].IsLast);
     }
 
-    [Fact]
+    [AvaloniaFact]
     public void ALayoutReadsNestedLayoutsAndControlsByTheirTypeAndWritesBackTheSame()
     {
         const string json = """
@@ -93,7 +94,7 @@ public class CockpitRuleTests
     private static ExcavationHistory.Sample S(int minute, int? ring, double? stroke, double? counter) =>
         new(new DateTime(2025, 1, 1).AddMinutes(minute), ring, stroke, counter, null);
 
-    [Fact]
+    [AvaloniaFact]
     public void RingsAreCheckedForRingNumbersStrokesAndCounters()
     {
         var rings = ExcavationHistory.Rings(

@@ -1,3 +1,4 @@
+using Avalonia.Headless.XUnit;
 using Microsoft.Extensions.Configuration;
 using SellaTra.Application.Configuration;
 
@@ -11,7 +12,7 @@ public class ApiEndpointResolverTests : IDisposable
     private static IConfiguration Config(string? apiBaseUrl) =>
         new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?> { ["ApiBaseUrl"] = apiBaseUrl }).Build();
 
-    [Fact]
+    [AvaloniaFact]
     public void SavedPreferenceBeatsConfiguration()
     {
         _stateFile.Write("""{ "userPreferences": { "settings": { "apiBaseUrl": " http://127.0.0.1:6000 " } } }""");
@@ -19,7 +20,7 @@ public class ApiEndpointResolverTests : IDisposable
         Assert.Equal("http://127.0.0.1:6000", ApiEndpointResolver.Resolve(Config("http://localhost:7000")));
     }
 
-    [Fact]
+    [AvaloniaFact]
     public void InvalidPreferenceIsIgnored()
     {
         _stateFile.Write("""{ "userPreferences": { "settings": { "apiBaseUrl": "ftp://elsewhere" } } }""");
@@ -27,7 +28,7 @@ public class ApiEndpointResolverTests : IDisposable
         Assert.Equal("http://localhost:7000", ApiEndpointResolver.Resolve(Config("http://localhost:7000")));
     }
 
-    [Fact]
+    [AvaloniaFact]
     public void WithoutPreferenceOrConfigurationTheDefaultApplies()
     {
         _stateFile.Delete();

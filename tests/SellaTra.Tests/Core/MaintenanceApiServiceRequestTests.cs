@@ -1,3 +1,4 @@
+using Avalonia.Headless.XUnit;
 using System.Net;
 using SellaTra.Application.Services.NewBE;
 using SellaTra.Data.DTOs;
@@ -6,7 +7,7 @@ namespace SellaTra.Tests.Core;
 
 public class MaintenanceApiServiceRequestTests
 {
-    [Fact]
+    [AvaloniaFact]
     public async Task PreviewPathCarriesTheFrequencyNumberAndEscapesTheMachineCode()
     {
         var http = new RecordingHttp(HttpStatusCode.OK, "[]");
@@ -16,7 +17,7 @@ public class MaintenanceApiServiceRequestTests
         Assert.Equal($"/api/machines/A%2F1/maintenance/tasks/preview/{(int)MaintenanceFrequencyType.Monthly}", http.Requests.Single().RequestUri!.AbsolutePath);
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task PreviewOtherThanWeeklyOrMonthlyIsRefusedWithoutRequest()
     {
         var http = new RecordingHttp(HttpStatusCode.OK, "[]");
@@ -26,7 +27,7 @@ public class MaintenanceApiServiceRequestTests
         Assert.Empty(http.Requests);
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task ProblemDetailBecomesTheExceptionMessage()
     {
         var http = new RecordingHttp(HttpStatusCode.Conflict, """{ "title": "Conflict", "detail": "Task already done" }""");

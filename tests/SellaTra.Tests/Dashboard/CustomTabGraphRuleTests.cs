@@ -26,7 +26,7 @@ public class CustomTabGraphRuleTests
         id => Tags.GetValueOrDefault(id),
         NullLogger.Instance);
 
-    [Fact]
+    [AvaloniaFact]
     public void AReferenceLineIsDrawnAtItsValueOnItsAxisWhileEnabled()
     {
         var graph = Graph();
@@ -45,7 +45,7 @@ public class CustomTabGraphRuleTests
         Assert.Empty(graph.Sections);
     }
 
-    [Fact]
+    [AvaloniaFact]
     public void YAxesAreNamedAfterTheirTagsUnitsUnlessNamedAndTakeTheirLimitsAtOnce()
     {
         var graph = Graph();

@@ -41,7 +41,7 @@ public class DashboardPagesTests : IClassFixture<BackendFixture>
 
     private FilterSynchronizationService Sync() => new(_backend.HttpClientFactory, NullLogger<FilterSynchronizationService>.Instance);
 
-    [Fact]
+    [AvaloniaFact]
     public async Task ProjectPageSplitsThePeriodIntoProductionMaintenanceNoDataAndDowntime()
     {
         var page = new ProjectOverviewViewModel(_language, _context, NullLogger<ProjectOverviewViewModel>.Instance);
@@ -56,7 +56,7 @@ public class DashboardPagesTests : IClassFixture<BackendFixture>
         Assert.Equal(100, page.ProjectOverviewData.Items.Sum(i => i.Percentage), 6);
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task DowntimePageShowsTheStandstillsWithTheirDetectedCauses()
     {
         var analysis = await AnalyzeDayAsync();
@@ -104,7 +104,7 @@ public class DashboardPagesTests : IClassFixture<BackendFixture>
         Assert.Empty(page.AlarmSummaries);
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task RingRangeRunsFromTheStartOfItsFirstRingToTheEndOfItsLast()
     {
         var ring = _segments.First(s => s.Mode == MachineMode.Advance).Ring + 1;
@@ -116,7 +116,7 @@ public class DashboardPagesTests : IClassFixture<BackendFixture>
         Assert.Equal((ring, ring + 4, 0, 1500), (ranges.FromRing, ranges.ToRing, ranges.FromStroke, ranges.ToStroke));
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task ChainageRangeGivesTheDatesWhoseRangesMatchIt()
     {
         var machine = _backend.State.FindMachine(Machine)!;

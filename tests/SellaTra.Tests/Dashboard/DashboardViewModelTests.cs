@@ -1,3 +1,4 @@
+using Avalonia.Headless.XUnit;
 using Microsoft.Extensions.DependencyInjection;
 using SellaTra.Application.Services.Interfaces;
 using SellaTra.Presentation.ViewModels.Dashboard;
@@ -38,7 +39,7 @@ public class DashboardViewModelTests : IClassFixture<BackendFixture>, IDisposabl
         d.Items.Any(i => i.TagId == 4638 && i.BotText != "_") && !d.IsDataLoading && !d.IsFilterLoading && !d.IsAnalysisLoading &&
         !d.IsProjectOverviewLoading && !d.IsProductionLoading && !d.IsDowntimeLoading;
 
-    [Fact]
+    [AvaloniaFact]
     public async Task OpeningLoadsTheTabsShiftsRangesAndAverageValues()
     {
         var dashboard = await OpenAsync();
@@ -57,7 +58,7 @@ public class DashboardViewModelTests : IClassFixture<BackendFixture>, IDisposabl
         Assert.True(dashboard.IsSidebarVisible);
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task RingChainageAndShiftFiltersSetTheOtherRangesAndTheTotals()
     {
         var dashboard = await OpenAsync();
@@ -83,7 +84,7 @@ public class DashboardViewModelTests : IClassFixture<BackendFixture>, IDisposabl
         Assert.Equal((TimeSpan.FromHours(14), TimeSpan.FromHours(22)), (dashboard.FromTime, dashboard.ToTime));
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task PreviousAndNextMoveThePeriodByItsWholeDays()
     {
         var dashboard = await OpenAsync();
@@ -98,7 +99,7 @@ public class DashboardViewModelTests : IClassFixture<BackendFixture>, IDisposabl
         Assert.Equal((from, to), (dashboard.FromDate, dashboard.ToDate));
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task ProductionTabShowsItsLoadedChartsWithTheAveragesAndDowntimeHidesThem()
     {
         var dashboard = await OpenAsync();

@@ -1,3 +1,4 @@
+using Avalonia.Headless.XUnit;
 using LiveChartsCore;
 using LiveChartsCore.SkiaSharpView;
 using Microsoft.Extensions.DependencyInjection;
@@ -47,7 +48,7 @@ public class ProductionPageTests : IClassFixture<BackendFixture>, IDisposable
         return (page, analysis);
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task BothChartsShowTheConfiguredTagsWithTheChosenSegments()
     {
         var (page, analysis) = await OpenAsync();
@@ -67,7 +68,7 @@ public class ProductionPageTests : IClassFixture<BackendFixture>, IDisposable
         Assert.True(page.OpenGraphsInNewWindowCommand.CanExecute(null));
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task ZoomOnOneChartIsKeptOnTheOtherAndTheZoomedRangeReloadsInDetail()
     {
         var (page, _) = await OpenAsync(targetPoints: 100);
@@ -90,7 +91,7 @@ public class ProductionPageTests : IClassFixture<BackendFixture>, IDisposable
         Assert.Contains(page.AdvanceSpeedThrustForceLegend[0].Name + ": ", page.HoverText1);
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task ExportWritesBothChartsInTheVisibleRangeToTheChosenFile()
     {
         var (page, _) = await OpenAsync();
@@ -105,7 +106,7 @@ public class ProductionPageTests : IClassFixture<BackendFixture>, IDisposable
         Assert.Equal(Points(page.AdvanceSpeedThrustForceSeries[0]).Count(p => p.DateTime >= from && p.DateTime <= to), lines.Length - 1);
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task CsvRowsMergeTheSeriesByTimestampWithinTheVisibleRange()
     {
         var t = new DateTime(2025, 3, 1, 10, 0, 0);

@@ -1,3 +1,4 @@
+using Avalonia.Headless.XUnit;
 using SellaTra.Presentation.Models.Dashboard;
 using SellaTra.Presentation.Models.Timeline;
 
@@ -13,7 +14,7 @@ public class TimelineAnalysisRuleTests
     private static DowntimePart Part(Severity severity, int fromMinutes, int toMinutes, string reason, DowntimeSource source = DowntimeSource.Detected) =>
         new() { Severity = severity, Start = T.AddMinutes(fromMinutes), End = T.AddMinutes(toMinutes), Reason = reason, Source = source };
 
-    [Fact]
+    [AvaloniaFact]
     public void ModeTotalsCountOnlyThePeriodAndGroupByMode()
     {
         var analysis = new TimelineAnalysis
@@ -35,7 +36,7 @@ public class TimelineAnalysisRuleTests
         Assert.Equal(75, analysis.GetPercentage(TimeSpan.FromMinutes(90)));
     }
 
-    [Fact]
+    [AvaloniaFact]
     public void RingAndChainageAreInterpolatedInsideASegmentAndKeptBetweenSegments()
     {
         var analysis = new TimelineAnalysis
@@ -52,7 +53,7 @@ public class TimelineAnalysisRuleTests
         Assert.Equal((null, null), analysis.GetRingAndChainageAtTime(T.AddMinutes(-1)));
     }
 
-    [Fact]
+    [AvaloniaFact]
     public void RingBuildingTimeAddsThePartsOfOneRing()
     {
         var analysis = new TimelineAnalysis
@@ -70,7 +71,7 @@ public class TimelineAnalysisRuleTests
         Assert.Null(new TimelineAnalysis().CalculateRingBuildingTime());
     }
 
-    [Fact]
+    [AvaloniaFact]
     public void OverlappingDowntimeGoesToTheMostSevereThenToTheDetectedPart()
     {
         var analysis = new TimelineAnalysis

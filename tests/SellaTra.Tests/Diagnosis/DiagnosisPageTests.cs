@@ -122,11 +122,11 @@ public class DiagnosisPageTests : IClassFixture<BackendFixture>, IDisposable
         Assert.Equal("Hydraulic pump running", pump.Description);
         Assert.Equal("PLC1.IO_HydraulicPump", pump.TagName);
         Assert.Equal("DI 12.0", pump.IoDigitalIODisplay);
-        var on = tags.CurrentProjectTags!.AllIoTagData[200].IsActive;
-        Assert.Equal(on ? "Active" : "Inactive", pump.StateDescription);
+        // The snapshot is refreshed every 0.2 s, so the rows are compared with it until they agree.
+        await WaitUntilAsync(() => pump.StateDescription == (tags.CurrentProjectTags!.AllIoTagData[200].IsActive ? "Active" : "Inactive"));
         // Negative IO logic turns the light round.
         var gate = page.IoRows[2];
-        Assert.Equal(tags.CurrentProjectTags.AllIoTagData[202].IsActive ? 0 : 1, gate.LightState);
+        await WaitUntilAsync(() => gate.LightState == (tags.CurrentProjectTags!.AllIoTagData[202].IsActive ? 0 : 1));
 
         page.SelectedMenuItem = page.MenuItems[1];
         Assert.Equal(DiagnosisConfigPageType.ReleaseStatus, page.CurrentPage);

@@ -1,3 +1,4 @@
+using Avalonia.Headless.XUnit;
 using Microsoft.Extensions.DependencyInjection;
 using SellaTra.Application.Services.Interfaces;
 using SellaTra.Presentation.Models.Localization;
@@ -34,7 +35,7 @@ public class MaintenanceChecklistTests : IClassFixture<BackendFixture>
 
     private int? SessionAssigneeId => _app.GetRequiredService<MaintenanceSessionState>().SelectedAssigneeId;
 
-    [Fact]
+    [AvaloniaFact]
     public async Task ChecklistOpensWithPersonsTodayAndBothPreviewsWithCounts()
     {
         var page = await OpenAsync();
@@ -48,7 +49,7 @@ public class MaintenanceChecklistTests : IClassFixture<BackendFixture>
             page.WeeklyPreview.ActiveCount);
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task TextsComeFromTheMaintenanceTranslationsInTheCurrentLanguage()
     {
         var page = await OpenAsync(language: SupportedLanguage.De);
@@ -62,7 +63,7 @@ public class MaintenanceChecklistTests : IClassFixture<BackendFixture>
         Assert.Equal("Azionamento principale", page.MonthlyPreview.Assemblies[0].Name);
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task PickingTheResponsiblePersonEnablesChanges()
     {
         var page = await OpenAsync(personId: null);
@@ -74,7 +75,7 @@ public class MaintenanceChecklistTests : IClassFixture<BackendFixture>
         Assert.Equal(page.Assignees[1].Id, SessionAssigneeId);
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task TodayFiltersSearchesAndCollapses()
     {
         var today = (await OpenAsync()).Today;
@@ -93,7 +94,7 @@ public class MaintenanceChecklistTests : IClassFixture<BackendFixture>
         Assert.All(today.Assemblies, a => Assert.True(a.IsExpanded));
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task SavingATaskSendsStatusNoteMeasuredValueAndPhoto()
     {
         var page = await OpenAsync();
@@ -113,7 +114,7 @@ public class MaintenanceChecklistTests : IClassFixture<BackendFixture>
         Assert.Equal(new byte[] { 1, 2, 3, 4 }, Assert.Single(change.Attachments).Content);
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task AWholeAssemblyAndAWholePartAreChanged()
     {
         var page = await OpenAsync("TBM-02", personId: 2);
@@ -128,7 +129,7 @@ public class MaintenanceChecklistTests : IClassFixture<BackendFixture>
         Assert.Equal(1, _backend.State.MaintenanceTasks.Single(t => t.Id == assembly.Parts[1].Tasks[0].Id).Status);
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task HistoryShowsTheChangesWithLastStatusAndLastNote()
     {
         var page = await OpenAsync("TBM-02", personId: 3);
@@ -150,7 +151,7 @@ public class MaintenanceChecklistTests : IClassFixture<BackendFixture>
         Assert.Equal("oil level low", page.Today.LastNoteValue);
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task ManualTasksAreActivatedIntoToday()
     {
         var page = await OpenAsync();
@@ -162,7 +163,7 @@ public class MaintenanceChecklistTests : IClassFixture<BackendFixture>
         Assert.Equal("Replace seal grease filter", manual.Name);
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task ConfirmedPullForwardShowsTheTaskInTodayAndReloadsThePreview()
     {
         var page = await OpenAsync();
@@ -176,7 +177,7 @@ public class MaintenanceChecklistTests : IClassFixture<BackendFixture>
         Assert.True(reloaded.HasActiveInstance);
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task LeavingWithUnsavedInputAsksAndFollowsTheAnswer()
     {
         var page = await OpenAsync();
@@ -192,7 +193,7 @@ public class MaintenanceChecklistTests : IClassFixture<BackendFixture>
         Assert.False(task.IsDirty);
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task SaveAnswerWithInvalidInputStaysOnThePage()
     {
         var page = await OpenAsync();
@@ -206,7 +207,7 @@ public class MaintenanceChecklistTests : IClassFixture<BackendFixture>
         Assert.Equal(0, _backend.State.MaintenanceTasks.Single(t => t.Id == task.Id).Status);
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task LogoutDropsTheInputWithoutAskingAndClearsTheSession()
     {
         var page = await OpenAsync();

@@ -1,3 +1,4 @@
+using Avalonia.Headless.XUnit;
 using SellaTra.Data.DTOs;
 using SellaTra.Presentation.Models.Maintenance;
 using SellaTra.Presentation.ViewModels.Maintenance;
@@ -20,7 +21,7 @@ public class MaintenanceRuleTests
             TaskDefinition = new MaintenanceTaskDefinitionDto { RequiresMeasuredValue = requiresMeasuredValue }
         });
 
-    [Fact]
+    [AvaloniaFact]
     public void PreviewTaskIsOverdueOnlyWithoutAnActiveInstance()
     {
         var late = new MaintenanceWeeklyPreviewItemViewModel { NextDueDate = DateOnly.FromDateTime(DateTime.UtcNow).AddDays(-3) };
@@ -38,7 +39,7 @@ public class MaintenanceRuleTests
         Assert.Equal("Active in Today", late.StatusText);
     }
 
-    [Fact]
+    [AvaloniaFact]
     public void TodayTaskIsOverdueWhileNotCheckedPastItsDueDate()
     {
         var task = TodayTask(Today.AddDays(-1));
@@ -51,7 +52,7 @@ public class MaintenanceRuleTests
         Assert.Equal(UiTaskStatus.Ok, task.DraftStatus);
     }
 
-    [Fact]
+    [AvaloniaFact]
     public void ActionAndOkNeedsANoteAndACheckedMeasuringTaskAValue()
     {
         var task = TodayTask(Today, requiresMeasuredValue: true);

@@ -1,3 +1,4 @@
+using Avalonia.Headless.XUnit;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging.Abstractions;
 using SellaTra.Application.Services;
@@ -17,7 +18,7 @@ public class MachineDataTests : IClassFixture<BackendFixture>
     private static IProjectMachineContext Selected(string machineCode) =>
         Fake<IProjectMachineContext>.With(new() { ["get_SelectedMachineCode"] = machineCode });
 
-    [Fact]
+    [AvaloniaFact]
     public async Task FeaturesFollowTheMachinesDisabledAndTheProjectsActiveFeatures()
     {
         var machine = _backend.State.FindMachine("TBM-02")!;
@@ -42,7 +43,7 @@ public class MachineDataTests : IClassFixture<BackendFixture>
         Assert.False((await service.GetAvailabilityAsync(ApplicationFeature.Diagnosis)).IsEnabled);
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task TagListsAreThoseOfTheSelectedMachine()
     {
         var tags = new TagService(_backend.HttpClientFactory, NullLogger<TagService>.Instance, Selected("TBM-01"));
@@ -56,7 +57,7 @@ public class MachineDataTests : IClassFixture<BackendFixture>
         Assert.Contains(await tags.GetAllPlcDataTagsAsync(), t => t.TagID == 65 && t.TagUnit == "bar");
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task WithoutASelectedMachineThereAreNoTags()
     {
         var tags = new TagService(_backend.HttpClientFactory, NullLogger<TagService>.Instance, Selected(""));
@@ -64,7 +65,7 @@ public class MachineDataTests : IClassFixture<BackendFixture>
         Assert.Empty(await tags.GetAllPlcDataTagsAsync());
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task RefreshIntervalsComeFromTheConnectionTypesSection()
     {
         var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>

@@ -1,3 +1,4 @@
+using Avalonia.Headless.XUnit;
 using Microsoft.Extensions.DependencyInjection;
 using SellaTra.Application.Services.Interfaces;
 
@@ -12,7 +13,7 @@ public class ProjectMachineSelectionTests : IClassFixture<BackendFixture>, IDisp
 
     public ProjectMachineSelectionTests(BackendFixture backend) => _backend = backend;
 
-    [Fact]
+    [AvaloniaFact]
     public async Task SelectionIsAnnouncedPersistedAndChosenAgainAtTheNextSignIn()
     {
         _stateFile.Delete();

@@ -1,3 +1,4 @@
+using Avalonia.Headless.XUnit;
 using Microsoft.Extensions.DependencyInjection;
 using SellaTra.Application.Services.Interfaces;
 
@@ -10,7 +11,7 @@ public class SignInTests : IClassFixture<BackendFixture>, IDisposable
 
     public SignInTests(BackendFixture backend) => _backend = backend;
 
-    [Fact]
+    [AvaloniaFact]
     public async Task SignedInRequestsLoadTheAccountsUserAndTheNextStartSignsInSilently()
     {
         using (var app = SharedServices.Build(_backend, _tokenFile))
@@ -26,7 +27,7 @@ public class SignInTests : IClassFixture<BackendFixture>, IDisposable
         Assert.Equal("2", (await next.GetRequiredService<ICurrentUserService>().LoadCurrentUserAsync())?.UserId);
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task WithoutSignInTheBackendKnowsNoCurrentUser()
     {
         using var app = SharedServices.Build(_backend, _tokenFile);

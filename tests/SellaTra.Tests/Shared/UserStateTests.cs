@@ -1,3 +1,4 @@
+using Avalonia.Headless.XUnit;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging.Abstractions;
 using SellaTra.Application.Configuration;
@@ -16,7 +17,7 @@ public class UserStateTests : IDisposable
     private static ConfigurationService NewService() =>
         new(new UserStateStore(NullLogger<UserStateStore>.Instance), Fake<IProjectMachineContext>.With(new()), NullLogger<ConfigurationService>.Instance);
 
-    [Fact]
+    [AvaloniaFact]
     public async Task SavedStateIsReadAgainAndItsAddressBeatsConfiguration()
     {
         var service = NewService();
@@ -32,7 +33,7 @@ public class UserStateTests : IDisposable
         Assert.Equal("http://127.0.0.1:6100", ApiEndpointResolver.Resolve(configuration));
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task SavingAnnouncesEachChangedSettingAndNumbersFollowTheSeparators()
     {
         var service = NewService();

@@ -1,3 +1,4 @@
+using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
@@ -47,7 +48,7 @@ public class ShellTests : IClassFixture<BackendFixture>, IDisposable
         return main;
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task ContainerResolvesTheShellAndEveryMenuTarget()
     {
         using var app = BuildApp();
@@ -61,7 +62,7 @@ public class ShellTests : IClassFixture<BackendFixture>, IDisposable
         Assert.IsType<StartPageViewModel>(main.CurrentViewModel);
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task SigningInFromTheStatusBarEnablesTheMenu()
     {
         using var app = BuildApp();
@@ -77,7 +78,7 @@ public class ShellTests : IClassFixture<BackendFixture>, IDisposable
         Assert.Equal("Site Operator", main.StartPageViewmodel.CurrentUser?.DisplayName);
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task ChoosingALanguageInTheSettingsReTextsTheMenu()
     {
         using var app = BuildApp();
@@ -91,7 +92,7 @@ public class ShellTests : IClassFixture<BackendFixture>, IDisposable
         Assert.Equal("Checkliste", main.Items.Single(i => i.HasChildren).Children[0].Label);
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task SavedSettingsAreReadAndAppliedAtTheNextStart()
     {
         using (var app = BuildApp())
@@ -122,7 +123,7 @@ public class ShellTests : IClassFixture<BackendFixture>, IDisposable
         }
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task TheMachineChosenOnTheStartPageBecomesTheSelectedMachine()
     {
         using var app = BuildApp();
