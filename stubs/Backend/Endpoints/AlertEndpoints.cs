@@ -10,6 +10,21 @@ public static class AlertEndpoints
 {
     public sealed record TimeRangeBody(string? MachineCode, List<int>? TagIds, string? StartTime, string? EndTime);
 
+    /// <summary>The occurrences of one alert or error tag (of the given kind) of a machine over a range.</summary>
+    internal static IResult Occurrences(BackendState state, string machineCode, int tagId, string kind, DateTimeOffset startTime, DateTimeOffset endTime)
+    {
+        if (state.FindMachine(machineCode) is not { } machine || !state.Tags.TryGetValue(tagId, out var tag) || tag.Kind != kind)
+            return Results.NotFound();
+        var to = endTime > state.Now ? state.Now : endTime;
+        return Results.Ok(state.Simulation.Occurrences(machine, tag, startTime, to).Select(o => new
+        {
+            StartTime = o.Start,
+            // Still on at the range end: open only when that end is now.
+            EndTime = o.End ?? (to < state.Now ? to : null),
+            DurationInSeconds = (int)o.Duration.TotalSeconds
+        }));
+    }
+
     public static IEndpointRouteBuilder MapAlertEndpoints(this IEndpointRouteBuilder app)
     {
         var alerts = app.MapGroup("api/alerts");
@@ -24,18 +39,7 @@ public static class AlertEndpoints
                 : Results.Problem(detail: "startTime and endTime must be ISO 8601 times.", statusCode: 400));
 
         alerts.MapGet("details", (int tagId, DateTimeOffset startTime, DateTimeOffset endTime, string machineCode, BackendState state) =>
-        {
-            if (state.FindMachine(machineCode) is not { } machine || !state.Tags.TryGetValue(tagId, out var tag) || tag.Kind != "alert")
-                return Results.NotFound();
-            var to = endTime > state.Now ? state.Now : endTime;
-            return Results.Ok(state.Simulation.Occurrences(machine, tag, startTime, to).Select(o => new
-            {
-                StartTime = o.Start,
-                // Still on at the range end: open only when that end is now.
-                EndTime = o.End ?? (to < state.Now ? to : null),
-                DurationInSeconds = (int)o.Duration.TotalSeconds
-            }));
-        });
+            Occurrences(state, machineCode, tagId, "alert", startTime, endTime));
 
         alerts.MapGet("live", (string machineCode, BackendState state) =>
             state.FindMachine(machineCode) is not { } machine

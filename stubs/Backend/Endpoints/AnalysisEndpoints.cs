@@ -51,18 +51,7 @@ public static class AnalysisEndpoints
                 : Results.Problem(detail: "startTime and endTime must be ISO 8601 times.", statusCode: 400));
 
         errors.MapGet("details", (int tagId, DateTimeOffset startTime, DateTimeOffset endTime, string machineCode, BackendState state) =>
-        {
-            if (state.FindMachine(machineCode) is not { } machine || !state.Tags.TryGetValue(tagId, out var tag) || tag.Kind != "error")
-                return Results.NotFound();
-            var to = endTime > state.Now ? state.Now : endTime;
-            return Results.Ok(state.Simulation.Occurrences(machine, tag, startTime, to).Select(o => new
-            {
-                StartTime = o.Start,
-                // Still on at the range end: open only when that end is now.
-                EndTime = o.End ?? (to < state.Now ? to : null),
-                DurationInSeconds = (int)o.Duration.TotalSeconds
-            }));
-        });
+            AlertEndpoints.Occurrences(state, machineCode, tagId, "error", startTime, endTime));
 
         // The errors on now, with the start of their current occurrence (looked for over the last day).
         errors.MapGet("live", (string machineCode, int[]? tagIds, BackendState state) =>
