@@ -33,6 +33,13 @@ public class CockpitPageTests : IClassFixture<BackendFixture>
 
     private async Task<CockpitViewModel> OpenAsync()
     {
+        var cockpit = Services().BuildServiceProvider().CreateScope().ServiceProvider.GetRequiredService<CockpitViewModel>();
+        await cockpit.LoadAsync();
+        return cockpit;
+    }
+
+    private ServiceCollection Services()
+    {
         var machine = new MachineConfigDto(11, MachineCode, 1, 1, null, "TBM 1 East", true, 2400, 1.5, 3600, new TagConfiguration());
         var services = _backend.Services();
         services.AddSingleton<IConfiguration>(new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
@@ -56,9 +63,7 @@ public class CockpitPageTests : IClassFixture<BackendFixture>
         services.AddSingleton<ICockpitService, CockpitService>();
         services.AddScoped<ICockpitCustomPageVmProvider, CockpitCustomPageVmProvider>();
         services.AddScoped<CockpitViewModel>();
-        var cockpit = services.BuildServiceProvider().CreateScope().ServiceProvider.GetRequiredService<CockpitViewModel>();
-        await cockpit.LoadAsync();
-        return cockpit;
+        return services;
     }
 
     private double? Latest(int tagId) => _backend.State.Simulation.Latest(_machine, _backend.State.Tags[tagId], _backend.State.Now)?.Value;
@@ -78,7 +83,7 @@ public class CockpitPageTests : IClassFixture<BackendFixture>
     [AvaloniaFact]
     public async Task HomeShowsTheMachineStateAndGaugesAndTheExchangeButtonSwitchesAGauge()
     {
-        var cockpit = await OpenAsync();
+        using var cockpit = await OpenAsync();
         Assert.Equal(["Home", "Information", "Excavation analysis"], cockpit.Tabs.Select(t => t.DisplayName));
         var home = Assert.IsType<CockpitStartViewModel>(cockpit.CurrentPage);
 
@@ -99,9 +104,24 @@ public class CockpitPageTests : IClassFixture<BackendFixture>
     }
 
     [AvaloniaFact]
+    public async Task AHomePageLeftWhileItsGaugesLoadStartsNoLiveReads()
+    {
+        var gauges = new TaskCompletionSource<IReadOnlyList<GaugeDisplayViewModel>>();
+        var services = Services();
+        services.AddSingleton(Fake<ICockpitService>.With(new() { ["GetGaugeDisplaysAsync"] = gauges.Task }));
+        var home = ActivatorUtilities.CreateInstance<CockpitStartViewModel>(services.BuildServiceProvider());
+
+        home.Dispose();
+        gauges.SetResult([]);
+        await Task.Delay(1000);
+
+        Assert.Equal("Initializing...", home.TbmMode);
+    }
+
+    [AvaloniaFact]
     public async Task InfoPagesShowTheirConfigurationWithLiveValues()
     {
-        var cockpit = await OpenAsync();
+        using var cockpit = await OpenAsync();
         cockpit.SelectTabCommand.Execute(cockpit.Tabs[1]);
         Assert.True(cockpit.IsInfoPageTabSelected);
 
@@ -122,7 +142,7 @@ public class CockpitPageTests : IClassFixture<BackendFixture>
     [AvaloniaFact]
     public async Task ExcavationAnalysisChartsTheLastRingsWithReferenceLinesAndPopupTexts()
     {
-        var cockpit = await OpenAsync();
+        using var cockpit = await OpenAsync();
         cockpit.SelectTabCommand.Execute(cockpit.Tabs[2]);
         var page = Assert.IsType<ExcavationAnalysisViewModel>(cockpit.CurrentPage);
 
@@ -143,7 +163,7 @@ public class CockpitPageTests : IClassFixture<BackendFixture>
     [AvaloniaFact]
     public async Task ACustomPageIsAddedEditedSavedCancelledAndDeleted()
     {
-        var cockpit = await OpenAsync();
+        using var cockpit = await OpenAsync();
         await cockpit.AddCustomPageCommand.ExecuteAsync(null);
         var page = cockpit.CurrentCustomPage!;
         Assert.True(page.IsEditMode);

@@ -21,10 +21,11 @@ namespace SellaTra.Tests.Dashboard;
 /// (the stand-in's caller without a token); the shift engineer shares pages with him.
 /// </summary>
 [Collection(UiThread.Collection)]
-public class CustomTabDashboardTests : IClassFixture<BackendFixture>
+public class CustomTabDashboardTests : IClassFixture<BackendFixture>, IDisposable
 {
     private const string Machine = DashboardServices.Machine;
     private readonly BackendFixture _backend;
+    private DashboardViewModel? _dashboard;
 
     public CustomTabDashboardTests(BackendFixture backend) => _backend = backend;
 
@@ -36,7 +37,7 @@ public class CustomTabDashboardTests : IClassFixture<BackendFixture>
             app.GetRequiredService<IProjectMachineContext>(), app.GetRequiredService<IHttpClientFactory>());
         var owner = new Window();
         owner.Show();
-        var dashboard = ActivatorUtilities.CreateInstance<DashboardViewModel>(app, language, new ServiceProviderWithWindow(app, owner));
+        var dashboard = _dashboard = ActivatorUtilities.CreateInstance<DashboardViewModel>(app, language, new ServiceProviderWithWindow(app, owner));
         await UiThread.WaitUntilAsync(() => dashboard.Items.Any(i => i.TagId == 4638 && i.BotText != "_") &&
             !dashboard.IsDataLoading && !dashboard.IsLoadingCustomTabs && !dashboard.IsAnalysisLoading);
         return (dashboard, owner, app);
@@ -157,4 +158,7 @@ public class CustomTabDashboardTests : IClassFixture<BackendFixture>
 
         await UiThread.WaitUntilAsync(() => dashboard.CustomTabs.Any(t => t.Header == "ACCEPTED ELSEWHERE"));
     }
+
+    /// <summary>Stops the dashboard's mode timer.</summary>
+    public void Dispose() => _dashboard?.Dispose();
 }

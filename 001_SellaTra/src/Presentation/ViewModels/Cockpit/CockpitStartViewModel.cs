@@ -20,6 +20,7 @@ namespace SellaTra.Presentation.ViewModels.Cockpit
         private readonly IRefreshIntervalProvider _refreshIntervalProvider;
         private readonly IProjectMachineContext _projectMachineContext;
         private IDisposable? _timerSubscription;
+        private bool _disposed;
 
         [ObservableProperty]
         private string _tbmMode = "Initializing...";
@@ -120,6 +121,9 @@ namespace SellaTra.Presentation.ViewModels.Cockpit
 
                 // Initialize gauge displays
                 await InitializeGaugeDisplaysAsync();
+
+                // A page left while its gauges loaded starts no timer that would outlive it.
+                if (_disposed) return;
 
                 // Start periodic updates for live data
                 _timerSubscription = System.Reactive.Linq.Observable.Interval(_refreshIntervalProvider.CockpitInterval)
@@ -270,6 +274,7 @@ namespace SellaTra.Presentation.ViewModels.Cockpit
         {
             // Detaches from the language service and stops the timer. An update already posted to
             // the UI thread can still run.
+            _disposed = true;
             _languageService.LanguageChanged -= OnLanguageChanged;
             _timerSubscription?.Dispose();
             _timerSubscription = null;

@@ -240,6 +240,7 @@ public partial class CockpitViewModel : ViewModelBase
             vm.Load(page.DisplayName, layout);
             CurrentPage = vm;
             await RefreshInfoPageAsync(vm);
+            if (!ReferenceEquals(CurrentPage, vm)) return;
             _infoTimer = System.Reactive.Linq.Observable.Interval(_refreshIntervalProvider.CockpitInterval)
                 .Subscribe(_ => Dispatcher.UIThread.Post(async () => await RefreshInfoPageAsync(vm)));
         }

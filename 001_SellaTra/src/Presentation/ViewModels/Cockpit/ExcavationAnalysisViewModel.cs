@@ -135,10 +135,11 @@ public partial class ExcavationAnalysisViewModel : ViewModelBase
 
         _historyRing = null;
         SetTexts();
-        await RefreshAsync();
+        // The timer starts before the first read, so a page left during that read stops it.
         _timerSubscription?.Dispose();
         _timerSubscription = System.Reactive.Linq.Observable.Interval(_refreshIntervalProvider.CockpitInterval)
             .Subscribe(_ => Dispatcher.UIThread.Post(async () => await RefreshAsync()));
+        await RefreshAsync();
     }
 
     public void Stop()
