@@ -88,6 +88,32 @@ public class AdminDashboardTests : IClassFixture<BackendFixture>, IDisposable
     }
 
     [AvaloniaFact]
+    public async Task ARefusedLoadShowsNoEarlierDataAndASignInLoadsThePageAgain()
+    {
+        var session = Session(AdminAccount);
+        var main = session.GetRequiredService<MainViewModel>();
+        await WaitUntilAsync(() => main.Items.Count == 6);
+        await main.StatusBarViewModel.UserCommand.ExecuteAsync(null);
+        var admin = session.GetRequiredService<AdminDashboardViewModel>();
+        await admin.LoadAsync();
+        admin.SelectedProject = admin.Projects.Single(p => p.ProjectCode == "P100");
+        await admin.SelectionLoad;
+
+        await main.StatusBarViewModel.UserCommand.ExecuteAsync(null);
+        await admin.LoadAsync();
+        await admin.SelectionLoad;
+
+        Assert.NotNull(admin.AuthorizationError);
+        Assert.True(admin.Projects.Count + admin.Users.Count + admin.Machines.Count + admin.OverviewProjects.Count + admin.Tools.Count == 0);
+        Assert.Equal((null, "", 0), (admin.SelectedProject, admin.ProjectCode, admin.ProjectUsers.Count));
+
+        await main.StatusBarViewModel.UserCommand.ExecuteAsync(null);
+        await WaitUntilAsync(() => admin.SelectedTool is not null);
+        Assert.Null(admin.AuthorizationError);
+        Assert.Contains(admin.Projects, p => p.ProjectCode == "P100");
+    }
+
+    [AvaloniaFact]
     public async Task ProjectsMachinesAndAssignmentsMadeHereAreWhatTheStartPageLists()
     {
         var (session, admin) = await OpenAsync(AdminAccount);

@@ -3,6 +3,7 @@ using System.Net;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.Extensions.Logging;
+using SellaTra.Application.Services;
 using SellaTra.Application.Services.Interfaces;
 using SellaTra.Presentation.Models.Admin;
 using SellaTra.Presentation.Models.Api;
@@ -16,10 +17,10 @@ namespace SellaTra.Presentation.ViewModels.Admin;
 /// users with their project assignments and, for the selected project, their feature denials,
 /// an overview, and the API tools. Selecting a row loads it into the form beside the list; Save
 /// creates it when nothing is selected ("New" clears the selection) and updates it otherwise.
-/// A refusal of the backend is shown in <see cref="AuthorizationError"/>, other failures in
-/// <see cref="StatusMessage"/>.
+/// A refusal of the backend is shown in <see cref="AuthorizationError"/> and empties the page, other
+/// failures are shown in <see cref="StatusMessage"/>. A sign-in loads the page again.
 /// </summary>
-public partial class AdminDashboardViewModel : ViewModelBase
+public partial class AdminDashboardViewModel : DataAwareViewModelBase
 {
     private readonly IAdminApiService _adminApiService;
     private readonly ILogger<AdminDashboardViewModel> _logger;
@@ -133,7 +134,9 @@ public partial class AdminDashboardViewModel : ViewModelBase
     [NotifyPropertyChangedFor(nameof(ToolOutput))]
     private AdminApiToolExecutionResult? _toolResult;
 
-    public AdminDashboardViewModel(IAdminApiService adminApiService, ILogger<AdminDashboardViewModel> logger, ILoggerFactory loggerFactory)
+    public AdminDashboardViewModel(IAdminApiService adminApiService, ILogger<AdminDashboardViewModel> logger, ILoggerFactory loggerFactory,
+        AuthenticationStateManager authStateManager, INavigationMessenger navigationMessenger)
+        : base(logger, authStateManager, navigationMessenger)
     {
         _adminApiService = adminApiService;
         _logger = logger;
@@ -178,6 +181,8 @@ public partial class AdminDashboardViewModel : ViewModelBase
         Replace(Tools, await _adminApiService.GetApiToolsAsync());
         SelectedTool = Tools.FirstOrDefault(t => t.Name == toolName) ?? Tools.FirstOrDefault();
     });
+
+    protected override Task LoadDataCoreAsync() => LoadAsync();
 
     private void OnAuthorizationFailed(string message) => AuthorizationError = message;
 
@@ -521,7 +526,7 @@ public partial class AdminDashboardViewModel : ViewModelBase
 
     /// <summary>
     /// Runs one step of the page; a failure is shown in StatusMessage, except a refusal (401/403),
-    /// which AuthorizationFailed has shown already.
+    /// which AuthorizationFailed has shown already: it clears the selections (and so their forms) and the lists.
     /// </summary>
     private async Task RunAsync(Func<Task> action)
     {
@@ -532,6 +537,9 @@ public partial class AdminDashboardViewModel : ViewModelBase
         catch (HttpRequestException ex) when (ex.StatusCode is HttpStatusCode.Unauthorized or HttpStatusCode.Forbidden)
         {
             _logger.LogWarning("Admin dashboard refused: {Message}", ex.Message);
+            (SelectedProject, SelectedMachine, SelectedUser, SelectedOverviewProject, SelectedTool) = (null, null, null, null, null);
+            foreach (var list in new System.Collections.IList[] { Projects, FeatureCatalog, Machines, Users, OverviewProjects, OverviewMachines, OverviewProjectFeatures, Tools })
+                list.Clear();
         }
         catch (Exception ex)
         {
