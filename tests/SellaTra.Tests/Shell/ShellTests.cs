@@ -100,6 +100,9 @@ public class ShellTests : IClassFixture<BackendFixture>, IDisposable
         {
             var settings = session.ServiceProvider.GetRequiredService<SettingsPageViewModel>();
             await settings.LoadTask;
+            // Nothing saved yet: the boxes show the separators in effect.
+            var numberFormat = app.GetRequiredService<INumberFormatService>();
+            Assert.Equal((numberFormat.GroupSeparator, numberFormat.DecimalSeparator), (settings.SelectedGroupSeparator, settings.SelectedDecimalSeparator));
             settings.SelectedTheme = "Dark";
             settings.SelectedLanguage = SupportedLanguage.It;
             settings.SelectedDecimalSeparator = settings.DecimalSeparators.Last();

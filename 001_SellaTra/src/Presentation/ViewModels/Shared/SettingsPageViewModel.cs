@@ -38,6 +38,7 @@ public partial class SettingsPageViewModel : ViewModelBase
     private readonly IConfigurationService _configurationService;
     private readonly IProjectMachineContext _projectMachineContext;
     private readonly ILanguageService _languageService;
+    private readonly INumberFormatService _numberFormatService;
     private bool _isSyncingProject;
 
     public SettingsPageViewModel(
@@ -52,6 +53,7 @@ public partial class SettingsPageViewModel : ViewModelBase
         _configurationService = configurationService;
         _projectMachineContext = projectMachineContext;
         _languageService = languageService;
+        _numberFormatService = numberFormatService;
 
         GroupSeparators = numberFormatService.GroupSeparators;
         DecimalSeparators = numberFormatService.DecimalSeparators;
@@ -111,8 +113,8 @@ public partial class SettingsPageViewModel : ViewModelBase
         {
             var settings = (await _configurationService.GetUserStateAsync()).UserPreferences.Settings;
             SelectedTheme = settings.Theme ?? Themes[0];
-            SelectedGroupSeparator = settings.GroupSeparator ?? GroupSeparators.FirstOrDefault();
-            SelectedDecimalSeparator = settings.DecimalSeparator ?? DecimalSeparators.FirstOrDefault();
+            SelectedGroupSeparator = settings.GroupSeparator ?? _numberFormatService.GroupSeparator;
+            SelectedDecimalSeparator = settings.DecimalSeparator ?? _numberFormatService.DecimalSeparator;
             ApiPath = settings.ApiBaseUrl;
             SelectedUpdateChannel = settings.UpdateChannel;
             if (Enum.TryParse<SupportedLanguage>(settings.Language, out var language))
