@@ -237,12 +237,16 @@ public static class MaintenanceEndpoints
         return change;
     }
 
-    /// <summary>Sets every task of today's list in one part or assembly; the note goes to a new observation.</summary>
+    /// <summary>
+    /// Sets the daily tasks of today's list in one part or assembly, except those that need a measured value
+    /// and faulty ones; the note goes to a new observation.
+    /// </summary>
     private static IResult ChangeGroup(BackendState state, Machine machine, int scope, Func<MaintenanceTaskDefinition, bool> inGroup, StatusBody body)
     {
         if (Invalid(state, body.PerformedByPersonId, body.Status, body.Note) is { } problem) return problem;
-        var tasks = TodayTasks(state, machine).Where(t => inGroup(Definition(state, t))).ToList();
-        if (tasks.Count == 0) return Problem(404, "No task of today's list belongs to this group.");
+        var tasks = TodayTasks(state, machine).Where(t => inGroup(Definition(state, t)) && t.FrequencyType == Daily
+            && !Definition(state, t).RequiresMeasuredValue && t.Status != Faulty).ToList();
+        if (tasks.Count == 0) return Problem(404, "No daily task of today's list in this group can be changed together.");
         var observation = new MaintenanceObservation
         {
             Id = state.NextId(),

@@ -115,18 +115,27 @@ public class MaintenanceChecklistTests : IClassFixture<BackendFixture>
     }
 
     [AvaloniaFact]
-    public async Task AWholeAssemblyAndAWholePartAreChanged()
+    public async Task AssemblyAndPartButtonsToggleOnlyTheDailyTasksWithoutAMeasuredValue()
     {
         var page = await OpenAsync("TBM-02", personId: 2);
-        var assembly = page.Today.Assemblies.Single(a => a.Id == 1);
+        var (measuring, faulty, daily) = (page.Task(1), page.Task(2), page.Task(3));
+        faulty.DraftStatus = UiTaskStatus.Faulty;
+        await page.Today.SaveAsync();
+        await page.Today.ActivateManualTasksCommand.ExecuteAsync(null);
+        var others = page.Today.Assemblies.Single(a => a.Id == 2).Tasks.ToDictionary(t => t.Id, t => t.Status);
 
-        await page.Today.ChangeAssemblyCommand.ExecuteAsync(assembly);
-        Assert.All(assembly.Tasks, t => Assert.Equal(UiTaskStatus.Ok, t.Status));
+        await page.Today.ChangeAssemblyCommand.ExecuteAsync(page.Today.Assemblies.Single(a => a.Id == 1));
+        Assert.Equal([UiTaskStatus.NotChecked, UiTaskStatus.Faulty, UiTaskStatus.Ok], new[] { measuring, faulty, daily }.Select(t => t.Status));
+        Assert.Equal([0, 3, 1], new[] { measuring, faulty, daily }.Select(t => _backend.State.MaintenanceTasks.Single(s => s.Id == t.Id).Status));
 
-        await page.Today.ChangePartCommand.ExecuteAsync(assembly.Parts[0]);
-        Assert.All(assembly.Parts[0].Tasks, t => Assert.Equal(UiTaskStatus.NotChecked, t.Status));
-        Assert.All(assembly.Parts[1].Tasks, t => Assert.Equal(UiTaskStatus.Ok, t.Status));
-        Assert.Equal(1, _backend.State.MaintenanceTasks.Single(t => t.Id == assembly.Parts[1].Tasks[0].Id).Status);
+        await page.Today.ChangeAssemblyCommand.ExecuteAsync(page.Today.Assemblies.Single(a => a.Id == 1));
+        Assert.Equal(UiTaskStatus.NotChecked, daily.Status);
+        Assert.Equal(UiTaskStatus.Faulty, faulty.Status);
+
+        await page.Today.ChangeAssemblyCommand.ExecuteAsync(page.Today.Assemblies.Single(a => a.Id == 2));
+        await page.Today.ChangePartCommand.ExecuteAsync(page.Today.Assemblies.Single(a => a.Id == 2).Parts[^1]);
+        Assert.Equal("", page.Today.ErrorMessage);
+        Assert.All(page.Today.Assemblies.Single(a => a.Id == 2).Tasks, t => Assert.Equal(others[t.Id], t.Status));
     }
 
     [AvaloniaFact]

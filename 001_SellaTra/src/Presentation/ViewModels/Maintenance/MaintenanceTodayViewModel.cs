@@ -224,7 +224,7 @@ public partial class MaintenanceTodayViewModel : ViewModelBase
     [RelayCommand]
     private void CollapseAll() => SetExpanded(false);
 
-    /// <summary>Sets every task of the part to OK, or back to open when all are OK already.</summary>
+    /// <summary>Sets the daily tasks of the part to OK, or back to open when all are OK already.</summary>
     [RelayCommand]
     private Task ChangePartAsync(MaintenanceTodayPartViewModel? part) =>
         part is null
@@ -233,7 +233,7 @@ public partial class MaintenanceTodayViewModel : ViewModelBase
                 (await _maintenanceApiService.ChangeSubgroupAsync(_machineCode, part.Id,
                     new ChangeMaintenanceSubgroupRequestDto { PerformedByPersonId = personId, Status = status })).Tasks);
 
-    /// <summary>Sets every task of the assembly to OK, or back to open when all are OK already.</summary>
+    /// <summary>Sets the daily tasks of the assembly to OK, or back to open when all are OK already.</summary>
     [RelayCommand]
     private Task ChangeAssemblyAsync(MaintenanceTodayAssemblyViewModel? assembly) =>
         assembly is null
@@ -253,7 +253,11 @@ public partial class MaintenanceTodayViewModel : ViewModelBase
             return;
         }
 
-        var target = tasks.All(task => task.Status == UiTaskStatus.Ok) ? UiTaskStatus.NotChecked : UiTaskStatus.Ok;
+        // A group change is for the daily tasks; a task that needs a measured value is left to its own entry, a faulty one as it is.
+        var daily = tasks.Where(task => task.FrequencyType == MaintenanceFrequencyType.Daily && !task.RequiresMeasuredValue && task.Status != UiTaskStatus.Faulty).ToList();
+        if (daily.Count == 0)
+            return;
+        var target = daily.All(task => task.Status == UiTaskStatus.Ok) ? UiTaskStatus.NotChecked : UiTaskStatus.Ok;
         IsBusy = true;
         try
         {
