@@ -212,7 +212,8 @@ public static class MaintenanceEndpoints
             return (object)new
             {
                 ScheduleDefinitionId = s.Id,
-                DueDate = NextDue(s, today)!.Value,
+                // Done today (listed and no longer open): the next due date after today, as a pull-forward takes it.
+                DueDate = NextDue(s, listedToday.Any(t => t.ScheduleId == s.Id && t.Status != Open) ? today.AddDays(1) : today)!.Value,
                 LastPerformedAt = performed,
                 IsActive = listedToday.Any(t => t.ScheduleId == s.Id && t.Status == Open),
                 TaskDefinition = state.MaintenanceTaskDefinitions[s.TaskDefinitionId]

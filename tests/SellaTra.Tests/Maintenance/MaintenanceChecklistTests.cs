@@ -173,7 +173,7 @@ public class MaintenanceChecklistTests : IClassFixture<BackendFixture>
     }
 
     [AvaloniaFact]
-    public async Task ConfirmedPullForwardShowsTheTaskInTodayAndReloadsThePreview()
+    public async Task ConfirmedPullForwardAndSavingTheTaskInTodayReloadThePreview()
     {
         var page = await OpenAsync();
         // Of the two weekly schedules (Monday, Thursday) one at least is not on today's list.
@@ -184,6 +184,13 @@ public class MaintenanceChecklistTests : IClassFixture<BackendFixture>
         var reloaded = page.WeeklyPreview.AllTasks.Concat(page.MonthlyPreview.AllTasks).Single(t => t.ScheduleId == item.ScheduleId);
         Assert.NotSame(item, reloaded);
         Assert.True(reloaded.HasActiveInstance);
+
+        // Saved as done in Today, it shows in the preview as completed and no longer active.
+        page.Today.AllTasks.Single(t => t.IsPulledForward).DraftStatus = UiTaskStatus.Ok;
+        await page.Today.SaveAsync();
+        var done = page.WeeklyPreview.AllTasks.Single(t => t.ScheduleId == item.ScheduleId);
+        Assert.False(done.HasActiveInstance);
+        Assert.NotNull(done.LastCompletedAt);
     }
 
     [AvaloniaFact]

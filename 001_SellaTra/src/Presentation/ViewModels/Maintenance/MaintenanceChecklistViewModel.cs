@@ -63,6 +63,7 @@ public partial class MaintenanceChecklistViewModel : ViewModelBase, INavigationG
 
         WeeklyPreview.PullForwardRequested += OnPullForwardRequestedAsync;
         MonthlyPreview.PullForwardRequested += OnPullForwardRequestedAsync;
+        Today.TasksChanged += OnTodayTasksChangedAsync;
         _languageService.LanguageChanged += OnLanguageChanged;
         UpdateLocalizedTexts();
     }
@@ -194,6 +195,21 @@ public partial class MaintenanceChecklistViewModel : ViewModelBase, INavigationG
         }
     }
 
+    /// <summary>A change in Today (last completion, active instance): both previews are read again.</summary>
+    private async Task OnTodayTasksChangedAsync()
+    {
+        try
+        {
+            await WeeklyPreview.LoadAsync(_machineCode);
+            await MonthlyPreview.LoadAsync(_machineCode);
+        }
+        catch (Exception ex)
+        {
+            _logger.LogError(ex, "Reloading the maintenance previews of {MachineCode} failed", _machineCode);
+            ErrorMessage = _languageService.GetAppText(MaintenanceTextIds.MaintenanceLoadFailed);
+        }
+    }
+
     private void OnLanguageChanged(object? sender, SupportedLanguage language) => UpdateLocalizedTexts();
 
     public void UpdateLocalizedTexts()
@@ -213,6 +229,7 @@ public partial class MaintenanceChecklistViewModel : ViewModelBase, INavigationG
     {
         WeeklyPreview.PullForwardRequested -= OnPullForwardRequestedAsync;
         MonthlyPreview.PullForwardRequested -= OnPullForwardRequestedAsync;
+        Today.TasksChanged -= OnTodayTasksChangedAsync;
         _languageService.LanguageChanged -= OnLanguageChanged;
         base.Dispose();
     }

@@ -93,6 +93,9 @@ public partial class MaintenanceTodayViewModel : ViewModelBase
 
     public bool IsHistoryVisible => HistoryTask is not null;
 
+    /// <summary>Raised, and awaited, after a save, a part or assembly change or an activation of manual tasks.</summary>
+    public event Func<Task>? TasksChanged;
+
     public async Task LoadAsync(string machineCode, CancellationToken cancellationToken = default)
     {
         IsBusy = true;
@@ -202,6 +205,7 @@ public partial class MaintenanceTodayViewModel : ViewModelBase
         {
             IsBusy = false;
             ApplyFilter();
+            await (TasksChanged?.Invoke() ?? Task.CompletedTask);
         }
     }
 
@@ -273,6 +277,7 @@ public partial class MaintenanceTodayViewModel : ViewModelBase
         {
             IsBusy = false;
             ApplyFilter();
+            await (TasksChanged?.Invoke() ?? Task.CompletedTask);
         }
     }
 
@@ -353,6 +358,7 @@ public partial class MaintenanceTodayViewModel : ViewModelBase
         finally
         {
             IsBusy = false;
+            await (TasksChanged?.Invoke() ?? Task.CompletedTask);
         }
     }
 
