@@ -93,6 +93,9 @@ public partial class MaintenanceTodayViewModel : ViewModelBase
 
     public bool IsHistoryVisible => HistoryTask is not null;
 
+    /// <summary>Raised, and awaited, after a save, a part or assembly change or an activation of manual tasks.</summary>
+    public event Func<Task>? TasksChanged;
+
     public async Task LoadAsync(string machineCode, CancellationToken cancellationToken = default)
     {
         IsBusy = true;
@@ -202,6 +205,7 @@ public partial class MaintenanceTodayViewModel : ViewModelBase
         {
             IsBusy = false;
             ApplyFilter();
+            await (TasksChanged?.Invoke() ?? Task.CompletedTask);
         }
     }
 
@@ -224,7 +228,7 @@ public partial class MaintenanceTodayViewModel : ViewModelBase
     [RelayCommand]
     private void CollapseAll() => SetExpanded(false);
 
-    /// <summary>Sets every task of the part to OK, or back to open when all are OK already.</summary>
+    /// <summary>Sets the daily tasks of the part to OK, or back to open when all are OK already.</summary>
     [RelayCommand]
     private Task ChangePartAsync(MaintenanceTodayPartViewModel? part) =>
         part is null
@@ -233,7 +237,7 @@ public partial class MaintenanceTodayViewModel : ViewModelBase
                 (await _maintenanceApiService.ChangeSubgroupAsync(_machineCode, part.Id,
                     new ChangeMaintenanceSubgroupRequestDto { PerformedByPersonId = personId, Status = status })).Tasks);
 
-    /// <summary>Sets every task of the assembly to OK, or back to open when all are OK already.</summary>
+    /// <summary>Sets the daily tasks of the assembly to OK, or back to open when all are OK already.</summary>
     [RelayCommand]
     private Task ChangeAssemblyAsync(MaintenanceTodayAssemblyViewModel? assembly) =>
         assembly is null
@@ -253,7 +257,11 @@ public partial class MaintenanceTodayViewModel : ViewModelBase
             return;
         }
 
-        var target = tasks.All(task => task.Status == UiTaskStatus.Ok) ? UiTaskStatus.NotChecked : UiTaskStatus.Ok;
+        // A group change is for the daily tasks; a task that needs a measured value is left to its own entry, a faulty one as it is.
+        var daily = tasks.Where(task => task.FrequencyType == MaintenanceFrequencyType.Daily && !task.RequiresMeasuredValue && task.Status != UiTaskStatus.Faulty).ToList();
+        if (daily.Count == 0)
+            return;
+        var target = daily.All(task => task.Status == UiTaskStatus.Ok) ? UiTaskStatus.NotChecked : UiTaskStatus.Ok;
         IsBusy = true;
         try
         {
@@ -269,6 +277,7 @@ public partial class MaintenanceTodayViewModel : ViewModelBase
         {
             IsBusy = false;
             ApplyFilter();
+            await (TasksChanged?.Invoke() ?? Task.CompletedTask);
         }
     }
 
@@ -349,6 +358,7 @@ public partial class MaintenanceTodayViewModel : ViewModelBase
         finally
         {
             IsBusy = false;
+            await (TasksChanged?.Invoke() ?? Task.CompletedTask);
         }
     }
 
