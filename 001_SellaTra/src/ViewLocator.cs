@@ -16,7 +16,7 @@ public class ViewLocator : IDataTemplate
         ["SellaTra.Presentation.ViewModels.Shared.ErrorsViewModel"] = "SellaTra.Presentation.Views.Dashboard.ErrorsView",
     };
 
-    public bool Match(object? data) => data is ViewModelBase;
+    public bool Match(object? data) => data?.GetType().Namespace?.StartsWith(typeof(ViewModelBase).Namespace!, StringComparison.Ordinal) == true;
 
     public Control? Build(object? param)
     {

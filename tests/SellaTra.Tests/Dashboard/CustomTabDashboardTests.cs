@@ -1,8 +1,11 @@
 using System.Net.Http.Headers;
 using System.Text;
 using Avalonia.Controls;
+using Avalonia.Controls.Documents;
+using Avalonia.Controls.Primitives;
 using Avalonia.Headless.XUnit;
 using Avalonia.Media;
+using Avalonia.VisualTree;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging.Abstractions;
 using SellaTra.Application.Messages;
@@ -101,6 +104,33 @@ public class CustomTabDashboardTests : IClassFixture<BackendFixture>
         var stored = await StoredTabsAsync();
         Assert.Contains(stored, t => t.Title == "Cutter wear" && t.Graphs.Single().AxisConfigurations.Count == 2);
         Assert.Contains(stored, t => t.Title == "Shared thrust" && t.Graphs.Single().TagIds.SequenceEqual([7859]));
+    }
+
+    [AvaloniaFact]
+    public async Task APageIsShownByItsViewWithItsGraphsAndTheSearchToggle()
+    {
+        var (dashboard, window, _) = await OpenAsync();
+        var app = new App();
+        app.Initialize(); // App.axaml: the view locator the program's windows show their view models with
+        window.DataTemplates.AddRange(app.DataTemplates);
+        (window.Width, window.Height, window.Content) = (1600, 1000, dashboard);
+
+        await dashboard.AddCustomTabCommand.ExecuteAsync("Shown page");
+        await UiThread.WaitUntilAsync(() => !dashboard.IsPageContentLoading &&
+            dashboard.CurrentPageContent is CustomTabViewModel { IsLoadingTags: false, Graphs: [{ IsLoading: false }] });
+
+        var page = (CustomTabViewModel)dashboard.CurrentPageContent!;
+        var view = Assert.Single(window.GetVisualDescendants().OfType<CustomTabView>());
+        Assert.Same(page, view.DataContext);
+        Assert.Same(page.Graphs[0], Assert.Single(view.GetVisualDescendants().OfType<GraphPanel>()).DataContext);
+        var search = window.GetVisualDescendants().OfType<ToggleButton>().Single(t => t.Content is TextBlock { Inlines: [Run] });
+        var shown = (Run)((TextBlock)search.Content!).Inlines![0];
+        Assert.Equal((true, "AND"), (page.MatchAllWords, shown.Text));
+        search.IsChecked = false;
+        Assert.Equal((false, "OR"), (page.MatchAllWords, shown.Text));
+
+        dashboard.Dispose();
+        window.Close();
     }
 
     [AvaloniaFact]

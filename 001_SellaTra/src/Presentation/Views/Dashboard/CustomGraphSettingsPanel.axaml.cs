@@ -554,7 +554,7 @@ public partial class CustomGraphSettingsPanel : UserControl
                 {
                     new Run
                     {
-                        [!Run.TextProperty] = new Binding("MatchAllWords") { Converter = boolToAndOrConverter },
+                        [!Run.TextProperty] = new Binding("MatchAllWords") { Converter = boolToAndOrConverter, Mode = BindingMode.OneWay },
                     },
                 },
             },
@@ -846,8 +846,19 @@ public partial class CustomGraphSettingsPanel : UserControl
 
             return double.TryParse(text, NumberStyles.Float, culture, out var number)
                 ? number
-                : new BindingNotification(new FormatException($"'{text}' is not a number."), BindingErrorType.DataValidationError);
+                : new BindingNotification(new FormatException(NotANumber(text)), BindingErrorType.DataValidationError);
         }
+
+        public static string NotANumber(string? text) => $"'{text}' is not a number.";
+    }
+
+    /// <summary>
+    /// The binding reports a refused text as its own cast error; the field shows the converter's message instead.
+    /// </summary>
+    private static TextBox WithNumberMessage(TextBox box)
+    {
+        DataValidationErrors.SetErrorConverter(box, _ => NullableDoubleConverter.NotANumber(box.Text));
+        return box;
     }
 
     private static TextBlock CreateLabel(string text, int column, int row) => new()
@@ -862,6 +873,7 @@ public partial class CustomGraphSettingsPanel : UserControl
 
     private static ComboBox CreateColorComboBox(IEnumerable colors, string path) => new()
     {
+        [!StyledElement.ThemeProperty] = new DynamicResourceExtension("CompactComboBoxTheme"),
         ItemsSource = colors,
         [!SelectingItemsControl.SelectedItemProperty] = new Binding(path),
         Classes = { "input" },
@@ -914,23 +926,23 @@ public partial class CustomGraphSettingsPanel : UserControl
                         Classes = { "input" },
                     },
                     CreateLabel("Min", 0, 2),
-                    new TextBox
+                    WithNumberMessage(new TextBox
                     {
                         [!TextBox.TextProperty] = new Binding("MinLimit") { Converter = nullableDoubleConverter },
                         [Grid.ColumnProperty] = 1,
                         [Grid.RowProperty] = 2,
                         Watermark = "Auto",
                         Classes = { "input" },
-                    },
+                    }),
                     CreateLabel("Max", 0, 3),
-                    new TextBox
+                    WithNumberMessage(new TextBox
                     {
                         [!TextBox.TextProperty] = new Binding("MaxLimit") { Converter = nullableDoubleConverter },
                         [Grid.ColumnProperty] = 1,
                         [Grid.RowProperty] = 3,
                         Watermark = "Auto",
                         Classes = { "input" },
-                    },
+                    }),
                 },
             },
         };
@@ -1003,6 +1015,7 @@ public partial class CustomGraphSettingsPanel : UserControl
                         {
                             new ComboBox
                             {
+                                [!StyledElement.ThemeProperty] = new DynamicResourceExtension("CompactComboBoxTheme"),
                                 ItemsSource = ReferenceLineSettings.AvailableAxesStatic,
                                 [!SelectingItemsControl.SelectedItemProperty] = new Binding("Axis"),
                                 Classes = { "input" },
@@ -1031,7 +1044,8 @@ public partial class CustomGraphSettingsPanel : UserControl
             Padding = new Thickness(6, 4, 6, 4),
             Child = new Grid
             {
-                ColumnDefinitions = new ColumnDefinitions("Auto,*,Auto,Auto"),
+                ColumnDefinitions = new ColumnDefinitions("Auto,*"),
+                RowDefinitions = new RowDefinitions("Auto,Auto"),
                 ColumnSpacing = 6,
                 Children =
                 {
@@ -1068,20 +1082,26 @@ public partial class CustomGraphSettingsPanel : UserControl
                             },
                         },
                     },
+                    // Axis and colour sit in a row under the name, so a ticked data point keeps its name.
                     new ComboBox
                     {
-                        [Grid.ColumnProperty] = 2,
+                        [Grid.RowProperty] = 1,
+                        [Grid.ColumnSpanProperty] = 2,
+                        [!StyledElement.ThemeProperty] = new DynamicResourceExtension("CompactComboBoxTheme"),
                         ItemsSource = ReferenceLineSettings.AvailableAxesStatic,
                         [!SelectingItemsControl.SelectedItemProperty] = new Binding("SelectedAxisId"),
                         [!Visual.IsVisibleProperty] = new Binding("IsSelected"),
                         Classes = { "input" },
                         MinWidth = 64,
+                        HorizontalAlignment = HorizontalAlignment.Left,
                         VerticalAlignment = VerticalAlignment.Center,
                     },
                     new Border
                     {
-                        [Grid.ColumnProperty] = 3,
+                        [Grid.RowProperty] = 1,
+                        [Grid.ColumnSpanProperty] = 2,
                         [!Visual.IsVisibleProperty] = new Binding("IsSelected"),
+                        HorizontalAlignment = HorizontalAlignment.Right,
                         VerticalAlignment = VerticalAlignment.Center,
                         Child = CreateColorComboBox(CustomTabViewModel.Palette, "SelectedColor"),
                     },

@@ -1,6 +1,7 @@
 using Avalonia.Controls;
 using Avalonia.Input;
 using LiveChartsCore.Drawing;
+using LiveChartsCore.Kernel.Sketches;
 using SellaTra.Presentation.ViewModels.Dashboard;
 
 namespace SellaTra.Presentation.Views.Dashboard;
@@ -20,7 +21,8 @@ public partial class GraphPanel : UserControl
 
     private void OnChartPointerMoved(object? sender, PointerEventArgs e)
     {
-        if (DataContext is not GraphViewModel graph)
+        // Until the chart's first draw (e.g. a window just opened under the pointer) it has no axes to scale by.
+        if (DataContext is not GraphViewModel graph || ((ICartesianChartView)Chart).Core.XAxes.Length == 0)
         {
             return;
         }
