@@ -129,8 +129,6 @@ public class CustomTabDashboardTests : IClassFixture<BackendFixture>, IDisposabl
         Assert.Equal((true, "AND"), (page.MatchAllWords, shown.Text));
         search.IsChecked = false;
         Assert.Equal((false, "OR"), (page.MatchAllWords, shown.Text));
-
-        dashboard.Dispose();
         window.Close();
     }
 
