@@ -46,17 +46,18 @@ public class DiagnosisPageTests : IClassFixture<BackendFixture>, IDisposable
 
     public static IBrush Brush(string key) => (IBrush)Avalonia.Application.Current!.FindResource(key)!;
 
-    private async Task<ServiceProvider> BuildAsync()
+    private async Task<ServiceProvider> BuildAsync(BackendFixture? backend = null)
     {
+        backend ??= _backend;
         AddReleaseBrushes();
         _stateFile.Delete();
-        var shared = SharedServices.Build(_backend, _tokenFile);
+        var shared = SharedServices.Build(backend, _tokenFile);
         _providers.Add(shared);
         await shared.GetRequiredService<IAuthService>().SignInAsync();
         var context = shared.GetRequiredService<IProjectMachineContext>();
         await context.InitializeAfterLoginAsync();
 
-        var services = _backend.Services();
+        var services = backend.Services();
         services.AddSingleton<IConfiguration>(new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
         {
             ["RefreshIntervals:Lan:DiagnosisSeconds"] = "0.2"
@@ -152,6 +153,33 @@ public class DiagnosisPageTests : IClassFixture<BackendFixture>, IDisposable
         await WaitUntilAsync(() => tags.CurrentProjectTags != null && ioLights.All(r => r.LightColor == Expected(tags, r)));
         Assert.All(atFirstRefresh!, light => Assert.Same(Brush("NorbetixReleaseNotActive"), light));
         Assert.All(ioLights, r => Assert.Equal(tags.CurrentProjectTags!.AllIoTagData[r.NorbetixTagID].IsActive, r.IsActive));
+        await page.LeaveAsync();
+    }
+
+    [AvaloniaFact]
+    public async Task WithTheBackendOutOfReachTheLightsKeepTheLastSnapshotAndNoRefreshIsRaised()
+    {
+        var backend = new BackendFixture();
+        await backend.InitializeAsync();
+        var app = await BuildAsync(backend);
+        var page = app.GetRequiredService<DiagnosisViewModel>();
+        var tags = app.GetRequiredService<IProjectTagsService>();
+        await page.LoadAsync();
+        await WaitUntilAsync(() => tags.CurrentProjectTags != null && page.LevelRows.All(r => r.LightColor == Expected(tags, r)));
+
+        await backend.App.StopAsync();
+        await backend.DisposeAsync();
+        await Task.Delay(300);
+        var last = tags.CurrentProjectTags;
+        var lights = page.LevelRows.Select(r => r.LightColor).ToList();
+        var refreshes = 0;
+        tags.ProjectTagsRefreshed += (_, _) => refreshes++;
+        await Task.Delay(700);
+
+        Assert.NotEmpty(last!.SensorData);
+        Assert.Same(last, tags.CurrentProjectTags);
+        Assert.Equal(0, refreshes);
+        Assert.Equal(lights, page.LevelRows.Select(r => r.LightColor));
         await page.LeaveAsync();
     }
 

@@ -36,6 +36,8 @@ public class ProjectTagsService : IProjectTagsService, IDisposable
     {
         var samples = await _liveDataService.GetLatestAllSensorDataAsync(machineCode, cancellationToken);
         var tags = new ProjectTags();
+        // An empty read (also a backend out of reach) keeps the last snapshot.
+        if (samples.Count == 0) return CurrentProjectTags ?? tags;
         foreach (var sample in samples)
         {
             tags.SensorData.Add(new SensorData
@@ -98,8 +100,9 @@ public class ProjectTagsService : IProjectTagsService, IDisposable
 
     public async Task RefreshNowAsync(string machineCode, CancellationToken cancellationToken = default)
     {
+        var previous = CurrentProjectTags;
         var tags = await GetProjectTagsAsync(machineCode, cancellationToken);
-        ProjectTagsRefreshed?.Invoke(this, tags);
+        if (CurrentProjectTags != previous) ProjectTagsRefreshed?.Invoke(this, tags);
     }
 
     /// <summary>
