@@ -96,8 +96,8 @@ public static class AnalysisEndpoints
         _ => mode.ToString()
     };
 
-    /// <summary>Severity of a downtime caused by an error, an alarm or a warning.</summary>
-    private static string Severity(Tag tag) => tag.Kind == "error" ? "Error" : tag.IsWarning ? "Info" : "Warning";
+    /// <summary>Severity of a downtime caused by an error (Error) or by an alarm or a warning (Warning).</summary>
+    private static string Severity(Tag tag) => tag.Kind == "error" ? "Error" : "Warning";
 
     private static object Timeline(BackendState state, Machine machine, DateTimeOffset from, DateTimeOffset to)
     {
