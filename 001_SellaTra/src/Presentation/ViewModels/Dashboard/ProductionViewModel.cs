@@ -307,15 +307,14 @@ public partial class ProductionViewModel : ViewModelBase
             PenetrationRotationTorqueSeries.Clear();
             PenetrationRotationTorqueLegend.Clear();
 
-            // Axis limits are in DateTime ticks. XAxesChart1 and XAxesChart2 must already be
-            // assigned with at least one axis, or indexing throws here.
+            InitializeChart1Series();
+            InitializeChart2Series();
+
+            // Axis limits are in DateTime ticks, set on the X axes just built.
             XAxesChart1[0].MinLimit = startDate.Ticks;
             XAxesChart1[0].MaxLimit = endDate.Ticks;
             XAxesChart2[0].MinLimit = startDate.Ticks;
             XAxesChart2[0].MaxLimit = endDate.Ticks;
-
-            InitializeChart1Series();
-            InitializeChart2Series();
 
             var chart1TagIds = GetConfiguredTagIds(_chartsConfiguration.Chart1);
             var chart2TagIds = GetConfiguredTagIds(_chartsConfiguration.Chart2);
@@ -670,6 +669,9 @@ public partial class ProductionViewModel : ViewModelBase
 
     private void InitializeChart1Series()
     {
+        XAxesChart1 = new[] { CreateXAxis() };
+        SetXAxisLable(_currentAnalysis == null ? XAxisDisplayMode.Time : XAxis1DisplayMode, XAxesChart1[0]);
+        OnPropertyChanged(nameof(XAxesChart1));
         YAxes1 = InitializeChartSeries(
             GetConfiguredTagIds(_chartsConfiguration.Chart1),
             AdvanceSpeedThrustForceSeries,
@@ -679,6 +681,9 @@ public partial class ProductionViewModel : ViewModelBase
 
     private void InitializeChart2Series()
     {
+        XAxesChart2 = new[] { CreateXAxis() };
+        SetXAxisLable(_currentAnalysis == null ? XAxisDisplayMode.Time : XAxis2DisplayMode, XAxesChart2[0]);
+        OnPropertyChanged(nameof(XAxesChart2));
         YAxes2 = InitializeChartSeries(
             GetConfiguredTagIds(_chartsConfiguration.Chart2),
             PenetrationRotationTorqueSeries,
