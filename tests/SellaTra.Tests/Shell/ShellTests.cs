@@ -1,4 +1,7 @@
+using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.Media;
+using Avalonia.Styling;
 using Avalonia.Threading;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
@@ -7,7 +10,10 @@ using SellaTra.Application.Services.Interfaces;
 using SellaTra.Presentation.Models.Localization;
 using SellaTra.Presentation.ViewModels;
 using SellaTra.Presentation.ViewModels.Admin;
+using SellaTra.Presentation.ViewModels.Cockpit;
+using SellaTra.Presentation.ViewModels.Diagnosis;
 using SellaTra.Presentation.ViewModels.Shared;
+using SellaTra.Presentation.ViewModels.Support;
 
 namespace SellaTra.Tests.Shell;
 
@@ -139,6 +145,35 @@ public class ShellTests : IClassFixture<BackendFixture>, IDisposable
         var context = app.GetRequiredService<IProjectMachineContext>();
         Assert.Equal("TBM-02", context.SelectedMachineCode);
         Assert.Equal(context.SelectedMachineApiId, (await app.GetRequiredService<IConfigurationService>().GetUserStateAsync()).UserPreferences.SelectedMachineApiId);
+    }
+
+    [AvaloniaFact]
+    public async Task TheStatusLineTakesItsColourFromThePageUnderIt()
+    {
+        // The text colours App.axaml holds per theme; the test application has none.
+        var application = Avalonia.Application.Current!;
+        var (lightText, darkText) = (new SolidColorBrush(Colors.Black), new SolidColorBrush(Colors.WhiteSmoke));
+        application.Resources.ThemeDictionaries[ThemeVariant.Light] = new ResourceDictionary { ["Brush.TextPrimary"] = lightText };
+        application.Resources.ThemeDictionaries[ThemeVariant.Dark] = new ResourceDictionary { ["Brush.TextPrimary"] = darkText };
+        using var app = BuildApp();
+        using var session = app.CreateScope();
+        var main = await StartShellAsync(session.ServiceProvider);
+        var status = main.StatusBarViewModel;
+        IBrush? On<TPage>() where TPage : ViewModelBase
+        {
+            main.CurrentViewModel = session.ServiceProvider.GetRequiredService<TPage>();
+            return status.TextForeground;
+        }
+
+        application.RequestedThemeVariant = ThemeVariant.Light;
+        Assert.Same(Brushes.White, On<DiagnosisViewModel>());
+        Assert.Same(lightText, On<CockpitViewModel>());
+        application.RequestedThemeVariant = ThemeVariant.Dark;
+        Assert.Same(lightText, On<SupportPageViewModel>());
+        Assert.Same(darkText, On<CockpitViewModel>());
+
+        application.RequestedThemeVariant = ThemeVariant.Default;
+        application.Resources.ThemeDictionaries.Clear();
     }
 
     /// <summary>Waits until the condition holds, running the work posted to Avalonia's dispatcher meanwhile.</summary>

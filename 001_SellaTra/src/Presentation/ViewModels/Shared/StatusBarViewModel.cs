@@ -1,5 +1,6 @@
 using System.ComponentModel;
 using Avalonia.Media;
+using Avalonia.Styling;
 using Avalonia.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
@@ -10,6 +11,10 @@ using SellaTra.Application.Services;
 using SellaTra.Application.Services.Interfaces;
 using SellaTra.Application.Utilities;
 using SellaTra.Presentation.ViewModels.Admin;
+using SellaTra.Presentation.ViewModels.Dashboard;
+using SellaTra.Presentation.ViewModels.Diagnosis;
+using SellaTra.Presentation.ViewModels.Maintenance;
+using SellaTra.Presentation.ViewModels.Support;
 
 namespace SellaTra.Presentation.ViewModels.Shared;
 
@@ -297,8 +302,10 @@ public partial class StatusBarViewModel : ViewModelBase
     }
 
     /// <summary>
-    /// Red for a problem; otherwise white over the start page's dark column and the theme's text
-    /// colour over the other pages.
+    /// Red for a problem; otherwise from the page under the status bar: white over the dark ones
+    /// (the start page's dark column, Diagnosis and the maintenance checklist, which show the
+    /// shell's dark grey), the light theme's text colour over the always light ones (Dashboard,
+    /// Support) and the theme's text colour over the other pages.
     /// </summary>
     private void UpdateForeground()
     {
@@ -308,14 +315,16 @@ public partial class StatusBarViewModel : ViewModelBase
             return;
         }
 
-        if (_mainViewModel?.CurrentViewModel is null or StartPageViewModel)
+        var page = _mainViewModel?.CurrentViewModel;
+        if (page is null or StartPageViewModel or DiagnosisViewModel or MaintenanceChecklistViewModel)
         {
             TextForeground = Brushes.White;
             return;
         }
 
         var application = Avalonia.Application.Current;
-        TextForeground = application?.TryGetResource("Brush.TextPrimary", application.ActualThemeVariant, out var brush) == true
+        var theme = page is DashboardViewModel or SupportPageViewModel ? ThemeVariant.Light : application?.ActualThemeVariant;
+        TextForeground = application?.TryGetResource("Brush.TextPrimary", theme, out var brush) == true
             ? brush as IBrush
             : Brushes.White;
     }
