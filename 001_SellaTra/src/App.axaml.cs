@@ -121,7 +121,6 @@ public partial class App : Avalonia.Application
         // Session, sign-in and state
         services.AddSingleton<IApplicationSessionService, ApplicationSessionService>();
         services.AddSingleton<IApplicationReloadState, ApplicationReloadState>();
-        services.AddSingleton<IApplicationReloadService, ApplicationReloadService>();
         services.AddSingleton<IAuthService, LocalAccountAuthService>();
         services.AddSingleton<AuthenticationStateManager>();
         services.AddSingleton<UserStateStore>();

@@ -59,9 +59,6 @@ public partial class CockpitViewModel : ViewModelBase
     private bool _isInfoPageTabSelected;
 
     [ObservableProperty]
-    private bool _isLoading;
-
-    [ObservableProperty]
     private string _addCustomPageText = string.Empty;
 
     public CockpitViewModel(
@@ -108,7 +105,6 @@ public partial class CockpitViewModel : ViewModelBase
         _infoPageKeys.Clear();
         if (string.IsNullOrEmpty(_projectMachineContext.SelectedMachineCode)) return;
 
-        IsLoading = true;
         try
         {
             foreach (var tab in await _cockpitService.GetTabsAsync())
@@ -133,10 +129,6 @@ public partial class CockpitViewModel : ViewModelBase
         catch (Exception ex)
         {
             _logger.LogError(ex, "Loading the cockpit pages failed");
-        }
-        finally
-        {
-            IsLoading = false;
         }
 
         if (_isShown) SelectedTab = Tabs.FirstOrDefault() ?? CustomPages.FirstOrDefault();

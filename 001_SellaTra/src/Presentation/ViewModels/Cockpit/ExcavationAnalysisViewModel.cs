@@ -49,7 +49,6 @@ public partial class ExcavationAnalysisViewModel : ViewModelBase
     private IDisposable? _timerSubscription;
 
     [ObservableProperty] private ExcavationAnalysisLocalizedTexts _texts = new();
-    [ObservableProperty] private bool _isExcavationHistoryLoading;
     [ObservableProperty] private string _excavationHistoryStatusText = string.Empty;
     [ObservableProperty] private bool _isExcavationHistoryTooltipOpen;
     [ObservableProperty] private bool _isGroutHistoryTooltipOpen;
@@ -64,8 +63,6 @@ public partial class ExcavationAnalysisViewModel : ViewModelBase
 
     /// <summary>Theoretical excavation of a whole ring (m³); null without a diameter or ring length.</summary>
     [ObservableProperty] private double? _theoreticalRingVolume;
-    [ObservableProperty] private double _averageBeltScale1;
-    [ObservableProperty] private double _averageBeltScale2;
     [ObservableProperty] private double _groutActualAverage;
     [ObservableProperty] private double _groutTheoreticalAverage;
 
@@ -75,7 +72,6 @@ public partial class ExcavationAnalysisViewModel : ViewModelBase
     [ObservableProperty] private double? _currentActualVolume;
     [ObservableProperty] private double? _currentTheoreticalVolume;
     [ObservableProperty] private double? _currentDeviationPercent;
-    [ObservableProperty] private AdvanceDataQualityStatus _currentAdvanceStatus;
     [ObservableProperty] private string _currentAdvanceReasonsText = string.Empty;
 
     public ExcavationAnalysisViewModel(
@@ -168,7 +164,6 @@ public partial class ExcavationAnalysisViewModel : ViewModelBase
 
     private async Task LoadHistoryAsync()
     {
-        IsExcavationHistoryLoading = true;
         ExcavationHistoryStatusText = _excavationRings.Count == 0 ? Texts.LoadingExcavationHistory : Texts.UpdatingExcavationHistory;
         try
         {
@@ -181,7 +176,6 @@ public partial class ExcavationAnalysisViewModel : ViewModelBase
         }
         finally
         {
-            IsExcavationHistoryLoading = false;
             ExcavationHistoryStatusText = string.Empty;
         }
     }
@@ -219,7 +213,6 @@ public partial class ExcavationAnalysisViewModel : ViewModelBase
         if (last is null || points.All(p => p.StrokeAbsolute is null)) reasons.Add(AdvanceDataQualityReason.MissingStrokeSamples);
         if (points.Any(p => p.StrokeAbsolute < 0)) reasons.Add(AdvanceDataQualityReason.InvalidStrokeValue);
         if (CurrentActualVolume is null) reasons.Add(AdvanceDataQualityReason.MissingCounterSamples);
-        CurrentAdvanceStatus = reasons.Count == 0 ? AdvanceDataQualityStatus.Valid : AdvanceDataQualityStatus.NoCorrectData;
         CurrentAdvanceReasonsText = string.Join(", ", reasons.Select(ReasonText));
     }
 
@@ -231,8 +224,6 @@ public partial class ExcavationAnalysisViewModel : ViewModelBase
         _excavationRings = _belt1.Select(r => r.Ring).Union(_belt2.Select(r => r.Ring)).OrderBy(r => r).ToList();
         Fill(ExcavationBeltScale1Values, _excavationRings.Select(r => Find(_belt1, r)?.Volume ?? 0));
         Fill(ExcavationBeltScale2Values, _excavationRings.Select(r => Find(_belt2, r)?.Volume ?? 0));
-        AverageBeltScale1 = ExcavationBeltScale1Values.DefaultIfEmpty().Average();
-        AverageBeltScale2 = ExcavationBeltScale2Values.DefaultIfEmpty().Average();
 
         var count = _excavationRings.Count;
         var lines = new List<ISeries>();

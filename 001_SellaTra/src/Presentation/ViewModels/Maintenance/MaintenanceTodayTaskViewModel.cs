@@ -45,7 +45,6 @@ public partial class MaintenanceTodayTaskViewModel : ObservableObject
         PendingPhotos.CollectionChanged += (_, _) =>
         {
             OnPropertyChanged(nameof(IsDirty));
-            OnPropertyChanged(nameof(PhotoCount));
         };
     }
 
@@ -66,8 +65,6 @@ public partial class MaintenanceTodayTaskViewModel : ObservableObject
     public bool RequiresMeasuredValue => Definition.RequiresMeasuredValue;
 
     public ObservableCollection<PendingMaintenancePhoto> PendingPhotos { get; } = new();
-
-    public int PhotoCount => PendingPhotos.Count;
 
     /// <summary>True while the row holds input that is not saved.</summary>
     public bool IsDirty => DraftStatus != Status
