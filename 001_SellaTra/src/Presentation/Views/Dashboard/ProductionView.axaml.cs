@@ -3,6 +3,7 @@ using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.Interactivity;
 using LiveChartsCore.Drawing;
+using LiveChartsCore.Kernel.Sketches;
 using LiveChartsCore.SkiaSharpView;
 using LiveChartsCore.SkiaSharpView.Avalonia;
 using SellaTra.Presentation.ViewModels.Dashboard;
@@ -98,7 +99,8 @@ public partial class ProductionView : UserControl
 
     private void Chart_OnPointerMoved(object? sender, PointerEventArgs e)
     {
-        if (_viewModel == null || sender is not CartesianChart chart) return;
+        // Until the chart's first draw (e.g. a window just opened under the pointer) it has no axes to scale by.
+        if (_viewModel == null || sender is not CartesianChart chart || ((ICartesianChartView)chart).Core.XAxes.Length == 0) return;
 
         var position = e.GetPosition(chart);
         var at = chart.ScalePixelsToData(new LvcPointD(position.X, position.Y), 0, 0);
