@@ -7,12 +7,16 @@ using Avalonia.Themes.Fluent;
 namespace SellaTra.Tests;
 
 /// <summary>
-/// The application that [AvaloniaFact] tests run in: the Fluent theme on the headless platform.
+/// The application that [AvaloniaFact] tests run in: the Fluent theme on the headless platform, drawn with
+/// Skia and the program's fonts.
 /// </summary>
 public class HeadlessTestApp : Avalonia.Application
 {
     public override void Initialize() => Styles.Add(new FluentTheme());
 
     public static AppBuilder BuildAvaloniaApp() =>
-        AppBuilder.Configure<HeadlessTestApp>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
+        AppBuilder.Configure<HeadlessTestApp>().UseSkia()
+            .UseHeadless(new AvaloniaHeadlessPlatformOptions { UseHeadlessDrawing = false })
+            .WithInterFont()
+            .ConfigureFonts(fontManager => fontManager.AddFontCollection(new NorbetixFontCollection()));
 }

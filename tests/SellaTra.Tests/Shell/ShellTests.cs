@@ -3,10 +3,12 @@ using Avalonia.Headless.XUnit;
 using Avalonia.Media;
 using Avalonia.Styling;
 using Avalonia.Threading;
+using Avalonia.VisualTree;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using SellaTra.Application.Services;
 using SellaTra.Application.Services.Interfaces;
+using SellaTra.Presentation.Models;
 using SellaTra.Presentation.Models.Localization;
 using SellaTra.Presentation.ViewModels;
 using SellaTra.Presentation.ViewModels.Admin;
@@ -14,6 +16,7 @@ using SellaTra.Presentation.ViewModels.Cockpit;
 using SellaTra.Presentation.ViewModels.Diagnosis;
 using SellaTra.Presentation.ViewModels.Shared;
 using SellaTra.Presentation.ViewModels.Support;
+using SellaTra.Presentation.Views.Shared;
 
 namespace SellaTra.Tests.Shell;
 
@@ -133,21 +136,39 @@ public class ShellTests : IClassFixture<BackendFixture>, IDisposable
     }
 
     [AvaloniaFact]
-    public async Task TheMachineChosenOnTheStartPageBecomesTheSelectedMachine()
+    public async Task TheMachineChosenInTheStartPageDropDownBecomesTheSelectedMachine()
     {
         using var app = BuildApp();
         using var session = app.CreateScope();
         var main = await StartShellAsync(session.ServiceProvider);
         await main.StatusBarViewModel.UserCommand.ExecuteAsync(null);
         var start = main.StartPageViewmodel;
-        await WaitUntilAsync(() => start.Machines.Count == 2 && start.SelectedMachine?.Code == "TBM-01");
-
-        start.SelectedMachine = start.Machines.Single(m => m.Code == "TBM-02");
-        await start.MachineSelectionChangedCommand.ExecuteAsync(null);
-
+        await WaitUntilAsync(() => start.Machines.Count == 2 && start.SelectedMachine?.Code == "TBM-01" && start.RingValue != null);
+        // App.axaml's resources the view names.
+        var resources = Avalonia.Application.Current!.Resources;
+        var appResources = new App();
+        appResources.Initialize();
+        foreach (var (key, value) in appResources.Resources)
+            resources[key] = value;
+        var window = new Window { Content = new StartPageView { DataContext = start } };
+        window.Show();
+        var dropDown = window.GetVisualDescendants().OfType<ComboBox>().Single();
+        // A machine change that arrives while the drop-down still commits the choice refreshes the page inside that commit.
+        dropDown.SelectionChanged += (_, _) => _ = start.RefreshAsync();
         var context = app.GetRequiredService<IProjectMachineContext>();
-        Assert.Equal("TBM-02", context.SelectedMachineCode);
+
+        foreach (var code in new[] { "TBM-02", "TBM-01", "TBM-02" })
+        {
+            dropDown.SelectedItem = start.Machines.Single(m => m.Code == code);
+            await WaitUntilAsync(() => context.SelectedMachineCode == code && start.SelectedMachine?.Code == code);
+            var data = await app.GetRequiredService<IStartPageService>().GetStartPageDataAsync();
+            await WaitUntilAsync(() => start.RingValue == $"{data.ActualRing} / {data.TotalRings}");
+            Assert.Equal((2, code), (dropDown.ItemCount, (dropDown.SelectedItem as TBM)?.Code));
+        }
         Assert.Equal(context.SelectedMachineApiId, (await app.GetRequiredService<IConfigurationService>().GetUserStateAsync()).UserPreferences.SelectedMachineApiId);
+        window.Close();
+        foreach (var (key, _) in appResources.Resources)
+            resources.Remove(key);
     }
 
     [AvaloniaFact]

@@ -197,9 +197,15 @@ public partial class StartPageViewModel : DataAwareViewModelBase
         _isSyncingMachine = true;
         try
         {
-            Machines.Clear();
-            foreach (var machine in _projectMachineContext.AvailableMachines)
-                Machines.Add(ProjectMachineContext.ToTbm(machine));
+            // A list that already holds the context's machines stays: clearing it while the drop-down
+            // commits the user's choice (the machine change can arrive inside that commit) breaks the drop-down.
+            var machines = _projectMachineContext.AvailableMachines.Select(ProjectMachineContext.ToTbm).ToList();
+            if (!Machines.Select(m => (m.Id, m.Name, m.Description)).SequenceEqual(machines.Select(m => (m.Id, m.Name, m.Description))))
+            {
+                Machines.Clear();
+                foreach (var machine in machines)
+                    Machines.Add(machine);
+            }
 
             var selectedId = _projectMachineContext.SelectedMachineApiId?.ToString();
             SelectedMachine = Machines.FirstOrDefault(m => m.Id == selectedId);
