@@ -97,10 +97,7 @@ public static class AdminEndpoints
 
         admin.MapPost("projects", (ProjectBody body, BackendState state) => Locked(state, () =>
         {
-            if (string.IsNullOrWhiteSpace(body.ProjectCode) || string.IsNullOrWhiteSpace(body.Name))
-                return Results.Problem(detail: "Project code and name are required.", statusCode: 400);
-            if (state.Projects.Any(p => Same(p.ProjectCode, body.ProjectCode)))
-                return Results.Problem(detail: $"Project {body.ProjectCode} exists already.", statusCode: 409);
+            if (CheckProject(state, body, null) is { } problem) return problem;
             var project = new Project { Id = state.NextId() };
             Apply(project, body with { IsActive = true });
             state.Projects.Add(project);
@@ -110,8 +107,7 @@ public static class AdminEndpoints
         admin.MapPut("projects/{id:int}", (int id, ProjectBody body, BackendState state) => Locked(state, () =>
         {
             if (FindProject(state, id) is not { } project) return Results.NotFound();
-            if (state.Projects.Any(p => p.Id != id && Same(p.ProjectCode, body.ProjectCode)))
-                return Results.Problem(detail: $"Project {body.ProjectCode} exists already.", statusCode: 409);
+            if (CheckProject(state, body, id) is { } problem) return problem;
             Apply(project, body);
             return Results.Ok(ProjectJson(project));
         }));
@@ -400,6 +396,16 @@ public static class AdminEndpoints
         user.DisplayName = body.DisplayName.Trim();
         user.CompanyName = body.CompanyName;
         user.IsActive = body.IsActive;
+    }
+
+    /// <summary>Projects are found by code: code and name are required and the code must be unique.</summary>
+    private static IResult? CheckProject(BackendState state, ProjectBody body, int? id)
+    {
+        if (string.IsNullOrWhiteSpace(body.ProjectCode) || string.IsNullOrWhiteSpace(body.Name))
+            return Results.Problem(detail: "Project code and name are required.", statusCode: 400);
+        return state.Projects.Any(p => p.Id != id && Same(p.ProjectCode, body.ProjectCode))
+            ? Results.Problem(detail: $"Project {body.ProjectCode} exists already.", statusCode: 409)
+            : null;
     }
 
     /// <summary>Machines are found by code (live data, sign-in selection): the code must be unique and the project known.</summary>

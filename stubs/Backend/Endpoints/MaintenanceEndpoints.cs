@@ -46,7 +46,7 @@ public static class MaintenanceEndpoints
                 var today = Today(state);
                 var listed = TodayTasks(state, machine).Where(t => t.ScheduleId == scheduleId).ToList();
                 if (listed.Any(t => t.Status == Open)) return Problem(409, "The task is already on today's list.");
-                var due = NextDue(schedule, listed.Count > 0 ? today.AddDays(1) : today) ?? today;
+                var due = NextDue(schedule, today, DoneDates(state, machine, scheduleId)) ?? today;
                 var task = AddTask(state, machine, schedule, due, today);
                 task.IsPulledForward = due > today;
                 return Results.Ok(TaskJson(state, task));
@@ -158,14 +158,21 @@ public static class MaintenanceEndpoints
         _ => false
     };
 
-    /// <summary>The first due date on or after <paramref name="from"/>; null for schedules without a calendar.</summary>
-    private static DateOnly? NextDue(MaintenanceSchedule schedule, DateOnly from)
+    /// <summary>
+    /// The first due date on or after <paramref name="from"/> that no done task covers; null for schedules without a calendar.
+    /// </summary>
+    private static DateOnly? NextDue(MaintenanceSchedule schedule, DateOnly from, ISet<DateOnly>? done = null)
     {
         if (schedule.FrequencyType is not (Daily or Weekly or Monthly)) return null;
         var date = from;
-        while (!DueOn(schedule, date)) date = date.AddDays(1);
+        while (!DueOn(schedule, date) || done?.Contains(date) == true) date = date.AddDays(1);
         return date;
     }
+
+    /// <summary>The due dates of a schedule's tasks on a machine that are done (no longer open).</summary>
+    private static HashSet<DateOnly> DoneDates(BackendState state, Machine machine, int scheduleId) =>
+        state.MaintenanceTasks.Where(t => t.MachineCode == machine.MachineCode && t.ScheduleId == scheduleId && t.Status != Open)
+            .Select(t => t.DueDate).ToHashSet();
 
     /// <summary>Today's checklist of a machine; first puts on it every calendar schedule due today.</summary>
     private static List<MaintenanceTask> TodayTasks(BackendState state, Machine machine)
@@ -203,7 +210,7 @@ public static class MaintenanceEndpoints
     {
         var today = Today(state);
         var listedToday = TodayTasks(state, machine);
-        return state.MaintenanceSchedules.Where(s => s.FrequencyType == frequencyType).OrderBy(s => NextDue(s, today)).Select(s =>
+        return state.MaintenanceSchedules.Where(s => s.FrequencyType == frequencyType).OrderBy(s => NextDue(s, today, DoneDates(state, machine, s.Id))).Select(s =>
         {
             var performed = state.MaintenanceTasks
                 .Where(t => t.MachineCode == machine.MachineCode && t.ScheduleId == s.Id)
@@ -212,8 +219,8 @@ public static class MaintenanceEndpoints
             return (object)new
             {
                 ScheduleDefinitionId = s.Id,
-                // Done today (listed and no longer open): the next due date after today, as a pull-forward takes it.
-                DueDate = NextDue(s, listedToday.Any(t => t.ScheduleId == s.Id && t.Status != Open) ? today.AddDays(1) : today)!.Value,
+                // A due date a done task covers (today's or a pulled-forward one) is past: the next one, as a pull-forward takes it.
+                DueDate = NextDue(s, today, DoneDates(state, machine, s.Id))!.Value,
                 LastPerformedAt = performed,
                 IsActive = listedToday.Any(t => t.ScheduleId == s.Id && t.Status == Open),
                 TaskDefinition = state.MaintenanceTaskDefinitions[s.TaskDefinitionId]

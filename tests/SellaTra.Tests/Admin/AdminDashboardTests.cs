@@ -141,6 +141,11 @@ public class AdminDashboardTests : IClassFixture<BackendFixture>, IDisposable
         admin.MachineDisplayName = "TBM 9 South";
         await admin.SaveMachineCommand.ExecuteAsync(null);
         Assert.Equal("TBM 9 South", Assert.Single(await userApi.GetMachinesForProjectAsync(project.Id)).DisplayName);
+        // A project keeps its name: an update without one is refused as a create is.
+        admin.SelectedProject = project;
+        admin.ProjectName = "";
+        await admin.SaveProjectCommand.ExecuteAsync(null);
+        Assert.Equal(("Project code and name are required.", "South Line"), (admin.StatusMessage, _backend.State.Projects.Single(p => p.Id == project.Id).Name));
 
         await admin.DeleteProjectCommand.ExecuteAsync(null);
         Assert.DoesNotContain(await userApi.GetProjectsForCurrentUserAsync(), p => p.ProjectCode == "P200");

@@ -191,6 +191,11 @@ public class MaintenanceChecklistTests : IClassFixture<BackendFixture>
         var done = page.WeeklyPreview.AllTasks.Single(t => t.ScheduleId == item.ScheduleId);
         Assert.False(done.HasActiveInstance);
         Assert.NotNull(done.LastCompletedAt);
+
+        // The due date the done task covered is past: the preview and a second pull forward take the next one.
+        Assert.Equal(item.NextDueDate.AddDays(7), done.NextDueDate);
+        await page.WeeklyPreview.PullForwardCommand.ExecuteAsync(done);
+        Assert.Equal([item.NextDueDate, done.NextDueDate], page.Today.AllTasks.Where(t => t.IsPulledForward).Select(t => t.DueDate).Order());
     }
 
     [AvaloniaFact]
