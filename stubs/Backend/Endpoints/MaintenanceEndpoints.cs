@@ -210,8 +210,11 @@ public static class MaintenanceEndpoints
     {
         var today = Today(state);
         var listedToday = TodayTasks(state, machine);
-        return state.MaintenanceSchedules.Where(s => s.FrequencyType == frequencyType).OrderBy(s => NextDue(s, today, DoneDates(state, machine, s.Id))).Select(s =>
+        // A due date a done task covers (today's or a pulled-forward one) is past: the next one, as a pull-forward takes it.
+        return state.MaintenanceSchedules.Where(s => s.FrequencyType == frequencyType)
+            .Select(s => (s, Due: NextDue(s, today, DoneDates(state, machine, s.Id))!.Value)).OrderBy(x => x.Due).Select(x =>
         {
+            var (s, due) = x;
             var performed = state.MaintenanceTasks
                 .Where(t => t.MachineCode == machine.MachineCode && t.ScheduleId == s.Id)
                 .SelectMany(t => t.StatusChanges).Where(c => c.Status != Open)
@@ -219,8 +222,7 @@ public static class MaintenanceEndpoints
             return (object)new
             {
                 ScheduleDefinitionId = s.Id,
-                // A due date a done task covers (today's or a pulled-forward one) is past: the next one, as a pull-forward takes it.
-                DueDate = NextDue(s, today, DoneDates(state, machine, s.Id))!.Value,
+                DueDate = due,
                 LastPerformedAt = performed,
                 IsActive = listedToday.Any(t => t.ScheduleId == s.Id && t.Status == Open),
                 TaskDefinition = state.MaintenanceTaskDefinitions[s.TaskDefinitionId]
