@@ -24,6 +24,7 @@ public class CockpitPageTests : IClassFixture<BackendFixture>
     private const string MachineCode = "TBM-01";
     private readonly BackendFixture _backend;
     private readonly Machine _machine;
+    private IServiceProvider _session = null!;
 
     public CockpitPageTests(BackendFixture backend)
     {
@@ -33,7 +34,8 @@ public class CockpitPageTests : IClassFixture<BackendFixture>
 
     private async Task<CockpitViewModel> OpenAsync()
     {
-        var cockpit = Services().BuildServiceProvider().CreateScope().ServiceProvider.GetRequiredService<CockpitViewModel>();
+        _session = Services().BuildServiceProvider().CreateScope().ServiceProvider;
+        var cockpit = _session.GetRequiredService<CockpitViewModel>();
         await cockpit.LoadAsync();
         return cockpit;
     }
@@ -91,6 +93,10 @@ public class CockpitPageTests : IClassFixture<BackendFixture>
             && home.Chainage == Latest(3) && home.GaugeDisplays[1].Gauge.Value == Latest(7859));
         Assert.NotEqual("Initializing...", home.TbmMode);
         Assert.Equal(home.Chainage / 3600 * 100, home.CurrentProgress, 6);
+        // A language switch keeps the bar's own labels.
+        Assert.Equal(("#324", "#323"), (home.RingLabelText, home.ChainageLabelText));
+        _session.GetRequiredService<ILanguageService>().CurrentLanguage = SupportedLanguage.De;
+        Assert.Equal(("#324", "#323"), (home.RingLabelText, home.ChainageLabelText));
 
         var slot = home.GaugeDisplays[0];
         Assert.True(slot.CanSwitchGauge);

@@ -117,6 +117,8 @@ public class DiagnosisPageTests : IClassFixture<BackendFixture>, IDisposable
         Assert.Equal(10, page.LevelRows.Count);
         Assert.Equal([false, false, false, false, true], page.LevelRows.Take(5).Select(r => r.IsPhisicIo));
         Assert.Equal("RL_Advance", page.LevelRows[3].DatablockPLCDisplay);
+        // The master row shows level 3's tag with that tag's datablock.
+        Assert.Equal((page.LevelRows[1].NorbetixTagID, page.LevelRows[1].DatablockPLC), (page.LevelRows[0].NorbetixTagID, page.LevelRows[0].DatablockPLC));
 
         Assert.Equal([200, 201, 202], page.IoRows.Select(r => r.IoNorbetixTagID));
         var pump = page.IoRows[0];

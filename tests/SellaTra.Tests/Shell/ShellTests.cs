@@ -9,10 +9,12 @@ using Microsoft.Extensions.DependencyInjection;
 using SellaTra.Application.Services;
 using SellaTra.Application.Services.Interfaces;
 using SellaTra.Presentation.Models;
+using SellaTra.Presentation.Controls;
 using SellaTra.Presentation.Models.Localization;
 using SellaTra.Presentation.ViewModels;
 using SellaTra.Presentation.ViewModels.Admin;
 using SellaTra.Presentation.ViewModels.Cockpit;
+using SellaTra.Presentation.ViewModels.Dashboard;
 using SellaTra.Presentation.ViewModels.Diagnosis;
 using SellaTra.Presentation.ViewModels.Shared;
 using SellaTra.Presentation.ViewModels.Support;
@@ -111,12 +113,19 @@ public class ShellTests : IClassFixture<BackendFixture>, IDisposable
             await settings.LoadTask;
             // Nothing saved yet: the boxes show the separators in effect.
             var numberFormat = app.GetRequiredService<INumberFormatService>();
+            // A dashboard disposed (as at a reload) no longer follows the separators.
+            var dashboard = session.ServiceProvider.GetRequiredService<DashboardViewModel>();
+            dashboard.Dispose();
+            var raised = new List<string?>();
+            dashboard.PropertyChanged += (_, e) => raised.Add(e.PropertyName);
             Assert.Equal((numberFormat.GroupSeparator, numberFormat.DecimalSeparator), (settings.SelectedGroupSeparator, settings.SelectedDecimalSeparator));
             settings.SelectedTheme = "Dark";
             settings.SelectedLanguage = SupportedLanguage.It;
             settings.SelectedDecimalSeparator = settings.DecimalSeparators.Last();
             settings.ApiPath = "not an address";
             await settings.SaveSettingsCommand.ExecuteAsync(null);
+            await WaitUntilAsync(() => numberFormat.DecimalSeparator == settings.DecimalSeparators.Last());
+            Assert.Empty(raised);
         }
 
         using (var app = BuildApp())
@@ -165,6 +174,10 @@ public class ShellTests : IClassFixture<BackendFixture>, IDisposable
             await WaitUntilAsync(() => start.RingValue == $"{data.ActualRing} / {data.TotalRings}");
             Assert.Equal((2, code), (dropDown.ItemCount, (dropDown.SelectedItem as TBM)?.Code));
         }
+        // The ring bar's fill follows a new value at once, though no layout pass comes with it.
+        var bar = window.GetVisualDescendants().OfType<CustomProgressBar>().Single();
+        start.Progress = start.MaxProgress / 4;
+        Assert.Equal(bar.Bounds.Width / 4, ((Panel)((Border)bar.Content!).Child!).Children[0].Width, 3);
         Assert.Equal(context.SelectedMachineApiId, (await app.GetRequiredService<IConfigurationService>().GetUserStateAsync()).UserPreferences.SelectedMachineApiId);
         window.Close();
         foreach (var (key, _) in appResources.Resources)

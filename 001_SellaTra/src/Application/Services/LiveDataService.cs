@@ -113,7 +113,7 @@ namespace SellaTra.Application.Services
                     var sensorIdsQuery = string.Join("&", sensorIdsList.Select(id => $"sensorIds={id}"));
                     // On this GET path sensorType is written by its enum name. The POST path sends
                     // the same filter as its integer value.
-                    var endpoint = $"{baseEndpoint}?machineCode={Uri.EscapeDataString(machineCode)}&{sensorIdsQuery}&plcSource={plcSource}&sensorType={sensorType}";
+                    var endpoint = $"{baseEndpoint}?machineCode={Uri.EscapeDataString(machineCode)}&{sensorIdsQuery}&plcSource={Uri.EscapeDataString(plcSource)}&sensorType={sensorType}";
                     response = await GetAsync<TimeSeriesDataDto[]>(endpoint);
                 }
                 else
@@ -191,11 +191,9 @@ namespace SellaTra.Application.Services
         /// </summary>
         private static SensorData MapToSensorData(TimeSeriesDataDto dto)
         {
-            // The long Id is cast in the default unchecked context, so values above int.MaxValue
-            // wrap. For example, 2147483648 becomes -2147483648.
             return new SensorData
             {
-                Id = (int)dto.Id, // Cast long to int for compatibility
+                Id = dto.Id,
                 SensorId = dto.SensorId,
                 ServerName = dto.ServerName,
                 MachineCode = dto.MachineCode,

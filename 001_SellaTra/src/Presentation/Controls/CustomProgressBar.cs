@@ -163,6 +163,9 @@ public class CustomProgressBar : UserControl
         
         // Event subscriptions for live updates
         this.LayoutUpdated += (_, _) => UpdateBar();
+        // A new Value or MaxValue brings no layout pass of its own, so the fill follows it here.
+        this.GetObservable(ValueProperty).Subscribe(_ => UpdateBar());
+        this.GetObservable(MaxValueProperty).Subscribe(_ => UpdateBar());
         
         // GetObservable emits the current value as soon as it is subscribed. Each part therefore
         // takes the property's value at once and again after every change.

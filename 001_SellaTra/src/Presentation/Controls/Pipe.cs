@@ -104,7 +104,7 @@ namespace SellaTra.Presentation.Controls
             // This scales density against a fixed 100, while AnimateTick scales it against
             // DensityMax. The two agree only while DensityMax is 100.
             double density = Math.Clamp(DensityValue / 100d, 0, 1);
-            InterpolateColor(ColorMin, ColorMax, density);
+            _colorBrush.Color = InterpolateColor(ColorMin, ColorMax, density);
             var geometry = new StreamGeometry();
             using (StreamGeometryContext context = geometry.Open())
             {

@@ -724,12 +724,19 @@ public partial class MainViewModel : ViewModelBase, IDisposable
     }
     
     /// <summary>
-    /// async void because it is an event handler. Availability is re-queried for every feature
-    /// whenever the machine changes.
+    /// async void because it is an event handler, so a failed query is logged here. Availability
+    /// is re-queried for every feature whenever the machine changes.
     /// </summary>
     private async void OnMachineChanged(object? sender, MachineChangedEventArgs e)
     {
-        await UpdateFeatureAvailabilityAsync();
+        try
+        {
+            await UpdateFeatureAvailabilityAsync();
+        }
+        catch (Exception ex)
+        {
+            _logger.LogError(ex, "Error while updating the feature availability");
+        }
     }
     
     /// <summary>
@@ -883,7 +890,7 @@ public partial class MainViewModel : ViewModelBase, IDisposable
     }
 
     /// <summary>
-    /// Only these four view types are mapped. Any other type yields false, which
+    /// Only these five view types are mapped. Any other type yields false, which
     /// CanNavigateToViewModel treats as always allowed.
     /// </summary>
     private static bool TryGetFeature(Type viewModelType, out ApplicationFeature feature)
@@ -909,6 +916,12 @@ public partial class MainViewModel : ViewModelBase, IDisposable
         if (viewModelType == typeof(SupportPageViewModel))
         {
             feature = ApplicationFeature.RemoteService;
+            return true;
+        }
+
+        if (viewModelType == typeof(MaintenanceChecklistViewModel))
+        {
+            feature = ApplicationFeature.Maintenance;
             return true;
         }
 

@@ -10,7 +10,7 @@ namespace SellaTra.Presentation.Models.Cockpit
     /// </summary>
     public class SensorData : INotifyPropertyChanged
     {
-        private int _id;
+        private long _id;
         private string _serverName = string.Empty;
         private string _machineCode = string.Empty;
         private string _plcSource = string.Empty;
@@ -27,7 +27,7 @@ namespace SellaTra.Presentation.Models.Cockpit
         private string? _valueString;
         private DateTime _timestamp;
 
-        public int Id
+        public long Id
         {
             get => _id;
             set

@@ -259,8 +259,8 @@ namespace SellaTra.Presentation.ViewModels.Cockpit
 
         private void OnLanguageChanged(object? sender, SellaTra.Presentation.Models.Localization.SupportedLanguage language)
         {
-            ChainageLabelText = _languageService.GetAppText(37);
-            RingLabelText = _languageService.GetAppText(34);
+            ChainageLabelText = _languageService.GetAppText(323);
+            RingLabelText = _languageService.GetAppText(324);
             // Also triggers an immediate update rather than waiting for the next tick.
             _ = UpdateLiveDataAsync();
         }

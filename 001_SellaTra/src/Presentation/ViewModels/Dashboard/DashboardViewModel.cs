@@ -2388,6 +2388,7 @@ public partial class DashboardViewModel : DataAwareViewModelBase, IDisposable
         _configurationService.ProjectChanged -= OnProjectChanged;
         _configurationService.MachineChanged -= OnMachineChanged;
         _configurationService.SettingsChanged -= OnSettingsChanged;
+        _numberFormatService.NumberFormatChanged -= OnNumberFormatChanged;
 
         _modeUpdateSubscription?.Dispose();
 

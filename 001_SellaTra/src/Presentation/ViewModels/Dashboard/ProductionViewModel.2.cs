@@ -174,6 +174,8 @@ public partial class ProductionViewModel : ViewModelBase
         XAxesChart2 = source.XAxesChart2.Select(CloneAxis).ToArray();
         YAxes1 = source.YAxes1.Select(CloneAxis).ToArray();
         YAxes2 = source.YAxes2.Select(CloneAxis).ToArray();
+        // The cloned X axes label from this view model's own analysis.
+        UpdateXAxisLabeler();
 
         if (copyData)
         {

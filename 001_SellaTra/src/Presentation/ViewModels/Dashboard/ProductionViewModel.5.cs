@@ -185,9 +185,9 @@ public partial class ProductionViewModel : ViewModelBase
             {
                 // Axis limits are DateTime tick counts, and both charts get the same minimum and
                 // maximum so their time ranges start aligned.
-                XAxesChart1[0].MinLimit = _currentStartDate.Ticks;
+                XAxesChart1[0].MinLimit = dataStartDate.Value.Ticks;
 
-                XAxesChart2[0].MinLimit = _currentStartDate.Ticks;
+                XAxesChart2[0].MinLimit = dataStartDate.Value.Ticks;
                 // The upper limit is the current local time, so the initial range runs up to now.
                 XAxesChart1[0].MaxLimit = DateTime.Now.Ticks;
 

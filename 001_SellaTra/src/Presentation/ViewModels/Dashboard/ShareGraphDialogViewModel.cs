@@ -161,6 +161,7 @@ public partial class ShareGraphDialogViewModel : ObservableObject
                 OnSelectionChanged = () => UpdateCanShare()
             });
         }
+        UpdateCanShare();
     }
 
     private void UpdateCanShare() =>

@@ -219,7 +219,7 @@ namespace SellaTra.Presentation.ViewModels.Diagnosis
                     case 4:
                         FeedOPCName = config.Level3FeedOPCName;
                         NorbetixTagID = config.Level3NorbetixTagID;
-                        DatablockPLC = config.Level3DatablockPLCF;
+                        DatablockPLC = config.Level3DatablockPLC;
                         TagLogic = config.Level3TagLogic;
                         break;
                 }

@@ -51,7 +51,7 @@ public partial class MaintenanceMonthlyPreviewItemViewModel : ObservableObject
 	public string NextDueText => NextDueDate.ToString("d", _localizedTexts.Culture);
 
 	/// <summary>Tage bis zur Fälligkeit (negative Werte = überfällig).</summary>
-	public int DaysUntilDue => NextDueDate.DayNumber - DateOnly.FromDateTime(DateTime.UtcNow).DayNumber;
+	public int DaysUntilDue => NextDueDate.DayNumber - DateOnly.FromDateTime(DateTime.Now).DayNumber;
 
 	/// <summary>True wenn die Aufgabe bereits überfällig ist und kein Auftrag aktiv ist.</summary>
 	public bool IsOverdue => !HasActiveInstance && DaysUntilDue < 0;

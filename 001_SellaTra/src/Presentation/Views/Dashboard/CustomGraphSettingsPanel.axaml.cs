@@ -604,7 +604,7 @@ public partial class CustomGraphSettingsPanel : UserControl
             Background = new ImmutableSolidColorBrush(0x00FFFFFF),
             BorderThickness = new Thickness(0),
             Margin = new Thickness(6),
-            SelectionMode = SelectionMode.Toggle,
+            SelectionMode = SelectionMode.Multiple | SelectionMode.Toggle,
             ItemsPanel = new FuncTemplate<Panel?>(() => BuildDataPointsItemsPanel()),
             ItemTemplate = new FuncDataTemplate<object>((_, _) => BuildDataPointTemplate()),
         };

@@ -146,9 +146,10 @@ namespace SellaTra.Presentation.Views.Dashboard
         private Control BuildLogo()
         {
             var rotation = new RotateTransform();
+            using var logoStream = AssetLoader.Open(new Uri("avares://SellaTra/Presentation/Assets/logo_gr.png"));
             var logo = new Image
             {
-                Source = new Bitmap(AssetLoader.Open(new Uri("avares://SellaTra/Presentation/Assets/logo_gr.png"))),
+                Source = new Bitmap(logoStream),
                 Width = 60,
                 Height = 60,
                 Margin = new Thickness(0, 15, 0, 0),
