@@ -264,7 +264,7 @@ namespace SellaTra.Presentation.Controls
 
             // Draw text/value
             var text = new FormattedText(
-                $"{Value.ToString(TextFormat, CultureInfo.CurrentUICulture)} {TextUnit}",
+                $"{Value:F2} {TextUnit}",
                 CultureInfo.CurrentUICulture,
                 FlowDirection.LeftToRight,
                 typeface,
@@ -273,7 +273,7 @@ namespace SellaTra.Presentation.Controls
             {
                 TextAlignment = TextAlignment.Center,
             };
-            // The text shows Value in TextFormat and TextUnit; the decimal separator follows
+            // The text shows Value with two decimals and TextUnit; the decimal separator follows
             // the current culture. It is centred by shifting left half its measured width and
             // always sits 30 units above the bar's centre line, whatever the stroke size.
             context.DrawText(text, new Point((bounds.Width / 2) - text.Width / 2, centerY - 30));
