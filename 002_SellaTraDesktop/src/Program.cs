@@ -37,11 +37,7 @@ internal sealed class Program
         {
             // Velopack must be initialized before any Avalonia initialization
             // to allow self-modification of executable
-            VelopackApp.Build()
-                .OnFirstRun(version =>
-                {
-                })
-                .Run();
+            VelopackApp.Build().Run();
 
             // Build and start Avalonia application
             BuildAvaloniaApp().StartWithClassicDesktopLifetime(args);
