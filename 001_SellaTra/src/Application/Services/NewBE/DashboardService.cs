@@ -370,7 +370,7 @@ namespace SellaTra.Application.Services.NewBE
                 }
                 
                 // Construct AverageValues object with real data
-                var averageValues = new AverageValues(
+                return new AverageValues(
                     RingBuilding: 0,
                     RingsPerDay: ringsPerDay,
                     AverageRingBuildingTimeMinutes: ringBuildingTimeMinutes > 0 ? ringBuildingTimeMinutes : null,
@@ -381,8 +381,6 @@ namespace SellaTra.Application.Services.NewBE
                     ChRotation: GetAverageValue("ChRotation"), 
                     Pressure: GetAverageValue("Pressure")
                 );
-                
-                return averageValues;
             }
             catch (Exception ex)
             {
