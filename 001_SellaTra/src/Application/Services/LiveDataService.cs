@@ -16,7 +16,7 @@ namespace SellaTra.Application.Services
 {
     /// <summary>
     /// Service for fetching live sensor data from the backend API.
-    /// NEW ARCHITECTURE: Supports machine-specific data queries.
+    /// Supports machine-specific data queries.
     /// </summary>
     public class LiveDataService : BaseApiService, ILiveDataService
     {
@@ -37,7 +37,7 @@ namespace SellaTra.Application.Services
 
         /// <summary>
         /// Get latest sensor data for specified sensor IDs from a specific machine.
-        /// Uses the NEW /api/SensorData/latest endpoint.
+        /// Uses the /api/SensorData/latest endpoint.
         /// </summary>
         /// <param name="sensorIds">Collection of sensor IDs</param>
         /// <param name="machineCode">Machine code (e.g., "VCF_11")</param>
@@ -96,7 +96,7 @@ namespace SellaTra.Application.Services
 
         /// <summary>
         /// Get latest sensor data with PlcSource and SensorType filters from a specific machine.
-        /// Uses the NEW /api/SensorData/latest endpoint with filtering.
+        /// Uses the /api/SensorData/latest endpoint with filtering.
         /// </summary>
         public async Task<IEnumerable<SensorData>> GetSensorDataTypeAsync(IEnumerable<int> sensorIds, string machineCode, SensorType sensorType, string plcSource, CancellationToken cancellationToken = default)
         {
@@ -173,7 +173,7 @@ namespace SellaTra.Application.Services
 
         /// <summary>
         /// Get release command data for a specific tag from a specific machine.
-        /// Uses the NEW /api/releases/{tagId} endpoint.
+        /// Uses the /api/releases/{tagId} endpoint.
         /// </summary>
         /// <param name="tagId">Tag ID</param>
         /// <param name="machineCode">Machine code</param>
@@ -187,7 +187,7 @@ namespace SellaTra.Application.Services
         }
 
         /// <summary>
-        /// Map NEW TimeSeriesDataDto to Norbetix Cockpit SensorData format.
+        /// Map TimeSeriesDataDto to Norbetix Cockpit SensorData format.
         /// </summary>
         private static SensorData MapToSensorData(TimeSeriesDataDto dto)
         {
