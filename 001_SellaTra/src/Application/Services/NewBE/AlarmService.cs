@@ -246,12 +246,12 @@ namespace SellaTra.Application.Services.NewBE
                 // Load WarningAlarm configs
                 if (_warningAlarmConfigService != null)
                 {
-                    var wacConfigs = _warningAlarmConfigService.GetAll();
+                    var warningAlarmConfigs = _warningAlarmConfigService.GetAll();
 
                     // Load PLC data tags for descriptions
                     var plcTags = await _tagService.GetAllPlcDataTagsAsync();
 
-                    foreach (var (configId, config) in wacConfigs)
+                    foreach (var (configId, config) in warningAlarmConfigs)
                     {
                         // A null tag list or a missing tag falls back to "Tag {id}". Each lookup
                         // is a linear scan over the PLC tags.
