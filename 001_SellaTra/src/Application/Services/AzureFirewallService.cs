@@ -111,7 +111,7 @@ namespace SellaTra.Application.Services
                 // Reusing the user name as the rule name means a new address replaces that user's
                 // previous rule instead of adding another; WaitUntil.Completed makes the call
                 // return only after the rule exists.
-                var operation = await firewallRules.CreateOrUpdateAsync(
+                await firewallRules.CreateOrUpdateAsync(
                     WaitUntil.Completed,
                     ruleName,
                     firewallRuleData);
