@@ -42,7 +42,7 @@ public class ProjectTagsService : IProjectTagsService, IDisposable
         {
             tags.SensorData.Add(new SensorData
             {
-                Id = (int)sample.Id,
+                Id = sample.Id,
                 SensorId = sample.SensorId,
                 ServerName = sample.ServerName,
                 MachineCode = sample.MachineCode,
