@@ -80,7 +80,7 @@ public static class NorbetixObservability
             .SetResourceBuilder(ResourceBuilder.CreateDefault()
                 .AddAttributes(BuildResourceAttributes(options, environment, baseServiceName, apiBaseUrl)))
             .SetSampler(new ParentBasedSampler(new TraceIdRatioBasedSampler(options.TraceSampleRatio)))
-            .AddSource("SellaTra")
+            .AddSource(TelemetryContext.ActivitySourceName)
             .AddHttpClientInstrumentation(instrumentation =>
             {
                 instrumentation.RecordException = true;
