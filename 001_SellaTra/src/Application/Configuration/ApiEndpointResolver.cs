@@ -1,3 +1,4 @@
+using SellaTra.Application.Services;
 using SellaTra.Presentation.Models.State;
 using Microsoft.Extensions.Configuration;
 using System.Text.Json;
@@ -47,7 +48,7 @@ public static class ApiEndpointResolver
 
         try
         {
-            var stateFilePath = Path.Combine(AppContext.BaseDirectory, "Data", "user-state.json");
+            var stateFilePath = UserStateStore.FilePath;
             if (!File.Exists(stateFilePath))
             {
                 return null;
