@@ -13,7 +13,7 @@ public partial class ProductionViewModel : ViewModelBase
     /// Sets the axis title and a labeler that turns a tick value into time, ring or chainage text;
     /// any unknown mode falls back to Time.
     /// </summary>
-    private void SetXAxisLable(XAxisDisplayMode displayMode, Axis axis)
+    private void SetXAxisLabel(XAxisDisplayMode displayMode, Axis axis)
     {
         switch (displayMode)
         {

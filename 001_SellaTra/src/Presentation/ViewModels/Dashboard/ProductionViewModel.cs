@@ -670,7 +670,7 @@ public partial class ProductionViewModel : ViewModelBase
     private void InitializeChart1Series()
     {
         XAxesChart1 = new[] { CreateXAxis() };
-        SetXAxisLable(_currentAnalysis == null ? XAxisDisplayMode.Time : XAxis1DisplayMode, XAxesChart1[0]);
+        SetXAxisLabel(_currentAnalysis == null ? XAxisDisplayMode.Time : XAxis1DisplayMode, XAxesChart1[0]);
         OnPropertyChanged(nameof(XAxesChart1));
         YAxes1 = InitializeChartSeries(
             GetConfiguredTagIds(_chartsConfiguration.Chart1),
@@ -682,7 +682,7 @@ public partial class ProductionViewModel : ViewModelBase
     private void InitializeChart2Series()
     {
         XAxesChart2 = new[] { CreateXAxis() };
-        SetXAxisLable(_currentAnalysis == null ? XAxisDisplayMode.Time : XAxis2DisplayMode, XAxesChart2[0]);
+        SetXAxisLabel(_currentAnalysis == null ? XAxisDisplayMode.Time : XAxis2DisplayMode, XAxesChart2[0]);
         OnPropertyChanged(nameof(XAxesChart2));
         YAxes2 = InitializeChartSeries(
             GetConfiguredTagIds(_chartsConfiguration.Chart2),
@@ -834,8 +834,8 @@ public partial class ProductionViewModel : ViewModelBase
     /// </summary>
     private void UpdateXAxisLabeler()
     {
-        SetXAxisLable(_currentAnalysis == null ? XAxisDisplayMode.Time : XAxis1DisplayMode, XAxesChart1[0]);
-        SetXAxisLable(_currentAnalysis == null ? XAxisDisplayMode.Time : XAxis2DisplayMode, XAxesChart2[0]);
+        SetXAxisLabel(_currentAnalysis == null ? XAxisDisplayMode.Time : XAxis1DisplayMode, XAxesChart1[0]);
+        SetXAxisLabel(_currentAnalysis == null ? XAxisDisplayMode.Time : XAxis2DisplayMode, XAxesChart2[0]);
     }
 
     /// <summary>
