@@ -171,7 +171,7 @@ public partial class ProductionViewModel : ViewModelBase
         // to observe it.
         try
         {
-            // 1. Attempt to retrieve configuration
+            // Attempt to retrieve configuration
             TBM? currentTbm = _projectMachineContext.SelectedMachine is { } model
                 ? CreateTbmFromDto(model)
                 : null;
@@ -180,7 +180,7 @@ public partial class ProductionViewModel : ViewModelBase
             // limits stay as they are.
             DateTime? dataStartDate = currentTbm?.DataCollectionStartDate;
 
-            // 2. Safely verify that the start date is not null.
+            // Safely verify that the start date is not null.
             if (dataStartDate.HasValue)
             {
                 // Axis limits are DateTime tick counts, and both charts get the same minimum and
