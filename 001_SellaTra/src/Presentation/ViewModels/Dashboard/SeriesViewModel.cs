@@ -20,14 +20,14 @@ namespace SellaTra.Presentation.ViewModels.Dashboard
 
         public bool IsVisible
         {
-            get => ((IChartElement)Series).IsVisible;
+            get => Series.IsVisible;
             set
             {
                 // Visibility is stored on the series itself, not here. Notification is raised only
                 // on a real change, so setting the same value again raises nothing.
-                if (((IChartElement)Series).IsVisible != value)
+                if (Series.IsVisible != value)
                 {
-                    ((IChartElement)Series).IsVisible = value;
+                    Series.IsVisible = value;
                     OnPropertyChanged(nameof(IsVisible));
                 }
             }
