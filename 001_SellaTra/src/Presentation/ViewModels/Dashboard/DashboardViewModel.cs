@@ -852,8 +852,8 @@ public partial class DashboardViewModel : DataAwareViewModelBase, IDisposable
         
         if (Shifts.Any())
         {
-            var fullShift = Shifts.FirstOrDefault(s => s.Id?.ToLower() == "custom");
-            SelectedShift = fullShift ?? Shifts.First();
+            var customShift = Shifts.FirstOrDefault(s => s.Id?.ToLower() == "custom");
+            SelectedShift = customShift ?? Shifts.First();
         }
     }
 
