@@ -115,7 +115,7 @@ public partial class CustomTabGraphsWindowViewModel : ObservableObject
         {
             graph.IsPopoutWindow = true;
             graph.OnZoomChanged = HandleGraphZoomChanged;
-            graph.OnHoverChanged = (src, time, tpp) => UpdateHoverTime(time, tpp);
+            graph.OnHoverChanged = (src, time, ticksPerPixel) => UpdateHoverTime(time, ticksPerPixel);
             // A removed graph drops out of Graphs and so stops receiving zoom and hover updates.
             graph.OnDeleteGraph = (gm) => Graphs.Remove(gm);
         }
