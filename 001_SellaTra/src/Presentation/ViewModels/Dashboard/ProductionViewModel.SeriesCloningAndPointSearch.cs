@@ -101,17 +101,17 @@ public partial class ProductionViewModel : ViewModelBase
     private int FindStepIndex(IList<CustomDataPoint> values, DateTime t)
     {
         int lo = 0, hi = values.Count - 1;
-        long tt = t.Ticks;
+        long targetTicks = t.Ticks;
         while (lo <= hi)
         {
             // Written this way so lo + hi cannot overflow int.
             int mid = lo + (hi - lo) / 2;
             long midTicks = values[mid].DateTime.Ticks;
-            if (midTicks == tt)
+            if (midTicks == targetTicks)
             {
                 return mid;
             }
-            if (midTicks < tt)
+            if (midTicks < targetTicks)
             {
                 lo = mid + 1;
             }
