@@ -10,7 +10,7 @@ namespace SellaTra.Presentation.Views.Dashboard
         /// </summary>
         public ShareGraphDialog()
         {
-            InitializeComponent(true);
+            InitializeComponent();
         }
     }
 }
