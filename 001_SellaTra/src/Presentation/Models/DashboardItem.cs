@@ -13,7 +13,7 @@ public partial class DashboardItem : ObservableObject
         _imageSource = imageSource;
         BotText = "_";
         // Fixed from the item type at construction and never recomputed by this class.
-        IsSeperator = itemType == DashboardItemType.Separator;
+        IsSeparator = itemType == DashboardItemType.Separator;
         UpdateTagNameDisplay(); // Now call to update display after all parts are set
     }
 
@@ -52,7 +52,7 @@ public partial class DashboardItem : ObservableObject
     public DashboardItemType ItemType { get; }
 
     [ObservableProperty]
-    private bool _isSeperator;
+    private bool _isSeparator;
     [ObservableProperty]
     private string _tagNameDisplay = string.Empty;
     [ObservableProperty]

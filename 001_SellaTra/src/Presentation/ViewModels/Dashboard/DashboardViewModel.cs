@@ -222,7 +222,7 @@ public partial class DashboardViewModel : DataAwareViewModelBase, IDisposable
     [ObservableProperty] private string _addCustomPageTooltipText;
     
     public IEnumerable<DashboardItem> NonSeparatorItems =>
-        Items.Where(item => !item.IsSeperator);
+        Items.Where(item => !item.IsSeparator);
 
     public FilterChangeType LastChangedFilter => _lastChangedFilter;
 
