@@ -24,8 +24,8 @@ public class AlarmServiceTests : IClassFixture<BackendFixture>
         var details = await service.GetWarningAlarmDetailsAsync(warning, start, start.AddDays(1));
 
         Assert.Equal([301, 302], alarms.Select(a => a.SensorId).Order());
-        Assert.True(warning.NrOfTimesOccured > 0);
-        Assert.Equal(warning.NrOfTimesOccured, details.Count);
+        Assert.True(warning.NrOfTimesOccurred > 0);
+        Assert.Equal(warning.NrOfTimesOccurred, details.Count);
         Assert.Equal(warning.DurationInSeconds, details.Sum(d => d.DurationInSeconds));
     }
 }

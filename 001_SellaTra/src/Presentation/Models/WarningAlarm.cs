@@ -14,7 +14,7 @@ public class WarningAlarm
 
     public string WarningDescription { get; set; } = string.Empty;
 
-    public int NrOfTimesOccured { get; set; }
+    public int NrOfTimesOccurred { get; set; }
 
     public AlarmMetadata Metadata { get; set; } = new();
 

@@ -98,7 +98,7 @@ namespace SellaTra.Application.Services.NewBE
                 DurationInSeconds = dto.Duration,
                 NameOfAlarm = description,
                 WarningDescription = description,
-                NrOfTimesOccured = dto.NrOfTimesAlert,
+                NrOfTimesOccurred = dto.NrOfTimesAlert,
                 Metadata = new WarningAlarm.AlarmMetadata
                 {
                     IsWarning = dto.IsWarning,
@@ -175,7 +175,7 @@ namespace SellaTra.Application.Services.NewBE
                     DurationInSeconds = 0,
                     NameOfAlarm = description,
                     WarningDescription = description,
-                    NrOfTimesOccured = 0,
+                    NrOfTimesOccurred = 0,
                     Metadata = new WarningAlarm.AlarmMetadata
                     {
                         IsWarning = false,
