@@ -98,10 +98,10 @@ public class CustomProgressBar : UserControl
     private Grid _textGrid;
     
     // Labels & Values
-    private TextBlock _label1;
-    private TextBlock _value1;
-    private TextBlock _label2;
-    private TextBlock _value2;
+    private TextBlock _ringLabel;
+    private TextBlock _ringValue;
+    private TextBlock _chainageLabel;
+    private TextBlock _chainageValue;
 
     public CustomProgressBar()
     {
@@ -130,21 +130,21 @@ public class CustomProgressBar : UserControl
 
         // The Auto column widens to the longer label, so both values start at the same x. The 10
         // px right margin keeps a gap between label and value.
-        _label1 = new TextBlock { Text = "Current Ring", VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(0, 0, 10, 0) };
-        _value1 = new TextBlock { Text = "", VerticalAlignment = VerticalAlignment.Center };
-        _label2 = new TextBlock { Text = "Current Chainage", VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(0, 0, 10, 0) };
-        _value2 = new TextBlock { Text = "", VerticalAlignment = VerticalAlignment.Center };
+        _ringLabel = new TextBlock { Text = "Current Ring", VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(0, 0, 10, 0) };
+        _ringValue = new TextBlock { Text = "", VerticalAlignment = VerticalAlignment.Center };
+        _chainageLabel = new TextBlock { Text = "Current Chainage", VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(0, 0, 10, 0) };
+        _chainageValue = new TextBlock { Text = "", VerticalAlignment = VerticalAlignment.Center };
 
         // Set Grid positions
-        Grid.SetRow(_label1, 0); Grid.SetColumn(_label1, 0);
-        Grid.SetRow(_value1, 0); Grid.SetColumn(_value1, 1);
-        Grid.SetRow(_label2, 1); Grid.SetColumn(_label2, 0);
-        Grid.SetRow(_value2, 1); Grid.SetColumn(_value2, 1);
+        Grid.SetRow(_ringLabel, 0); Grid.SetColumn(_ringLabel, 0);
+        Grid.SetRow(_ringValue, 0); Grid.SetColumn(_ringValue, 1);
+        Grid.SetRow(_chainageLabel, 1); Grid.SetColumn(_chainageLabel, 0);
+        Grid.SetRow(_chainageValue, 1); Grid.SetColumn(_chainageValue, 1);
         
-        _textGrid.Children.Add(_label1);
-        _textGrid.Children.Add(_value1);
-        _textGrid.Children.Add(_label2);
-        _textGrid.Children.Add(_value2);
+        _textGrid.Children.Add(_ringLabel);
+        _textGrid.Children.Add(_ringValue);
+        _textGrid.Children.Add(_chainageLabel);
+        _textGrid.Children.Add(_chainageValue);
 
         // Outer border
         _bar = new Border
@@ -173,20 +173,20 @@ public class CustomProgressBar : UserControl
         this.GetObservable(ValueColorProperty).Subscribe(v => _valueBar.Background = v);
         this.GetObservable(TextColorProperty).Subscribe(v =>
         {
-            _label1.Foreground = _value1.Foreground = _label2.Foreground = _value2.Foreground = v;
+            _ringLabel.Foreground = _ringValue.Foreground = _chainageLabel.Foreground = _chainageValue.Foreground = v;
         });
         this.GetObservable(FontFamilyProperty).Subscribe(v => 
         {
-            _label1.FontFamily = _value1.FontFamily = _label2.FontFamily = _value2.FontFamily = v;
+            _ringLabel.FontFamily = _ringValue.FontFamily = _chainageLabel.FontFamily = _chainageValue.FontFamily = v;
         });
         this.GetObservable(FontSizeProperty).Subscribe(v =>
         {
-            _label1.FontSize = _value1.FontSize = _label2.FontSize = _value2.FontSize = v;
+            _ringLabel.FontSize = _ringValue.FontSize = _chainageLabel.FontSize = _chainageValue.FontSize = v;
         });
-        this.GetObservable(RingLabelTextProperty).Subscribe(v => _label1.Text = v);
-        this.GetObservable(RingTextProperty).Subscribe(v => _value1.Text = v);
-        this.GetObservable(ChainageLabelTextProperty).Subscribe(v => _label2.Text = v);
-        this.GetObservable(ChainageTextProperty).Subscribe(v => _value2.Text = v);
+        this.GetObservable(RingLabelTextProperty).Subscribe(v => _ringLabel.Text = v);
+        this.GetObservable(RingTextProperty).Subscribe(v => _ringValue.Text = v);
+        this.GetObservable(ChainageLabelTextProperty).Subscribe(v => _chainageLabel.Text = v);
+        this.GetObservable(ChainageTextProperty).Subscribe(v => _chainageValue.Text = v);
     }
     
     /// <summary>
