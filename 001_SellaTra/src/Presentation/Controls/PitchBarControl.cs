@@ -230,7 +230,6 @@ namespace SellaTra.Presentation.Controls
             var bounds = Bounds;
             double stroke = StrokeSize;
             double centerY = bounds.Height / 2;
-            _ = stroke / 2;
 
             // When TextSize is left at 0 and the stroke is under 50, the text size follows the
             // stroke: stroke 30 gives 22. With a stroke of 50 or more and TextSize 0, the size
