@@ -25,7 +25,7 @@ namespace SellaTra.Presentation.Controls
         /// <summary>
         /// Lists every ValveClosePosition member.
         /// </summary>
-        public IEnumerable<ValveClosePosition> ClosePositions => Enum.GetValues<ValveClosePosition>().Cast<ValveClosePosition>();
+        public IEnumerable<ValveClosePosition> ClosePositions => Enum.GetValues<ValveClosePosition>();
         // --- PLC bools ---
         private bool _isOpen;
         private bool _isClose;
