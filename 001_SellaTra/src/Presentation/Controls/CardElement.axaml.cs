@@ -40,8 +40,7 @@ public partial class CardElement : UserControl
         var colDefs = new ColumnDefinitions();
         foreach (var col in colString.Split(','))
         {
-            var parsed = GridLength.Parse(col);
-            colDefs.Add(new ColumnDefinition { Width = parsed });
+            colDefs.Add(new ColumnDefinition { Width = GridLength.Parse(col) });
         }
 
         var grid = this.FindControl<Grid>("MainGrid");

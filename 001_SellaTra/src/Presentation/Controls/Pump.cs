@@ -194,14 +194,12 @@ namespace SellaTra.Presentation.Controls
 
             // IsSelected is read once when the visual is built, so a change in selection shows
             // only after GetVisual is called again.
-            var border = new Border
+            return new Border
             {
                 BorderBrush = IsSelected ? Avalonia.Media.Brushes.Red : Avalonia.Media.Brushes.Transparent,
                 BorderThickness = new Avalonia.Thickness(2),
                 Child = pump
             };
-
-            return border;
         }
 
     }

@@ -88,14 +88,12 @@ namespace SellaTra.Presentation.Controls
             valve.Bind(ValveControl.ClosePositionProperty, new Binding(nameof(ClosePosition)) { Source = this });
 
             // Wrap it in a Border that shows the selection
-            var hitBorder = new Border
+            return new Border
             {
                 BorderBrush = IsSelected ? Brushes.Red : Brushes.Transparent,
                 BorderThickness = new Thickness(2),
                 Child = valve,
             };
-
-            return hitBorder;
         }
     }
 }
