@@ -9,34 +9,34 @@ namespace SellaTra.Presentation.Controls;
 /// Thin 10 px track with the ring and chainage rows placed above it. The fill shows Value as a
 /// share of MaxValue.
 /// </summary>
-public class CustomProgressBar2 : UserControl
+public class ThinCustomProgressBar : UserControl
 {
     public static readonly StyledProperty<double> MaxValueProperty =
-        AvaloniaProperty.Register<CustomProgressBar2, double>(nameof(MaxValue), 100);
+        AvaloniaProperty.Register<ThinCustomProgressBar, double>(nameof(MaxValue), 100);
 
     public static readonly StyledProperty<double> ValueProperty =
-        AvaloniaProperty.Register<CustomProgressBar2, double>(nameof(Value), 0);
+        AvaloniaProperty.Register<ThinCustomProgressBar, double>(nameof(Value), 0);
 
     public static readonly StyledProperty<IBrush> BarBackgroundProperty =
-        AvaloniaProperty.Register<CustomProgressBar2, IBrush>(nameof(BarBackground), Brushes.Gray);
+        AvaloniaProperty.Register<ThinCustomProgressBar, IBrush>(nameof(BarBackground), Brushes.Gray);
 
     public static readonly StyledProperty<IBrush> ValueColorProperty =
-        AvaloniaProperty.Register<CustomProgressBar2, IBrush>(nameof(ValueColor), Brushes.Gold);
+        AvaloniaProperty.Register<ThinCustomProgressBar, IBrush>(nameof(ValueColor), Brushes.Gold);
 
     public static readonly StyledProperty<IBrush> TextColorProperty =
-        AvaloniaProperty.Register<CustomProgressBar2, IBrush>(nameof(TextColor), Brushes.White);
+        AvaloniaProperty.Register<ThinCustomProgressBar, IBrush>(nameof(TextColor), Brushes.White);
 
     public static readonly StyledProperty<string> RingLabelTextProperty =
-        AvaloniaProperty.Register<CustomProgressBar2, string>(nameof(RingLabelText), "");
+        AvaloniaProperty.Register<ThinCustomProgressBar, string>(nameof(RingLabelText), "");
 
     public static readonly StyledProperty<string> RingTextProperty =
-        AvaloniaProperty.Register<CustomProgressBar2, string>(nameof(RingText), "");
+        AvaloniaProperty.Register<ThinCustomProgressBar, string>(nameof(RingText), "");
 
     public static readonly StyledProperty<string> ChainageLabelTextProperty =
-        AvaloniaProperty.Register<CustomProgressBar2, string>(nameof(ChainageLabelText), "");
+        AvaloniaProperty.Register<ThinCustomProgressBar, string>(nameof(ChainageLabelText), "");
 
     public static readonly StyledProperty<string> ChainageTextProperty =
-        AvaloniaProperty.Register<CustomProgressBar2, string>(nameof(ChainageText), "");
+        AvaloniaProperty.Register<ThinCustomProgressBar, string>(nameof(ChainageText), "");
 
     public IBrush BarBackground
     {
@@ -104,7 +104,7 @@ public class CustomProgressBar2 : UserControl
     private TextBlock _ringLabel;
     private TextBlock _ringValue;
 
-    public CustomProgressBar2()
+    public ThinCustomProgressBar()
     {
         // Root container with clipping
         var customBar = new Grid
