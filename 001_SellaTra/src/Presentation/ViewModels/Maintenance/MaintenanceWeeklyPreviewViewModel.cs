@@ -153,26 +153,26 @@ public partial class MaintenanceWeeklyPreviewViewModel : ViewModelBase
     /// </summary>
     public void UpdateLocalizedTexts()
     {
-        TitleText = _languageService.GetAppText(544);
-        DescriptionText = _languageService.GetAppText(546);
+        TitleText = _languageService.GetAppText(MaintenanceTextIds.WeeklyPreviewTitle);
+        DescriptionText = _languageService.GetAppText(MaintenanceTextIds.WeeklyPreviewDescription);
         TotalText = _languageService.GetAppText(30);
-        ActiveText = _languageService.GetAppText(539);
-        OverdueText = _languageService.GetAppText(540);
-        AssemblyPartText = _languageService.GetAppText(511);
-        TaskDescriptionText = _languageService.GetAppText(512);
-        LastCompletedText = _languageService.GetAppText(541);
-        NextDueText = _languageService.GetAppText(542);
-        StatusText = _languageService.GetAppText(514);
-        ActionText = _languageService.GetAppText(543);
-        _pullForwardDialogTitle = _languageService.GetAppText(556);
-        _pullForwardQuestion = _languageService.GetAppText(557);
-        _currentDueDateText = _languageService.GetAppText(559);
-        _addedToTodayText = _languageService.GetAppText(560);
-        _pullForwardText = _languageService.GetAppText(555);
+        ActiveText = _languageService.GetAppText(MaintenanceTextIds.PreviewActive);
+        OverdueText = _languageService.GetAppText(MaintenanceTextIds.PreviewOverdue);
+        AssemblyPartText = _languageService.GetAppText(MaintenanceTextIds.AssemblyPart);
+        TaskDescriptionText = _languageService.GetAppText(MaintenanceTextIds.TaskDescription);
+        LastCompletedText = _languageService.GetAppText(MaintenanceTextIds.PreviewLastCompleted);
+        NextDueText = _languageService.GetAppText(MaintenanceTextIds.PreviewNextDue);
+        StatusText = _languageService.GetAppText(MaintenanceTextIds.Status);
+        ActionText = _languageService.GetAppText(MaintenanceTextIds.PreviewAction);
+        _pullForwardDialogTitle = _languageService.GetAppText(MaintenanceTextIds.PullForwardDialogTitle);
+        _pullForwardQuestion = _languageService.GetAppText(MaintenanceTextIds.PullForwardWeeklyQuestion);
+        _currentDueDateText = _languageService.GetAppText(MaintenanceTextIds.CurrentDueDate);
+        _addedToTodayText = _languageService.GetAppText(MaintenanceTextIds.AddedToToday);
+        _pullForwardText = _languageService.GetAppText(MaintenanceTextIds.PullForward);
         _cancelText = _languageService.GetAppText(76);
 
         var localizationTexts = CreatePreviewLocalizationTexts();
-        var weeklyText = _languageService.GetAppText(529);
+        var weeklyText = _languageService.GetAppText(MaintenanceTextIds.FrequencyWeekly);
         foreach (var assembly in Assemblies)
         {
             assembly.Name = _translationService.GetText(assembly.NameTranslationId);
@@ -253,15 +253,15 @@ public partial class MaintenanceWeeklyPreviewViewModel : ViewModelBase
     }
     private MaintenancePreviewLocalizationTexts CreatePreviewLocalizationTexts()
         => new(
-            _languageService.GetAppText(548),
-            _languageService.GetAppText(549),
-            _languageService.GetAppText(550),
-            _languageService.GetAppText(551),
-            _languageService.GetAppText(552),
-            _languageService.GetAppText(553),
-            _languageService.GetAppText(554),
-            _languageService.GetAppText(555),
-            _languageService.GetAppText(561),
+            _languageService.GetAppText(MaintenanceTextIds.PreviewActiveInToday),
+            _languageService.GetAppText(MaintenanceTextIds.PreviewDueToday),
+            _languageService.GetAppText(MaintenanceTextIds.PreviewDueInOneDay),
+            _languageService.GetAppText(MaintenanceTextIds.PreviewDueInDays),
+            _languageService.GetAppText(MaintenanceTextIds.PreviewOneDayOverdue),
+            _languageService.GetAppText(MaintenanceTextIds.PreviewDaysOverdue),
+            _languageService.GetAppText(MaintenanceTextIds.PreviewNever),
+            _languageService.GetAppText(MaintenanceTextIds.PullForward),
+            _languageService.GetAppText(MaintenanceTextIds.PreviewActiveAction),
             GetCulture(_languageService.CurrentLanguage));
     private void RefreshCounts()
     {
