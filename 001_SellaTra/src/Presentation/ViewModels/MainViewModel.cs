@@ -535,14 +535,14 @@ public partial class MainViewModel : ViewModelBase, IDisposable
             typeof(MaintenanceChecklistViewModel),
             ApplicationFeature.Maintenance,
             "NaviMaintenance",
-            _languageService.GetAppText(98),
+            _languageService.GetAppText(MaintenanceTextIds.Maintenance),
             IconType.Image);
 
         maintenance.AddChild(new ListItemTemplate(
             typeof(MaintenanceChecklistViewModel),
             ApplicationFeature.Maintenance,
             "Checklist",
-            _languageService.GetAppText(501),
+            _languageService.GetAppText(MaintenanceTextIds.Checklists),
             IconType.MaterialIcon));
         
         return maintenance;
