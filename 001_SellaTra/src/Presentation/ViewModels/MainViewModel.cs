@@ -25,7 +25,7 @@ namespace SellaTra.Presentation.ViewModels;
 public partial class MainViewModel : ViewModelBase, IDisposable
 {
     private readonly ILogger<MainViewModel> _logger;
-    private readonly IServiceProvider _serviceProvider2;
+    private readonly IServiceProvider _serviceProvider;
     private readonly ILanguageService _languageService;
     private readonly ITagService _tagService;
     /// <summary>
@@ -372,7 +372,7 @@ public partial class MainViewModel : ViewModelBase, IDisposable
 
         // GetRequiredService throws when the type is not registered; the calling handlers catch
         // that. The null check covers a registered type that is not a ViewModelBase.
-        var instance = _serviceProvider2.GetRequiredService(value.ModelType) as ViewModelBase;
+        var instance = _serviceProvider.GetRequiredService(value.ModelType) as ViewModelBase;
         if (instance is null)
         {
             return;
@@ -444,7 +444,7 @@ public partial class MainViewModel : ViewModelBase, IDisposable
         IFeatureAvailabilityService featureAvailabilityService)
     {
         _logger = logger;
-        _serviceProvider2 = serviceProvider;
+        _serviceProvider = serviceProvider;
         _languageService = languageService;
         _tagService = tagService;
         StatusBarViewModel = statusBarViewModel;
@@ -632,7 +632,7 @@ public partial class MainViewModel : ViewModelBase, IDisposable
 
         // The target is resolved before the current view is asked to leave. If the guard vetoes,
         // the resolved instance is dropped.
-        var service = _serviceProvider2.GetRequiredService(message.ViewModelType);
+        var service = _serviceProvider.GetRequiredService(message.ViewModelType);
         if (service is not ViewModelBase targetViewModel)
         {
             _logger.LogError("Could not resolve ViewModel of type {ViewModelType}", message.ViewModelType);
