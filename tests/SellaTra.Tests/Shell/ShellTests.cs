@@ -86,7 +86,7 @@ public class ShellTests : IClassFixture<BackendFixture>, IDisposable
 
         await WaitUntilAsync(() => pages.All(item => item.IsEnabled));
         Assert.True(app.GetRequiredService<AuthenticationStateManager>().CanLoadData);
-        Assert.Equal("Site Operator", main.StartPageViewmodel.CurrentUser?.DisplayName);
+        Assert.Equal("Site Operator", main.StartPageViewModel.CurrentUser?.DisplayName);
     }
 
     [AvaloniaFact]
@@ -151,7 +151,7 @@ public class ShellTests : IClassFixture<BackendFixture>, IDisposable
         using var session = app.CreateScope();
         var main = await StartShellAsync(session.ServiceProvider);
         await main.StatusBarViewModel.UserCommand.ExecuteAsync(null);
-        var start = main.StartPageViewmodel;
+        var start = main.StartPageViewModel;
         await WaitUntilAsync(() => start.Machines.Count == 2 && start.SelectedMachine?.Code == "TBM-01" && start.RingValue != null);
         // App.axaml's resources the view names.
         var resources = Avalonia.Application.Current!.Resources;

@@ -48,7 +48,7 @@ public partial class MainViewModel : ViewModelBase, IDisposable
     private readonly Task _initializationTask;
 
     public StatusBarViewModel StatusBarViewModel { get; }
-    public StartPageViewModel StartPageViewmodel { get; }
+    public StartPageViewModel StartPageViewModel { get; }
     public SettingsPageViewModel SettingsViewModel { get; }
     public IApplicationReloadState ReloadState { get; }
 
@@ -449,10 +449,10 @@ public partial class MainViewModel : ViewModelBase, IDisposable
         _tagService = tagService;
         StatusBarViewModel = statusBarViewModel;
         SettingsViewModel = settingsViewModel;
-        StartPageViewmodel = startPageViewModel;
+        StartPageViewModel = startPageViewModel;
         // Setting the start page here runs OnCurrentViewModelChanged, which hides the navigation
         // pane from the first frame.
-        CurrentViewModel = StartPageViewmodel;
+        CurrentViewModel = StartPageViewModel;
         _navigationMessenger = navigationMessenger;
         _authService = authService;
         _configurationService = configurationService;
