@@ -223,7 +223,7 @@ public sealed class PageHeartbeatService : IDisposable
             SellaTra.Presentation.ViewModels.Diagnosis.DiagnosisViewModel diagnosis =>
                 diagnosis.SelectedMenuItem?.Text ?? diagnosis.CurrentPage?.GetType().Name,
             SellaTra.Presentation.ViewModels.Cockpit.CockpitViewModel cockpit =>
-                cockpit.IsCustomPageSelected ? cockpit.CurrentCustomPage?.Displayname : cockpit.SelectedTab?.DisplayName,
+                cockpit.IsCustomPageSelected ? cockpit.CurrentCustomPage?.DisplayName : cockpit.SelectedTab?.DisplayName,
             _ => null
         };
 }

@@ -34,9 +34,9 @@ public partial class CockpitCustomPageViewModel : ViewModelBase
     private Dictionary<int, string> _treeTitles = new();
 
     [ObservableProperty]
-    private string _displayname = string.Empty;
+    private string _displayName = string.Empty;
 
-    /// <summary>The page name being edited; becomes Displayname when saved.</summary>
+    /// <summary>The page name being edited; becomes DisplayName when saved.</summary>
     [ObservableProperty]
     private string _tabName = string.Empty;
 
@@ -129,7 +129,7 @@ public partial class CockpitCustomPageViewModel : ViewModelBase
             _page = await _cockpitService.GetCustomPageAsync(PageId);
             OnPropertyChanged(nameof(CanDeletePage));
             if (_page is null) return;
-            Displayname = _page.Name;
+            DisplayName = _page.Name;
             TabName = _page.Name;
             BuildSections(_page);
             await RefreshValuesAsync();
@@ -177,7 +177,7 @@ public partial class CockpitCustomPageViewModel : ViewModelBase
     private async Task Edit()
     {
         await _loadTask;
-        TabName = Displayname;
+        TabName = DisplayName;
         IsEditMode = true;
     }
 
@@ -185,14 +185,14 @@ public partial class CockpitCustomPageViewModel : ViewModelBase
     private async Task Save()
     {
         if (_page is null) return;
-        var name = string.IsNullOrWhiteSpace(TabName) ? Displayname : TabName.Trim();
+        var name = string.IsNullOrWhiteSpace(TabName) ? DisplayName : TabName.Trim();
         var page = ToDto(_page.Id, name, _page.Version);
         var result = await _cockpitService.SaveCustomPageAsync(page);
         switch (result)
         {
             case CustomPageSaveResult.Success:
                 _page = page;
-                Displayname = name;
+                DisplayName = name;
                 TabName = name;
                 LeaveEditMode();
                 break;
@@ -216,7 +216,7 @@ public partial class CockpitCustomPageViewModel : ViewModelBase
     private void Cancel()
     {
         if (_page is not null) BuildSections(_page);
-        TabName = Displayname;
+        TabName = DisplayName;
         LeaveEditMode();
         _ = RefreshValuesAsync();
     }
@@ -226,7 +226,7 @@ public partial class CockpitCustomPageViewModel : ViewModelBase
     {
         if (_page is null) return;
         var confirmed = await _dialogService.ConfirmAsync(DeleteButtonText,
-            string.Format(_languageService.GetAppText("DeleteCustomPageQuestion", "Delete the page \"{0}\"?"), Displayname),
+            string.Format(_languageService.GetAppText("DeleteCustomPageQuestion", "Delete the page \"{0}\"?"), DisplayName),
             DeleteButtonText, CancelButtonText);
         if (!confirmed) return;
         if (!await _cockpitService.DeleteCustomPageAsync(PageId))

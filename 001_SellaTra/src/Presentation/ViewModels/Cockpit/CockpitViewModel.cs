@@ -298,8 +298,8 @@ public partial class CockpitViewModel : ViewModelBase
     /// <summary>A saved rename shows in the page list.</summary>
     private void OnCustomPagePropertyChanged(object? sender, PropertyChangedEventArgs e)
     {
-        if (e.PropertyName != nameof(CockpitCustomPageViewModel.Displayname) || sender is not CockpitCustomPageViewModel vm) return;
-        if (CustomPages.FirstOrDefault(p => p.Id == vm.PageId) is { } definition) definition.DisplayName = vm.Displayname;
+        if (e.PropertyName != nameof(CockpitCustomPageViewModel.DisplayName) || sender is not CockpitCustomPageViewModel vm) return;
+        if (CustomPages.FirstOrDefault(p => p.Id == vm.PageId) is { } definition) definition.DisplayName = vm.DisplayName;
     }
 
     private static bool CanShow(CockpitPageType kind) =>
