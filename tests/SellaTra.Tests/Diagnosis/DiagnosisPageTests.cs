@@ -92,7 +92,7 @@ public class DiagnosisPageTests : IClassFixture<BackendFixture>, IDisposable
     /// <summary>The light a level row must show for the current snapshot.</summary>
     private static IBrush Expected(IProjectTagsService tags, LevelDataViewModel row)
     {
-        var active = row.IsPhisicIo
+        var active = row.IsPhysicalIo
             ? tags.CurrentProjectTags!.AllIoTagData[row.NorbetixTagID].IsActive
             : tags.CurrentProjectTags!.FindBySensorId(row.NorbetixTagID)!.ValueBoolean == true;
         var negative = row.TagLogic == "negative";
@@ -115,7 +115,7 @@ public class DiagnosisPageTests : IClassFixture<BackendFixture>, IDisposable
         Assert.Equal(["Machine ready", "No tail seal grease fault", "Main drive released", "Advance released", ""],
             page.LevelRows.Take(5).Select(r => r.ConditionText));
         Assert.Equal(10, page.LevelRows.Count);
-        Assert.Equal([false, false, false, false, true], page.LevelRows.Take(5).Select(r => r.IsPhisicIo));
+        Assert.Equal([false, false, false, false, true], page.LevelRows.Take(5).Select(r => r.IsPhysicalIo));
         Assert.Equal("RL_Advance", page.LevelRows[3].DatablockPLCDisplay);
         // The master row shows level 3's tag with that tag's datablock.
         Assert.Equal((page.LevelRows[1].NorbetixTagID, page.LevelRows[1].DatablockPLC), (page.LevelRows[0].NorbetixTagID, page.LevelRows[0].DatablockPLC));
@@ -148,9 +148,9 @@ public class DiagnosisPageTests : IClassFixture<BackendFixture>, IDisposable
 
         // The rows are built before the first snapshot; the first refresh finds their IO lights not active.
         List<IBrush>? atFirstRefresh = null;
-        tags.ProjectTagsRefreshed += (_, _) => atFirstRefresh ??= page.LevelRows.Where(r => r.IsPhisicIo).Select(r => r.LightColor).ToList();
+        tags.ProjectTagsRefreshed += (_, _) => atFirstRefresh ??= page.LevelRows.Where(r => r.IsPhysicalIo).Select(r => r.LightColor).ToList();
         await page.LoadAsync();
-        var ioLights = page.LevelRows.Where(r => r.IsPhisicIo).ToList();
+        var ioLights = page.LevelRows.Where(r => r.IsPhysicalIo).ToList();
 
         await WaitUntilAsync(() => tags.CurrentProjectTags != null && ioLights.All(r => r.LightColor == Expected(tags, r)));
         Assert.All(atFirstRefresh!, light => Assert.Same(Brush("NorbetixReleaseNotActive"), light));

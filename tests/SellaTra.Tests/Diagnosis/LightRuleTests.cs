@@ -14,7 +14,7 @@ namespace SellaTra.Tests.Diagnosis;
 /// <summary>How a level row's light follows from the snapshot, the tag logic and the active errors.</summary>
 public class LightRuleTests
 {
-    private static LevelDataViewModel Row(ProjectTags snapshot, ReleaseDataConfiguration config, int level, bool phisicIo = false, params CurrentError[] errors)
+    private static LevelDataViewModel Row(ProjectTags snapshot, ReleaseDataConfiguration config, int level, bool physicalIo = false, params CurrentError[] errors)
     {
         AddReleaseBrushes();
         var row = new LevelDataViewModel(
@@ -24,7 +24,7 @@ public class LightRuleTests
             Fake<IProjectMachineContext>.With(new()),
             NullLogger<LevelDataViewModel>.Instance,
             "TBM-01");
-        row.Initialize(config, level, phisicIo);
+        row.Initialize(config, level, physicalIo);
         return row;
     }
 
@@ -53,9 +53,9 @@ public class LightRuleTests
         snapshot.AllIoTagData[200] = new IoTagData { TagValueAsInt = 1, IsActive = true };
         var config = new ReleaseDataConfiguration { IoNorbetixTagID = 200, IoFeedOPCName = "IO_HydraulicPump", IoIOLogic = "negative", IsBypassed = true };
 
-        var bypassed = Row(snapshot, config, 0, phisicIo: true);
+        var bypassed = Row(snapshot, config, 0, physicalIo: true);
         // A physical IO missing from the IO states takes neither the sensor value nor an active error.
-        var missing = Row(snapshot, new() { IoNorbetixTagID = 201 }, 0, phisicIo: true, new CurrentError { TagID = 201, IsError = true });
+        var missing = Row(snapshot, new() { IoNorbetixTagID = 201 }, 0, physicalIo: true, new CurrentError { TagID = 201, IsError = true });
 
         Assert.Same(Brush("NorbetixReleaseKO"), bypassed.LightColor);
         Assert.Equal("IO_HydraulicPump", bypassed.DatablockPLCDisplay);

@@ -100,7 +100,7 @@ public partial class DiagnosisViewModel : ViewModelBase
 
                 // Level 0 has no condition of its own: the row is the physical IO itself.
                 var ioLevel = ActivatorUtilities.CreateInstance<LevelDataViewModel>(_serviceProvider, machineCode);
-                ioLevel.Initialize(config, 0, phisicIo: true);
+                ioLevel.Initialize(config, 0, physicalIo: true);
                 LevelRows.Add(ioLevel);
 
                 var io = ActivatorUtilities.CreateInstance<IoViewModel>(_serviceProvider, machineCode);

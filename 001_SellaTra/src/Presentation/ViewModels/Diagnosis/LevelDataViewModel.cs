@@ -46,7 +46,7 @@ namespace SellaTra.Presentation.ViewModels.Diagnosis
         [ObservableProperty] private TBM_Tag _tag = new();
         [ObservableProperty] private bool _isParallel;
         [ObservableProperty] private int _conditionID;
-        [ObservableProperty] private bool _isPhisicIo;
+        [ObservableProperty] private bool _isPhysicalIo;
         [ObservableProperty] private IoTagData? _ioTagData;
         [ObservableProperty] private string _ioWithdelay = "";
         [ObservableProperty] private bool _ioSafetycircuit;
@@ -132,7 +132,7 @@ namespace SellaTra.Presentation.ViewModels.Diagnosis
         }
 
         // Inizializza la configurazione del livello
-        public void Initialize(ReleaseDataConfiguration config, int level, bool phisicIo = false)
+        public void Initialize(ReleaseDataConfiguration config, int level, bool physicalIo = false)
         {
             // Builds the condition ID parts before the switch, because lower levels reuse the IDs
             // of every level above them.
@@ -169,13 +169,13 @@ namespace SellaTra.Presentation.ViewModels.Diagnosis
             }
             // Physical IO takes its data from the Io fields whatever the level is. The level only
             // picks the condition text and ID above.
-            if (phisicIo)
+            if (physicalIo)
             {
                 FeedOPCName = config.IoFeedOPCName;
                 NorbetixTagID = config.IoNorbetixTagID;
                 DatablockPLC = config.IoFeedOPCName;
                 TagLogic = config.IoIOLogic;
-                IsPhisicIo = true;
+                IsPhysicalIo = true;
                 IoWithdelay = config.IoWithdelay;
                 IoSafetycircuit = config.IoSafetycircuit;
                 IoPlcAddress = config.IoPlcAddress;
@@ -255,7 +255,7 @@ namespace SellaTra.Presentation.ViewModels.Diagnosis
 
                 // Physical IO rows read only AllIoTagData. If the tag is missing there, the method
                 // returns without trying sensors or active errors.
-                if (IsPhisicIo)
+                if (IsPhysicalIo)
                 {
                     if (projectTags?.AllIoTagData != null &&
                         projectTags.AllIoTagData.TryGetValue(NorbetixTagID, out var ioTag))
@@ -328,7 +328,7 @@ namespace SellaTra.Presentation.ViewModels.Diagnosis
                 RefIdFeedOPC = $"{NorbetixTagID}/{FeedOPCName}",
                 WithDelay = IoWithdelay,
                 SafetyCircuit = IoSafetycircuit,
-                IsPhisicIo= IsPhisicIo,
+                IsPhysicalIo= IsPhysicalIo,
                 IoPlcAddress=IoPlcAddress,
                 IsBypassed=IsBypassed,
                 Condition=ConditionText,

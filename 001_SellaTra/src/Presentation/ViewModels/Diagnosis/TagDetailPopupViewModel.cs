@@ -17,7 +17,7 @@ namespace SellaTra.Presentation.ViewModels.Diagnosis
         [ObservableProperty] private string _refIdFeedOPC = "";
         [ObservableProperty] private string _withDelay = "";
         [ObservableProperty] private bool _safetyCircuit = false;
-        [ObservableProperty] private bool _isPhisicIo = false;
+        [ObservableProperty] private bool _isPhysicalIo = false;
         [ObservableProperty] private string _ioPlcAddress = "";
         [ObservableProperty] private bool _isBypassed = false;
         [ObservableProperty] private string _condition = "";
