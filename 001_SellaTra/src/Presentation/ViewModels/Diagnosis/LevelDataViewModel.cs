@@ -136,10 +136,10 @@ namespace SellaTra.Presentation.ViewModels.Diagnosis
         {
             // Builds the condition ID parts before the switch, because lower levels reuse the IDs
             // of every level above them.
-            var isConditionMast = config.IoConditionIDMaster > 0 ? config.IoConditionIDMaster.ToString() : "x";
-            var isCondition3 = config.IoConditionID3 > 0 ? config.IoConditionID3.ToString() : "x";
-            var isCondition2 = config.IoConditionID2 > 0 ? config.IoConditionID2.ToString() : "x";
-            var isCondition1 = config.IoConditionID1 > 0 ? config.IoConditionID1.ToString() : "x";
+            var masterIdText = config.IoConditionIDMaster > 0 ? config.IoConditionIDMaster.ToString() : "x";
+            var id3Text = config.IoConditionID3 > 0 ? config.IoConditionID3.ToString() : "x";
+            var id2Text = config.IoConditionID2 > 0 ? config.IoConditionID2.ToString() : "x";
+            var id1Text = config.IoConditionID1 > 0 ? config.IoConditionID1.ToString() : "x";
             // Configurazione per livello
             switch (level)
             {
@@ -149,22 +149,22 @@ namespace SellaTra.Presentation.ViewModels.Diagnosis
                     // Each level shows its own condition ID plus those of the levels above it,
                     // from master down, with "x" for IDs of 0 or less. For example, with master 5,
                     // ID3 0, ID2 7 and ID1 9, level 1 shows "5-x-7-9" and level 3 shows "5-x".
-                    ConditionIDText=isConditionMast + "-" + isCondition3 + "-" + isCondition2 + "-" + isCondition1;
+                    ConditionIDText=masterIdText + "-" + id3Text + "-" + id2Text + "-" + id1Text;
                     break;
                 case 2:
                     ConditionText = config.IoCondition2;
                     ConditionID = config.IoConditionID2;
-                    ConditionIDText = isConditionMast + "-" + isCondition3 + "-" + isCondition2;
+                    ConditionIDText = masterIdText + "-" + id3Text + "-" + id2Text;
                     break;
                 case 3:
                     ConditionText = config.IoCondition3;
                     ConditionID = config.IoConditionID3;
-                    ConditionIDText = isConditionMast + "-" + isCondition3;
+                    ConditionIDText = masterIdText + "-" + id3Text;
                     break;
                 case 4:
                     ConditionText = config.IoConditionMaster;
                     ConditionID = config.IoConditionIDMaster;
-                    ConditionIDText = isConditionMast;
+                    ConditionIDText = masterIdText;
                     break;
             }
             // Physical IO takes its data from the Io fields whatever the level is. The level only
