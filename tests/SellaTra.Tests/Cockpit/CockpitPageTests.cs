@@ -177,7 +177,7 @@ public class CockpitPageTests : IClassFixture<BackendFixture>
 
         page.TagTreeViewModel.SearchText = "pressure";
         Assert.NotEmpty(page.TagTreeViewModel.FilteredRoots);
-        Assert.All(page.TagTreeViewModel.FilteredRoots.SelectMany(g => g.FilteredTagIds), l => Assert.Contains("pressure", l.Title, StringComparison.OrdinalIgnoreCase));
+        Assert.All(page.TagTreeViewModel.FilteredRoots.SelectMany(g => g.FilteredChildren), l => Assert.Contains("pressure", l.Title, StringComparison.OrdinalIgnoreCase));
 
         var (face, drive) = (page.CustomSections[0], page.CustomSections[1]);
         await page.AddTagToSectionCommand.ExecuteAsync(new AddTagToSectionArgs(face, 65));

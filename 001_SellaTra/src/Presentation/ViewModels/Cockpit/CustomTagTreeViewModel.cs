@@ -43,7 +43,7 @@ public partial class CustomTagTreeViewModel : ViewModelBase
         {
             var gvm = new TreeGroupVm(g.TextApp, _intTitleToTitle(g.TextApp));
             foreach (var tid in g.TagIds)
-                gvm.TagIds.Add(new TreeLeafVm(tid, _tagToTitle(tid)));
+                gvm.Children.Add(new TreeLeafVm(tid, _tagToTitle(tid)));
             Roots.Add(gvm);
         }
         // FilteredRoots is rebuilt only by the filter, so it must run after a load or the view

@@ -17,11 +17,11 @@ namespace SellaTra.Presentation.ViewModels.Cockpit
 
         /// <summary>
         /// Children may be nested groups as well as leaves. The filter only handles those two node
-        /// types, so any other node type never reaches FilteredTagIds.
+        /// types, so any other node type never reaches FilteredChildren.
         /// </summary>
-        public ObservableCollection<TreeNodeVm> TagIds { get; } = new();
+        public ObservableCollection<TreeNodeVm> Children { get; } = new();
 
-        public ObservableCollection<TreeNodeVm> FilteredTagIds { get; } = new();
+        public ObservableCollection<TreeNodeVm> FilteredChildren { get; } = new();
 
         public TreeGroupVm(int textAppId, string title)
         {
@@ -31,7 +31,7 @@ namespace SellaTra.Presentation.ViewModels.Cockpit
 
         public bool ApplyFilter(string? q)
         {
-            FilteredTagIds.Clear();
+            FilteredChildren.Clear();
             // A null or whitespace term matches everything. Otherwise the match is an ordinal
             // case-insensitive substring test.
             var groupMatch = string.IsNullOrWhiteSpace(q) ||
@@ -41,20 +41,20 @@ namespace SellaTra.Presentation.ViewModels.Cockpit
             // Children are filtered even when the group itself matches. A group titled
             // "Temperature" searched with "temp" is kept, but only its matching children are
             // shown.
-            foreach (var node in TagIds)
+            foreach (var node in Children)
             {
                 if (node is TreeGroupVm sub)
                 {
-                    if (sub.ApplyFilter(q)) FilteredTagIds.Add(sub);
+                    if (sub.ApplyFilter(q)) FilteredChildren.Add(sub);
                 }
                 else if (node is TreeLeafVm leaf)
                 {
-                    if (leaf.ApplyFilter(q)) FilteredTagIds.Add(leaf);
+                    if (leaf.ApplyFilter(q)) FilteredChildren.Add(leaf);
                 }
             }
 
             // A group is kept if its own title matches or any child survived the filter.
-            return groupMatch || FilteredTagIds.Count > 0;
+            return groupMatch || FilteredChildren.Count > 0;
         }
     }
 
