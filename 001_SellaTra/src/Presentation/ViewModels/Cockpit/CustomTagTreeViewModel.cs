@@ -11,7 +11,7 @@ namespace SellaTra.Presentation.ViewModels.Cockpit;
 public partial class CustomTagTreeViewModel : ViewModelBase
 {
     private readonly Func<int, string> _tagToTitle;
-    private readonly Func<int, string> _intTitleToTitle;
+    private readonly Func<int, string> _textIdToTitle;
     public IAsyncRelayCommand<AddTagToSectionArgs>?  AddTagToSpecificSectionCommand { get; set; }
     public IAsyncRelayCommand<int>? AddTagByDoubleClickCommand { get; set; }
     [ObservableProperty] private string? _searchText;
@@ -21,10 +21,10 @@ public partial class CustomTagTreeViewModel : ViewModelBase
     public IReadOnlyList<CustomSectionVm> AvailableSections { get; set; } = [];
 
 
-    public CustomTagTreeViewModel(Func<int, string> tagToTitle, Func<int, string> intTitleToTitle)
+    public CustomTagTreeViewModel(Func<int, string> tagToTitle, Func<int, string> textIdToTitle)
     {
         _tagToTitle = tagToTitle;
-        _intTitleToTitle = intTitleToTitle;
+        _textIdToTitle = textIdToTitle;
     }
 
     public void LoadFromJson(IEnumerable<TreeConfiguration> groups)
@@ -41,7 +41,7 @@ public partial class CustomTagTreeViewModel : ViewModelBase
         Roots.Clear();
         foreach (var g in treeConfigurations)
         {
-            var gvm = new TreeGroupVm(g.TextApp, _intTitleToTitle(g.TextApp));
+            var gvm = new TreeGroupVm(g.TextApp, _textIdToTitle(g.TextApp));
             foreach (var tid in g.TagIds)
                 gvm.Children.Add(new TreeLeafVm(tid, _tagToTitle(tid)));
             Roots.Add(gvm);
