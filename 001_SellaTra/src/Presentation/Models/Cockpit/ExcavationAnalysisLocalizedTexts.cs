@@ -25,7 +25,7 @@ public sealed class ExcavationAnalysisLocalizedTexts
    public string LoadingExcavationHistory { get; init; } = string.Empty;
    public string UpdatingExcavationHistory { get; init; } = string.Empty;
    public string Average { get; init; } = string.Empty;
-   public string Last15Advances { get; init; } = string.Empty;
+   public string LastAdvances { get; init; } = string.Empty;
    /// <summary>
    /// Holds a single text even though the name implies a range; any from/to values are filled in
    /// elsewhere.

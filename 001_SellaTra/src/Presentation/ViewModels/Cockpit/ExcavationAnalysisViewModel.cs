@@ -375,7 +375,7 @@ public partial class ExcavationAnalysisViewModel : ViewModelBase
             LoadingExcavationHistory = T("LoadingExcavationHistory", "Loading excavation history..."),
             UpdatingExcavationHistory = T("UpdatingExcavationHistory", "Updating excavation history..."),
             Average = T("Average", "Average"),
-            Last15Advances = string.Format(CultureInfo.CurrentCulture, T("LastAdvances", "Last {0} advances"), _config.HistoryRings),
+            LastAdvances = string.Format(CultureInfo.CurrentCulture, T("LastAdvances", "Last {0} advances"), _config.HistoryRings),
             CurrentRing = T("CurrentRing", "Current ring"),
             GroutVolume = T("GroutVolume", "Grout volume"),
             Ring = T("Ring", "Ring"),
