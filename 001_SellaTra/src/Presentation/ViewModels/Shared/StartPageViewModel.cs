@@ -8,6 +8,7 @@ using SellaTra.Application.Services.Interfaces;
 using SellaTra.Presentation.Models;
 using SellaTra.Presentation.Models.Auth;
 using SellaTra.Presentation.Models.Localization;
+using SellaTra.Presentation.Models.Maintenance;
 using SellaTra.Presentation.ViewModels.Cockpit;
 using SellaTra.Presentation.ViewModels.Dashboard;
 using SellaTra.Presentation.ViewModels.Diagnosis;
@@ -269,7 +270,7 @@ public partial class StartPageViewModel : DataAwareViewModelBase
         DashboardText = _languageService.GetAppText(83);
         CockpitText = _languageService.GetAppText(80);
         FailureText = _languageService.GetAppText(81);
-        MaintenanceText = _languageService.GetAppText(98);
+        MaintenanceText = _languageService.GetAppText(MaintenanceTextIds.Maintenance);
         AssistanceText = _languageService.GetAppText(82);
         WelcomeTitle = _languageService.GetAppText("StartWelcome", "Welcome");
         MachineTitle = _languageService.GetAppText("StartMachine", "Machine");
