@@ -77,7 +77,6 @@ public partial class DashboardViewModel : DataAwareViewModelBase, IDisposable
     private readonly IDialogService _dialogService;
     private readonly INumberFormatService _numberFormatService;
     private readonly ILogger<DashboardViewModel> _logger;
-    private readonly ILogger _calculationsLogger;
     private readonly IConfigurationService _configurationService;
     private readonly INavigationMessenger _navigationMessenger;
     private readonly IAnalysisService _analysisService;
@@ -272,7 +271,6 @@ public partial class DashboardViewModel : DataAwareViewModelBase, IDisposable
         _dialogService = dialogService;
         _numberFormatService = numberFormatService;
         _logger = logger ?? throw new ArgumentNullException(nameof(logger));
-        _calculationsLogger = _logger;
         _configurationService = configurationService;
         _navigationMessenger = navigationMessenger;
         _analysisService = analysisService;
@@ -1622,7 +1620,7 @@ public partial class DashboardViewModel : DataAwareViewModelBase, IDisposable
         TotalShifts = $"{CalculateShiftCount()} shifts";
         TotalStrokes = $"{Math.Abs(ToStrokes - FromStrokes)} strokes";
 
-        _calculationsLogger.LogDebug(
+        _logger.LogDebug(
             "Totals summary: CurrentStart={Start:o}, CurrentEnd={End:o}, TotalHoursValue={Hours}",
             CurrentStartDateTime,
             CurrentEndDateTime,
@@ -1874,7 +1872,7 @@ public partial class DashboardViewModel : DataAwareViewModelBase, IDisposable
     private Task<object> LoadProjectContentAsync(FilterData filters, bool forceReload)
     {
         var projectVm = GetProjectOverviewViewModel();
-        _calculationsLogger.LogDebug(
+        _logger.LogDebug(
             "PROJECT tab: composing ProjectOverview range. Start={Start:o}, End={End:o}",
             CurrentStartDateTime,
             CurrentEndDateTime);
@@ -2333,7 +2331,7 @@ public partial class DashboardViewModel : DataAwareViewModelBase, IDisposable
 
         try
         {
-            _calculationsLogger.LogDebug(
+            _logger.LogDebug(
                 "Fetching timeline analysis for range: Start={Start:o}, End={End:o}",
                 CurrentStartDateTime,
                 CurrentEndDateTime);
