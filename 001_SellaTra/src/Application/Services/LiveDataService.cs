@@ -50,7 +50,7 @@ namespace SellaTra.Application.Services
                 // null sequence throws here and ends in the catch below as an empty result.
                 var sensorIdsList = sensorIds.ToList();
 
-                var baseEndpoint = $"api/SensorData/latest";
+                var baseEndpoint = "api/SensorData/latest";
                 TimeSeriesDataDto[]? response;
 
                 // Five IDs or fewer go as GET query parameters. An empty list also takes this
@@ -104,7 +104,7 @@ namespace SellaTra.Application.Services
             {
                 var sensorIdsList = sensorIds.ToList();
 
-                var baseEndpoint = $"api/SensorData/latest";
+                var baseEndpoint = "api/SensorData/latest";
                 TimeSeriesDataDto[]? response;
 
                 if (sensorIdsList.Count <= MaxGetSensorIds)
