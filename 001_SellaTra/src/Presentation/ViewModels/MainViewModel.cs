@@ -169,7 +169,7 @@ public partial class MainViewModel : ViewModelBase, IDisposable
     {
     }
     
-    partial void OnCurrentViewModelChanged(ViewModelBase? oldValue, ViewModelBase? newValue)
+    partial void OnCurrentViewModelChanged(ViewModelBase? oldValue, ViewModelBase newValue)
     {
         // Hide navigation pane when on StartPage
         IsNavigationPaneVisible = newValue?.GetType() != typeof(Shared.StartPageViewModel);

@@ -124,13 +124,13 @@ public partial class SelectablePlcDataTag : ObservableObject
             OnChangeRequiresReload?.Invoke();
     }
 
-    partial void OnSelectedAxisIdChanged(string oldValue, string newValue)
+    partial void OnSelectedAxisIdChanged(string? oldValue, string newValue)
     {
         if (!SuppressChangeNotifications)
             OnChangeRequiresReload?.Invoke();
     }
 
-    partial void OnSelectedColorChanged(string oldValue, string newValue)
+    partial void OnSelectedColorChanged(string? oldValue, string newValue)
     {
         if (!SuppressChangeNotifications)
             OnChangeRequiresReload?.Invoke();
