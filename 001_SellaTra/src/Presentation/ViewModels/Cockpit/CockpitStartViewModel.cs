@@ -228,8 +228,7 @@ namespace SellaTra.Presentation.ViewModels.Cockpit
                     // Update Ring Number
                     if (ring?.Ring is int r)
                     {
-                        // Widened to double to match the RingNumber property.
-                        RingNumber = (double)r;
+                        RingNumber = r;
                     }
 
                     // Update rotation bindings

@@ -60,7 +60,7 @@ public partial class CockpitCustomPageView : UserControl {
     /// Places each edit card in the 3x2 panel grid by the section's GridRow and GridColumn.
     /// </summary>
     private void EditItemsControl_ContainerPrepared(object? sender, ContainerPreparedEventArgs e) {
-        var container = e.Container as Control;
+        var container = e.Container;
         if (container?.DataContext is not CustomSectionVm) return;
 
         container.VerticalAlignment = VerticalAlignment.Stretch;
